@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Acr.UserDialogs;
 using Android;
 using Android.App;
 using Android.Content;

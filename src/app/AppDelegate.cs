@@ -16,10 +16,375 @@ using Android.Net;
 using Android.Content.Res;
 using Android.OS;
 using Android.Telephony;
+using Newtonsoft.Json;
 
 
 namespace ixnolor
 {
+    [Application]
+    public class AppDelegate : Application
+    {
+        public Data AppData = null;
+        public string AppId = DataFiles.PackageID;
+        public string ServiceRootURL = "http://services.example/vanity/1.0/";
+        public DataFiles df = null;
+        public Activity CurrentActivity = null;
+        public bool NotificationCountChanged = false;
+        public bool m_bDisplayWhatsNewData = false;
+        public object m_diagLock = new object();
+        public GCMUtility m_gcmUtility = null;
+
+        public double CurrentLatitude = -1000;
+        public double CurrentLongitude = -1000;
+        public double CurrentAccuracy = -1000;
+        public Android.Locations.Location CurrentLocation = null;
+        private LocationMgr m_locationMgr = null;
+
+        private System.Timers.Timer m_updateTimer = null;
+        private System.Timers.Timer m_closerLocationTimer = null;
+        private View m_updateView = null;
+
+        public AppDelegate(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        public AppDelegate()
+        {
+        }
+
+        public override void OnCreate()
+        {
+            base.OnCreate();
+            m_gcmUtility = new GCMUtility(this);
+            PushToken = Data.GetString("GCMToken", this, "");
+        }
+
+        public string ProjectKey
+        {
+            get { return AppId; }
+        }
+
+        public string AppVersionID
+        {
+            get { return DataFiles.PackageID; }
+        }
+
+        public int BusinessID
+        {
+            get
+            {
+                int iID = 0;
+                if (AppData != null && AppData.MerchantInfo != null)
+                {
+                    int.TryParse(AppData.MerchantInfo.LocationID, out iID);
+                }
+                return iID;
+            }
+        }
+
+        public string DeviceID
+        {
+            get { return Android.Provider.Settings.Secure.GetString(ContentResolver, Android.Provider.Settings.Secure.AndroidId); }
+        }
+
+        public string PushToken { get; set; }
+
+        public DisplayMetrics Metrics
+        {
+            get { return Resources.DisplayMetrics; }
+        }
+
+        public int DisplayWidth
+        {
+            get { return Metrics.WidthPixels; }
+        }
+
+        public int DisplayHeight
+        {
+            get { return Metrics.HeightPixels; }
+        }
+
+        public float DPToPixels(float fDP)
+        {
+            return fDP * Metrics.Density;
+        }
+
+        public Color GetColorFromRGB(string sRGB)
+        {
+            return AppData.GetColorFromRGB(sRGB);
+        }
+
+        public Color GetOppositeColorFromRGB(string sRGB)
+        {
+            Color c = GetColorFromRGB(sRGB);
+            return (c.R * 299 + c.G * 587 + c.B * 114) / 1000 >= 128 ? Color.Black : Color.White;
+        }
+
+        public bool HasNetwork()
+        {
+            ConnectivityManager cm = (ConnectivityManager)GetSystemService(Context.ConnectivityService);
+            return cm.ActiveNetworkInfo != null && cm.ActiveNetworkInfo.IsConnected;
+        }
+
+        public void LoadAppData(string sPackageID)
+        {
+            Data data = new Data(sPackageID, this);
+            data.LoadContentData();
+            data.LoadMerchantData(this);
+            AppData = data;
+        }
+
+        public string GetMenuData()
+        {
+            return JsonConvert.SerializeObject(AppData.LoadMenuData(Data.MenuType.Menu));
+        }
+
+        public string GetProductsData()
+        {
+            return JsonConvert.SerializeObject(AppData.LoadMenuData(Data.MenuType.Products));
+        }
+
+        public string GetServicesData()
+        {
+            return JsonConvert.SerializeObject(AppData.LoadMenuData(Data.MenuType.Services));
+        }
+
+        public string GetSpecialsData()
+        {
+            return JsonConvert.SerializeObject(AppData.LoadMenuData(Data.MenuType.Specials));
+        }
+
+        public List<MerchantInfo> LoadLocationInfo()
+        {
+            return new WVWebViewClient(CurrentActivity).LoadLocationInfo();
+        }
+
+        public void NavigateTo(Activity a, string sID, string sType, string sTitle, bool bForResult = false, int iRequestCode = 0)
+        {
+            Type t = null;
+            switch (sType)
+            {
+                case "va-menu": t = typeof(MenuActivity); break;
+                case "va-products": t = typeof(ProductsActivity); break;
+                case "va-services": t = typeof(ServicesActivity); break;
+                case "va-specials": t = typeof(SpecialsActivity); break;
+                case "va-events": t = typeof(EventsActivity); break;
+                case "va-images": t = typeof(GalleriesActivity); break;
+                case "va-punchcards": t = typeof(PunchcardActivity); break;
+                case "va-coupons": t = typeof(CouponsActivity); break;
+                case "va-html": t = typeof(HTMLActivity); break;
+                case "va-url": t = typeof(URLActivity); break;
+                case "va-locations": t = typeof(LocationsActivity); break;
+                case "va-notifications": t = typeof(NotificationActivity); break;
+                case "va-settings": t = typeof(SettingsActivity); break;
+            }
+            if (t == null || t == a.GetType())
+            {
+                return;
+            }
+
+            Intent intent = new Intent(a, t);
+            intent.PutExtra("id", sID);
+            intent.PutExtra("type", sType);
+            intent.PutExtra("title", sTitle);
+            if (bForResult)
+            {
+                a.StartActivityForResult(intent, iRequestCode);
+            }
+            else
+            {
+                a.StartActivity(intent);
+            }
+        }
+
+        public bool IsPlayServicesAvailable()
+        {
+            return true;
+        }
+
+        public void DoFirebaseRegistration()
+        {
+            Firebase.FirebaseApp.InitializeApp(this);
+        }
+
+        // The update check runs every UpdateMinuteCounter minutes, and at once when the counter has run out
+        public void StartUpdateTimer()
+        {
+            if (m_updateTimer != null)
+            {
+                m_updateTimer.Start();
+                return;
+            }
+            if (Data.GetInt("UpdateMinuteCounter", this) <= 0)
+            {
+                Data.SetInt("UpdateMinuteCounter", 60, this);
+                StartDownload(false);
+            }
+            m_updateTimer = new System.Timers.Timer(60000);
+            m_updateTimer.Elapsed += (sender, e) =>
+            {
+                int iCounter = Data.GetInt("UpdateMinuteCounter", this) - 1;
+                if (iCounter <= 0)
+                {
+                    iCounter = 60;
+                    StartDownload(false);
+                }
+                Data.SetInt("UpdateMinuteCounter", iCounter, this);
+            };
+            m_updateTimer.Start();
+        }
+
+        public void PauseUpdateTimer()
+        {
+            if (m_updateTimer != null)
+            {
+                m_updateTimer.Stop();
+            }
+        }
+
+        public void StopUpdateTimer()
+        {
+            if (m_updateTimer != null)
+            {
+                m_updateTimer.Stop();
+                m_updateTimer.Dispose();
+                m_updateTimer = null;
+            }
+        }
+
+        public void StartDownload(bool bIsChangingLocation)
+        {
+            Activity a = CurrentActivity;
+            new System.Threading.Thread(() =>
+            {
+                Data.SetString("LastUpdate", DateTime.Now.ToString(), this);
+                new DataFiles(this).InstallOrUpdateDataPackages(bIsChangingLocation, false, a, (string sStatus, int iInstalled, int iUnused) =>
+                {
+                    if (sStatus.Equals("STATUS true") && iInstalled > 0)
+                    {
+                        LoadAppData(AppId);
+                        BaseActivity ba = CurrentActivity as BaseActivity;
+                        if (ba != null)
+                        {
+                            ba.DataUpdateReceived();
+                        }
+                    }
+                });
+            }).Start();
+        }
+
+        // The progress shown over the current screen while packages install
+        public void AddUpdateView(Context context, RelativeLayout parent, int iSize, bool bIsSettingsActivity)
+        {
+            if (bIsSettingsActivity)
+            {
+                return;
+            }
+            CurrentActivity.RunOnUiThread(() =>
+            {
+                RelativeLayout rl = new RelativeLayout(CurrentActivity);
+                rl.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+                rl.AddView(((BaseActivity)CurrentActivity).CreateMask());
+
+                StatusBox sb = new StatusBox(CurrentActivity, true);
+                RelativeLayout.LayoutParams rlp = new RelativeLayout.LayoutParams(DisplayWidth - (int)DPToPixels(60), ViewGroup.LayoutParams.WrapContent);
+                rlp.AddRule(LayoutRules.CenterInParent);
+                sb.LayoutParameters = rlp;
+                sb.Title = "Updating";
+                sb.Message = "Downloading " + (iSize / 1024 + 1).ToString() + " KB of new content, please wait...";
+                rl.AddView(sb);
+
+                m_updateView = rl;
+                parent.AddView(rl);
+            });
+        }
+
+        public void RemoveUpdateView(Context context, RelativeLayout parent)
+        {
+            CurrentActivity.RunOnUiThread(() =>
+            {
+                if (m_updateView != null && m_updateView.Parent != null)
+                {
+                    ((ViewGroup)m_updateView.Parent).RemoveView(m_updateView);
+                }
+                m_updateView = null;
+            });
+        }
+
+        public void SyncLocations(Activity a, Action<bool> Synced)
+        {
+            new System.Threading.Thread(() =>
+            {
+                bool bUpdated = new DataFiles(this).UpdateLocationFile(this);
+                a.RunOnUiThread(() => { Synced(bUpdated); });
+            }).Start();
+        }
+
+        public bool IsLocationHandlerRunning
+        {
+            get { return m_locationMgr != null; }
+        }
+
+        public void StartLocationHandler()
+        {
+            if (m_locationMgr != null)
+            {
+                return;
+            }
+            m_locationMgr = new LocationMgr(this);
+            m_locationMgr.LocationChanged += (sender, location) =>
+            {
+                SetCurrentLocation(location);
+                BaseActivity ba = CurrentActivity as BaseActivity;
+                if (ba != null)
+                {
+                    ba.LocationUpdateReceived();
+                }
+            };
+            m_locationMgr.StartUpdates();
+            if (m_locationMgr.LastLocation != null)
+            {
+                SetCurrentLocation(m_locationMgr.LastLocation);
+            }
+        }
+
+        public void StopLocationHandler()
+        {
+            if (m_locationMgr != null)
+            {
+                m_locationMgr.StopUpdates();
+                m_locationMgr = null;
+            }
+        }
+
+        private void SetCurrentLocation(Android.Locations.Location location)
+        {
+            CurrentLocation = location;
+            CurrentLatitude = location.Latitude;
+            CurrentLongitude = location.Longitude;
+            CurrentAccuracy = location.Accuracy;
+        }
+
+        public void StartCloserLocationTimer()
+        {
+        }
+    }
+
+    public class GCMUtility
+    {
+        private Context m_context;
+
+        public GCMUtility(Context context)
+        {
+            m_context = context;
+        }
+
+        public bool IsGCMRegistered()
+        {
+            return !string.IsNullOrEmpty(Data.GetString("GCMToken", m_context, ""));
+        }
+    }
+
     public class JSHTMLHooks : Java.Lang.Object
     {
         private Android.App.Activity m_a;

@@ -1,4 +1,3 @@
-using Acr.UserDialogs;
 using Android.App;
 using Android.Content;
 using Android.Graphics;

@@ -16,7 +16,6 @@ using Android.Locations;
 using Android.Util;
 using Java.IO;
 using Java.Util;
-using Java.Util.Concurrent;
 using Java.Lang;
 using System;
 using System.Text.RegularExpressions;

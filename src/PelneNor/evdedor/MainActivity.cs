@@ -22,8 +22,6 @@ using System.Text;
 using Android.Runtime;
 using Android.Support.V4.App;
 using Android.Animation;
-using Android.Companion;
-using Android.Gms.Common.Apis;
 
 namespace ixnolor
 {
@@ -57,7 +55,7 @@ namespace ixnolor
                 ((AppDelegate)ApplicationContext).m_bDisplayWhatsNewData = false;
                 try
                 {
-                    DisplayWhatsNewData();
+                    DisplayNewFeaturesImage(m_baseLayout);
                 }
                 catch (System.Exception) { }
             }

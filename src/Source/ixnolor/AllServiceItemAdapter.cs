@@ -17,7 +17,6 @@ using Android.Locations;
 using Android.Support.V7.Widget;
 
 using Android.Gms.Maps;
-using Android.Gms.Location;
 using Android.Gms.Maps.Model;
 
 using Newtonsoft.Json;

@@ -10,10 +10,7 @@ using Android.Content;
 using Android.Net;
 using Android.Provider;
 using Android.Text;
-using Android.Support.V7.App;
 using ZXing.Mobile;
-using Android.Gms.Vision;
-using Android.Gms.Vision.Texts;
 using Android.Support.V4.App;
 using Android.Support.V7.Widget;
 

@@ -9,16 +9,13 @@ using Android.Graphics;
 using Android.Support.V4.App;
 using Android.Support.V7.Widget;
 using Android.Webkit;
-using Javax.Net.Ssl;
 
 
 using System.IO;
 using System.Collections.Generic;
 using ZXing.Mobile;
 using System.Text;
-using System.Runtime.Remoting.Contexts;
 
-using Acr.UserDialogs;
 
 
 namespace ixnolor

@@ -4,12 +4,9 @@ using Android.Content;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using SearchView = Android.Support.V7.Widget.SearchView;
 using Android.Support.V7.Widget;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Support.V4.View;
-using Acr.UserDialogs;
 
 namespace ixnolor
 {

@@ -3,7 +3,6 @@ using Android.Content.Res;
 using Android.Net;
 using Android.OS;
 using Android.Runtime;
-using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;

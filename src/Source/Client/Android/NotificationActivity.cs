@@ -6,7 +6,6 @@ using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Support.V4.App;
 using Android.Support.V4.Content;
-using Android.Support.V4.View;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
@@ -17,9 +16,6 @@ using System.Net;
 using Newtonsoft.Json;
 using Exception = System.Exception;
 using Android.Util;
-using Android.Graphics.Drawables.Shapes;
-using Android.Views.Accessibility;
-using Java.Net;
 
 namespace ixnolor
 {

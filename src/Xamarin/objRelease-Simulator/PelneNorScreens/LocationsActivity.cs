@@ -24,12 +24,10 @@ using static Android.Gms.Maps.GoogleMap;
 using System.Linq;
 using Android.Animation;
 using ZXing.Client.Result;
-using ZXing.Net.Mobile.Android;
 using Xamarin.Essentials;
 using Android.Webkit;
 using Android.Text;
 using Newtonsoft.Json;
-using Android.Text.Method;
 using Android.Util;
 
 namespace ixnolor

@@ -1,0 +1,38 @@
+using System;
+using System.Net;
+using Android;
+using Android.Content;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ixnolor.Tests
+{
+    // Starts the app on a fresh device, as the Device does; prefs set before the start are what a
+    // user left on the phone. With no server given, requests fail as if offline.
+    public static class Phone
+    {
+        public static void Install(string sServer = null)
+        {
+            Host.LiveProxy = new WebProxy(sServer ?? "http://127.0.0.1:9");
+            Host.Install(typeof(AppDelegate).Assembly);
+        }
+
+        public static ISharedPreferencesEditor Prefs()
+        {
+            return Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(null).Edit();
+        }
+
+        // A user who has already picked location 101 and answered the notifications question.
+        public static void Picked(int iLocation = 101)
+        {
+            Prefs().PutBoolean("LocationPicked", true).PutInt("LocationID", iLocation).PutInt("DTOID", iLocation)
+                .PutInt("NotTimesAsked", 3).Commit();
+        }
+
+        public static void Launch()
+        {
+            Host.Launch();
+            Host.WaitIdle();
+        }
+    }
+}
