@@ -382,7 +382,7 @@ namespace Android
             {
                 foreach (View v in TopDown(root))
                 {
-                    if (!(v is ViewGroup) && TextOf(v).IndexOf(sText, StringComparison.OrdinalIgnoreCase) >= 0)
+                    if ((!(v is ViewGroup) || v is WebView) && TextOf(v).IndexOf(sText, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         return v;
                     }

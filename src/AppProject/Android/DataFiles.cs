@@ -753,7 +753,15 @@ namespace ixnolor
 			if (piLocationLocal == null || !piLocation.Version.Equals(piLocationLocal.Version))
 			{
 				// Location file isn't contained in the package files so install it manually
-				DownloadLocationFile(piLocation.Locations, piLocation.URL);
+				if (DownloadLocationFile(piLocation.Locations, piLocation.URL))
+				{
+					//	the temp folder replaces the packages folder below, so it must hold the new location file too
+					foreach (string sOld in Directory.GetFiles(sTempContentPath, "locations.*.xml"))
+					{
+						File.Delete(sOld);
+					}
+					File.Copy(Path.Combine(sContentPath, piLocation.Locations), Path.Combine(sTempContentPath, piLocation.Locations));
+				}
 			}
 			else
 			{

@@ -81,13 +81,13 @@ namespace ixnolor
             sServer += "logid=" + (iModuleID == 0 ? "nil" : iModuleID.ToString());
 
             if (DataFiles.LocationCount < 2)
-                sServer += "chloc=1";
+                sServer += "&chloc=1";
             else
             {
                 if (GetBool("LocationPicked", context, false))
-                    sServer += "chloc=1";
+                    sServer += "&chloc=1";
                 else
-                    sServer += "chloc=0";
+                    sServer += "&chloc=0";
             }
 
             try
