@@ -620,6 +620,15 @@ namespace Android
                         Print(d.Root, sb, 1);
                     }
                 }
+                WebView wv = CurrentWebView();
+                if (wv != null)
+                {
+                    lock (wv.Scripts)
+                    {
+                        foreach (string s in wv.Scripts.Skip(wv.ScriptsShown)) sb.AppendLine("[Script] " + (s.Length > 300 ? s.Substring(0, 300) + "…" : s));
+                        wv.ScriptsShown = wv.Scripts.Count;
+                    }
+                }
                 lock (Toasts) { foreach (string s in Toasts) sb.AppendLine("[Toast] " + s); Toasts.Clear(); }
                 lock (Opened) { foreach (string s in Opened) sb.AppendLine("[Opened] " + s); Opened.Clear(); }
                 foreach (string s in Vibrations) sb.AppendLine("[Vibrate] " + s);

@@ -50,6 +50,7 @@ namespace Android.Webkit
 
         public readonly List<string> Scripts = new List<string>();
         public readonly List<string> Answers = new List<string>();
+        internal int ScriptsShown;
         public readonly Dictionary<string, object> JavascriptInterfaces = new Dictionary<string, object>();
         public string Html { get; private set; }
         public string BaseUrl { get; private set; }
