@@ -42,8 +42,9 @@ namespace Android
         private static int s_iBusy;
         private static int s_iDelayed;
         private static DateTime s_lastWork = DateTime.Now;
-        // The proxy the device's requests go through while the network is on (HTTP_PROXY by default).
-        public static IWebProxy LiveProxy = WebRequest.DefaultWebProxy;
+        // The proxy all the device's requests (http and https) go through while the network is on:
+        // HTTP_PROXY by default, so that nothing leaves the machine.
+        public static IWebProxy LiveProxy = new WebProxy(System.Environment.GetEnvironmentVariable("HTTP_PROXY") ?? "http://127.0.0.1:9");
 
         public static bool IsUiThread { get { return Thread.CurrentThread == s_uiThread; } }
 

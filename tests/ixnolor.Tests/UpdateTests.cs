@@ -1,0 +1,219 @@
+using System;
+using System.IO;
+using System.Linq;
+using Android;
+using Android.Webkit;
+using Xunit;
+
+namespace ixnolor.Tests
+{
+    // Issue 3: the jobs that talk to the back end.
+    public class UpdateTests
+    {
+        private static string Documents(string sName)
+        {
+            return Path.Combine(Host.DataDir, "Documents", sName);
+        }
+
+        private static string Pref(string sKey)
+        {
+            return Convert.ToString(Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(null).All.TryGetValue(sKey, out object o) ? o : null);
+        }
+
+        private static string[] DrawerEntries()
+        {
+            Host.Tap("menu");
+            string[] entries = Host.Screen().Split('\n').Where(l => l.StartsWith("#1 [Text] ")).Select(l => l.Substring(10).Trim()).ToArray();
+            Host.Back();
+            return entries;
+        }
+
+        [Fact]
+        public void UpdateCheckInstallsANewerPackageAndTheDashboardRebuilds()
+        {
+            using (Server s = new Server())
+            {
+                Phone.Install(s.Url);
+                Phone.Picked();
+                Phone.Launch();
+
+                Assert.True(Host.WaitFor(() => File.ReadAllText(Documents("packages/ixnolor-v2/ixnolor-v2.mpkg.1.xml")).Contains("1.0.1")));
+                Host.WaitIdle();
+                Assert.Contains("Our Menu", DrawerEntries());
+                Assert.Contains("ixnolor-v2", Pref("gData"));
+                Assert.Empty(Host.Crashes);
+            }
+        }
+
+        [Fact]
+        public void SameVersionOnTheServerDownloadsNothing()
+        {
+            using (Server s = new Server())
+            {
+                foreach (string f in Directory.GetFiles(Path.Combine(s.DataDir, "packages"), "*.mpkg.1.xml", SearchOption.AllDirectories))
+                {
+                    File.WriteAllText(f, File.ReadAllText(f).Replace("1.0.1", "1.0.0"));
+                }
+                Phone.Install(s.Url);
+                Phone.Picked();
+                Phone.Launch();
+
+                Assert.True(Host.WaitFor(() => Pref("LastUpdate") != null && Pref("IsUpdatingData") == "False"));
+                Assert.Equal("", Pref("gData"));
+                Assert.Contains("Menu", DrawerEntries());
+            }
+        }
+
+        [Fact]
+        public void NetworkOffKeepsTheDataAndTheLogWaitsInLogTxt()
+        {
+            using (Server s = new Server())
+            {
+                Phone.Install(s.Url);
+                Phone.Picked();
+                Host.SetNetwork(false);
+                Phone.Launch();
+
+                Assert.True(Host.WaitFor(() => File.Exists(Documents("log.txt"))));
+                Assert.Contains("/dirnot3?deviceid=", File.ReadAllText(Documents("log.txt")));
+                Assert.Contains("1.0.0", File.ReadAllText(Documents("packages/ixnolor-v2/ixnolor-v2.mpkg.1.xml")));
+                Assert.Contains("Menu", DrawerEntries());
+
+                // the next log that gets through sends the waiting one too
+                Host.SetNetwork(true);
+                Host.Link("addlog://html#cb");
+                Assert.True(Host.WaitFor(() => !File.Exists(Documents("log.txt"))));
+                string sRegistrations = File.ReadAllText(Path.Combine(s.DataDir, "state", "registrations.json"));
+                Assert.Contains("\"LogId\": \"139\"", sRegistrations);
+                Assert.Contains("\"LogId\": \"185\"", sRegistrations);
+            }
+        }
+
+        [Fact]
+        public void RegistrationCarriesTheDeviceLocationAndVersion()
+        {
+            using (Server s = new Server())
+            {
+                Phone.Install(s.Url);
+                Phone.Picked(102);
+                Phone.Prefs().PutString("email", "ann@example.com").Commit();
+                Phone.Launch();
+
+                string sDevice = ((AppDelegate)Android.App.Application.Context).DeviceID;
+                Assert.True(Host.WaitFor(() => File.Exists(Path.Combine(s.DataDir, "state", "registrations.json"))));
+                string sQuery = File.ReadAllText(Path.Combine(s.DataDir, "state", "registrations.json"));
+                Assert.Contains("\"deviceid\": \"" + sDevice + "\"", sQuery);
+                Assert.Contains("\"locationid\": \"102\"", sQuery);
+                Assert.Contains("\"email\": \"ann@example.com\"", sQuery);
+                Assert.Contains("\"logid\": \"139\"", sQuery);
+                Assert.Contains("\"chloc\": \"1\"", sQuery);
+                Assert.Contains("\"v2\": \"1.0.0\"", sQuery);
+            }
+        }
+
+        [Fact]
+        public void ChangedLocationFileReplacesTheLocalOneAndARemovedLocationIsSaid()
+        {
+            using (Server s = new Server())
+            {
+                string sFile = Path.Combine(s.DataDir, "locations.2.xml");
+                string sXml = File.ReadAllText(sFile);
+                int iStart = sXml.IndexOf("<location id=\"102\"");
+                sXml = sXml.Remove(iStart, sXml.IndexOf("</location>", iStart) + 11 - iStart);
+                File.WriteAllText(sFile, sXml);
+                Phone.Install(s.Url);
+                Phone.Picked(102);
+                Phone.Prefs().PutInt("UpdateMinuteCounter", 30).Commit();
+                Phone.Launch();
+
+                Assert.True(Host.WaitFor(() => Host.Top is LocationsActivity));
+                Assert.Equal(sXml, File.ReadAllText(Documents("packages/locations.2.xml")));
+                Assert.False(File.Exists(Documents("packages/locations.1.xml")));
+                Host.WaitIdle();
+                Assert.Contains("Selected location removed. Please choose another.", Host.Screen());
+            }
+        }
+
+        [Fact]
+        public void YesToNotificationsRegistersThePushToken()
+        {
+            using (Server s = new Server())
+            {
+                Phone.Install(s.Url);
+                Phone.Prefs().PutBoolean("LocationPicked", true).PutInt("LocationID", 101).PutInt("UpdateMinuteCounter", 30).Commit();
+                Phone.Launch();
+
+                Assert.Contains("Would you like to receive notifications from this merchant?", Host.Screen());
+                Assert.True(Host.Tap("Yes"));
+                Assert.True(Host.WaitFor(() => File.Exists(Path.Combine(s.DataDir, "state", "registrations.json")) &&
+                    File.ReadAllText(Path.Combine(s.DataDir, "state", "registrations.json")).Contains("\"pushtoken\": \"tok-")));
+                string sToken = Pref("GCMToken");
+                Assert.StartsWith("tok-", sToken);
+                Assert.Equal(sToken, ((AppDelegate)Android.App.Application.Context).PushToken);
+                Assert.Contains("\"PushToken\": \"" + sToken + "\"", File.ReadAllText(Path.Combine(s.DataDir, "state", "registrations.json")));
+            }
+        }
+
+        [Fact]
+        public void NotificationsQuestionIsAskedAtMostThreeTimesFourteenDaysApart()
+        {
+            Phone.Install();
+            Phone.Prefs().PutBoolean("LocationPicked", true).PutInt("NotTimesAsked", 1).Commit();
+            Phone.Launch();
+            Assert.True(Host.Tap("Not Now"));
+            Assert.Equal("2", Pref("NotTimesAsked"));
+
+            Phone.Prefs().PutString("LastNotPrompt", DateTime.Now.AddDays(-3).ToString()).Commit();
+            Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
+            Phone.Launch();
+            Assert.DoesNotContain("Would you like to receive notifications", Host.Screen());
+
+            Phone.Prefs().PutString("LastNotPrompt", DateTime.Now.AddDays(-15).ToString()).Commit();
+            Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
+            Phone.Launch();
+            Assert.True(Host.Tap("Not Now"));
+            Assert.Equal("3", Pref("NotTimesAsked"));
+
+            Phone.Prefs().PutString("LastNotPrompt", DateTime.Now.AddDays(-30).ToString()).Commit();
+            Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
+            Phone.Launch();
+            Assert.DoesNotContain("Would you like to receive notifications", Host.Screen());
+        }
+
+        [Fact]
+        public void DrawerShowsTheServersNotificationCount()
+        {
+            using (Server s = new Server())
+            {
+                Phone.Install(s.Url);
+                Phone.Picked();
+                Phone.Prefs().PutInt("UpdateMinuteCounter", 30).Commit();
+                Phone.Launch();
+
+                Assert.Contains("2 Notifications", DrawerEntries());
+            }
+        }
+
+        [Fact]
+        public void BridgeCallsAreAnsweredFromTheServices()
+        {
+            using (Server s = new Server())
+            {
+                Phone.Install(s.Url);
+                Phone.Picked();
+                Phone.Prefs().PutInt("UpdateMinuteCounter", 30).Commit();
+                Phone.Launch();
+                WebView wv = Host.CurrentWebView();
+
+                Host.Link("getcoupons://cb");
+                Assert.Contains("\"Title\":\"Free Coffee\",\"Text\":\"With any pastry purchase\"", wv.Scripts.Last());
+                Host.Link("getpunchcount://cb#1001#1002");
+                Assert.Equal("cb('[{\"PunchId\":\"1001\",\"PunchableStatus\":1,\"NumPunches\":0},{\"PunchId\":\"1002\",\"PunchableStatus\":1,\"NumPunches\":0}]');", wv.Scripts.Last());
+                Host.Link("request://logs.example/vanity/1.0/ixnolor/notification/list/someone#cb");
+                Assert.True(Host.WaitFor(() => wv.Scripts.Last().Contains("Welcome to Sample Shop!")));
+                Host.Link("request://logs.example/no/such/path#cb");
+                Assert.True(Host.WaitFor(() => wv.Scripts.Last().StartsWith("cb('{\"error\":")));
+            }
+        }
+    }
+}
