@@ -59,7 +59,7 @@ namespace ixnolor
 
             var toolbar = CreateRelativeToolbar();
 
-            if (m_menu == null)
+            if (m_menu == null || m_menu.Count == 0)
             {
                 Finish();
                 return;
@@ -185,6 +185,7 @@ namespace ixnolor
                             })
                             );
             };
+            m_menuMask.Visibility = Android.Views.ViewStates.Gone;
 
 
             rl.AddView(m_menuMask);
