@@ -495,7 +495,7 @@ namespace ixnolor
                     HideShowMenu(true, false);
                     m_menuMask.Visibility = ViewStates.Gone;
 
-                    List<Module> menuModules = ((AppDelegate)ApplicationContext).AppData.GetModulesByType("va-menu");
+                    List<Module> menuModules = ((AppDelegate)ApplicationContext).AppData.GetModulesByType("va-specials");
                     if (menuModules != null && menuModules.Count != 0)
                     {
                         Intent intent = new Intent(this, typeof(SpecialsActivity));
