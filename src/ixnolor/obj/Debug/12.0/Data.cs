@@ -856,6 +856,7 @@ namespace ixnolor
 
                 MenuItem mi = new MenuItem();
                 mi.UID = item.Attributes["uid"].Value;
+                mi.GroupName = menuGroup.Attributes["name"].Value;
 
                 if (item.SelectSingleNode("menu_item_name") != null)
                     mi.MenuItemName = item.SelectSingleNode("menu_item_name").InnerText;
