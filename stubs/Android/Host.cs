@@ -191,7 +191,11 @@ namespace Android
             while (DateTime.Now < end)
             {
                 bool b = false;
-                Run(() => { b = condition(); });
+                Run(() =>
+                {
+                    try { b = condition(); }
+                    catch (Exception) { b = false; }
+                });
                 if (b)
                 {
                     return true;

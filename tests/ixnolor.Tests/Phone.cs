@@ -13,6 +13,14 @@ namespace ixnolor.Tests
     {
         public static void Install(string sServer = null)
         {
+            // the last test's app stops its timers before the next device is installed
+            AppDelegate old = Android.App.Application.Context as AppDelegate;
+            if (old != null)
+            {
+                old.StopUpdateTimer();
+                old.StopLocationHandler();
+                Host.WaitIdle();
+            }
             Host.LiveProxy = new WebProxy(sServer ?? "http://127.0.0.1:9");
             Host.Install(typeof(AppDelegate).Assembly);
         }
@@ -27,6 +35,12 @@ namespace ixnolor.Tests
         {
             Prefs().PutBoolean("LocationPicked", true).PutInt("LocationID", iLocation).PutInt("DTOID", iLocation)
                 .PutInt("NotTimesAsked", 3).Commit();
+        }
+
+        // Waits until the screen shows a view, list row or dialog with this text.
+        public static bool Shows(string sText)
+        {
+            return Host.WaitFor(() => Host.Find(sText) != null);
         }
 
         public static void Launch()

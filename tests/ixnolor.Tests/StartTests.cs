@@ -22,7 +22,7 @@ namespace ixnolor.Tests
             Assert.True(File.Exists(PackageFile("content.xml")));
             // two locations and none picked: the dashboard hands over to Locations at once
             Assert.Equal(new[] { "MainActivity", "LocationsActivity" }, Host.Stack.Select(a => a.GetType().Name));
-            Assert.Empty(Host.Crashes);
+            Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
         }
 
         [Fact]
@@ -40,7 +40,7 @@ namespace ixnolor.Tests
             Assert.EndsWith("title2.html", Directory.GetFiles(Path.GetDirectoryName(PackageFile("contents", "files", "x")), "title2.html").Single());
             Assert.Contains(wv.Scripts, s => s.StartsWith("initDashboard(") && s.Contains("headline") && s.Contains("Sunrise Bakery") && s.Contains("555-0100"));
             Assert.Contains("initScript(0,0);", wv.Scripts);
-            Assert.Empty(Host.Crashes);
+            Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
         }
 
         [Fact]
@@ -67,7 +67,7 @@ namespace ixnolor.Tests
             Assert.True(Host.Tap("Gallery"));
             Assert.IsType<GalleriesActivity>(Host.Top);
             Assert.Equal("va-images1", ((BaseActivity)Host.Top).m_sModuleID);
-            Assert.Empty(Host.Crashes);
+            Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
         }
 
         [Fact]
@@ -114,7 +114,7 @@ namespace ixnolor.Tests
             Assert.IsType<MainActivity>(Host.Top);
             Host.Link("folio://modules/menu1");
             Assert.IsType<MenuActivity>(Host.Top);
-            Assert.Empty(Host.Crashes);
+            Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
         }
     }
 }

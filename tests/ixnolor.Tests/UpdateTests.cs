@@ -41,7 +41,7 @@ namespace ixnolor.Tests
                 Host.WaitIdle();
                 Assert.Contains("Our Menu", DrawerEntries());
                 Assert.Contains("ixnolor-v2", Pref("gData"));
-                Assert.Empty(Host.Crashes);
+                Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
             }
         }
 
@@ -118,8 +118,7 @@ namespace ixnolor.Tests
             {
                 string sFile = Path.Combine(s.DataDir, "locations.2.xml");
                 string sXml = File.ReadAllText(sFile);
-                int iStart = sXml.IndexOf("<location id=\"102\"");
-                sXml = sXml.Remove(iStart, sXml.IndexOf("</location>", iStart) + 11 - iStart);
+                sXml = sXml.Replace("<location id=\"102\"", "<location id=\"103\"").Replace("<dto_location>102</dto_location>", "<dto_location>103</dto_location>");
                 File.WriteAllText(sFile, sXml);
                 Phone.Install(s.Url);
                 Phone.Picked(102);
@@ -143,7 +142,7 @@ namespace ixnolor.Tests
                 Phone.Prefs().PutBoolean("LocationPicked", true).PutInt("LocationID", 101).PutInt("UpdateMinuteCounter", 30).Commit();
                 Phone.Launch();
 
-                Assert.Contains("Would you like to receive notifications from this merchant?", Host.Screen());
+                Assert.True(Phone.Shows("Would you like to receive notifications from this merchant?"));
                 Assert.True(Host.Tap("Yes"));
                 Assert.True(Host.WaitFor(() => File.Exists(Path.Combine(s.DataDir, "state", "registrations.json")) &&
                     File.ReadAllText(Path.Combine(s.DataDir, "state", "registrations.json")).Contains("\"pushtoken\": \"tok-")));
@@ -160,6 +159,7 @@ namespace ixnolor.Tests
             Phone.Install();
             Phone.Prefs().PutBoolean("LocationPicked", true).PutInt("NotTimesAsked", 1).Commit();
             Phone.Launch();
+            Assert.True(Phone.Shows("Not Now"));
             Assert.True(Host.Tap("Not Now"));
             Assert.Equal("2", Pref("NotTimesAsked"));
 
@@ -171,6 +171,7 @@ namespace ixnolor.Tests
             Phone.Prefs().PutString("LastNotPrompt", DateTime.Now.AddDays(-15).ToString()).Commit();
             Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
             Phone.Launch();
+            Assert.True(Phone.Shows("Not Now"));
             Assert.True(Host.Tap("Not Now"));
             Assert.Equal("3", Pref("NotTimesAsked"));
 
@@ -190,7 +191,8 @@ namespace ixnolor.Tests
                 Phone.Prefs().PutInt("UpdateMinuteCounter", 30).Commit();
                 Phone.Launch();
 
-                Assert.Contains("2 Notifications", DrawerEntries());
+                Host.Tap("menu");
+                Assert.True(Phone.Shows("2 Notifications"));
             }
         }
 
