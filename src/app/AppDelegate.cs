@@ -365,8 +365,96 @@ namespace ixnolor
             CurrentAccuracy = location.Accuracy;
         }
 
+        // While "CloserLocation" is on, offers the location nearest the device when it is not the picked one
         public void StartCloserLocationTimer()
         {
+            if (m_closerLocationTimer != null)
+            {
+                return;
+            }
+            m_closerLocationTimer = new System.Timers.Timer(5000);
+            m_closerLocationTimer.Elapsed += (sender, e) =>
+            {
+                m_closerLocationTimer.Interval = 300000;
+                Activity a = CurrentActivity;
+                if (a == null || DataFiles.LocationCount < 2 || Data.GetBool("CloserLocation", this, true) == false)
+                {
+                    return;
+                }
+                a.RunOnUiThread(() =>
+                {
+                    PermissionUtility.CheckPermission(a, Android.Manifest.Permission.AccessCoarseLocation, (PermissionUtility.PermissionUtilityResponse response) =>
+                    {
+                        if (response == PermissionUtility.PermissionUtilityResponse.PermissionGranted)
+                        {
+                            StartLocationHandler();
+                            OfferCloserLocation(a);
+                        }
+                    });
+                });
+            };
+            m_closerLocationTimer.Start();
+        }
+
+        private void OfferCloserLocation(Activity a)
+        {
+            RelativeLayout rl = a.Window.DecorView.FindViewById<FrameLayout>(Android.Resource.Id.Content).GetChildAt(0) as RelativeLayout;
+            if (CurrentLocation == null || rl == null || !(a is BaseActivity))
+            {
+                return;
+            }
+
+            MerchantInfo closest = null;
+            double dClosest = double.MaxValue;
+            foreach (MerchantInfo mi in LoadLocationInfo())
+            {
+                double dLat = 0;
+                double dLng = 0;
+                if (double.TryParse(mi.Latitude, out dLat) && double.TryParse(mi.Longitude, out dLng))
+                {
+                    double dX = (dLng - CurrentLocation.Longitude) * Math.Cos(CurrentLocation.Latitude * Math.PI / 180);
+                    double dY = dLat - CurrentLocation.Latitude;
+                    if (dX * dX + dY * dY < dClosest)
+                    {
+                        dClosest = dX * dX + dY * dY;
+                        closest = mi;
+                    }
+                }
+            }
+            if (closest == null || closest.DTOID.Equals(Data.GetInt("LocationID", this).ToString()))
+            {
+                return;
+            }
+
+            View mask = ((BaseActivity)a).CreateMask();
+            rl.AddView(mask);
+            LocationBox lb = new LocationBox(a);
+            RelativeLayout.LayoutParams rlp = new RelativeLayout.LayoutParams((int)DPToPixels(280), ViewGroup.LayoutParams.WrapContent);
+            rlp.AddRule(LayoutRules.CenterInParent);
+            lb.LayoutParameters = rlp;
+            lb.Title = "Closer Location";
+            lb.Message = "You are closer to " + closest.MerchantName + ". Would you like to use this location?";
+            lb.OKButtonText = "Use Location";
+            lb.CancelButtonText = "Not Now";
+            lb.NeverAskButtonText = "Never Ask";
+            lb.ButtonAction = (int iAction) =>
+            {
+                rl.RemoveView(lb);
+                rl.RemoveView(mask);
+                if (iAction == 1)
+                {
+                    int iLocation = int.Parse(closest.DTOID);
+                    Data.SetInt("LocationID", iLocation, this);
+                    Data.SetInt("DTOID", iLocation, this);
+                    Data.SetBool("LocationPicked", true, this);
+                    StartDownload(true);
+                }
+                else if (iAction == -1)
+                {
+                    Data.SetBool("CloserLocation", false, this);
+                }
+            };
+            rl.AddView(lb);
         }
     }
 

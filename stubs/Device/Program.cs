@@ -49,7 +49,7 @@ namespace Device
                     return bTapped ? null : "(nothing to tap: " + sRest + ")";
                 case "type":
                     int iId = int.Parse(words[1].TrimStart('#'));
-                    string sText = sRest.Substring(sRest.IndexOf(' ') + 1);
+                    string sText = sRest.IndexOf(' ') < 0 ? "" : sRest.Substring(sRest.IndexOf(' ') + 1);
                     return Host.Type(iId, sText) ? null : "(no field #" + iId + ")";
                 case "back":
                     Host.Back();

@@ -86,6 +86,8 @@ namespace ixnolor
 
 		public void OnLocationChanged(Location location)
 		{
+			if (LocationChanged != null)
+				LocationChanged(this, location);
 		}
 
 		public void OnProviderDisabled(string provider)
