@@ -193,8 +193,8 @@ namespace Android.Widget
 
         internal override string Describe()
         {
-            string sName = Host.ResourceName(ImageResource);
-            return HasClickHandlers || Id > 0 ? "[" + GetType().Name + (sName != null ? ": " + sName : "") + "]" : null;
+            string sName = Host.ResourceName(ImageResource) ?? (Drawable != null && Drawable.Path != null ? System.IO.Path.GetFileName(Drawable.Path) : null);
+            return HasClickHandlers || Id > 0 || sName != null ? "[" + GetType().Name + (sName != null ? ": " + sName : "") + "]" : null;
         }
     }
 

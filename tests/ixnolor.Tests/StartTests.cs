@@ -34,6 +34,7 @@ namespace ixnolor.Tests
 
             string sScreen = Host.Screen();
             Assert.Contains("== MainActivity ==", sScreen);
+            Assert.Contains("[ImageView: background.png]", sScreen);
             Assert.Contains("[ImageButton: menu]", sScreen);
             Assert.Contains("[Text] Sunrise Bakery Main Street", sScreen);
             WebView wv = Host.CurrentWebView();
