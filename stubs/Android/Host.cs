@@ -42,9 +42,30 @@ namespace Android
         private static int s_iBusy;
         private static int s_iDelayed;
         private static DateTime s_lastWork = DateTime.Now;
-        // The proxy all the device's requests (http and https) go through while the network is on:
-        // HTTP_PROXY by default, so that nothing leaves the machine.
-        public static IWebProxy LiveProxy = new WebProxy(System.Environment.GetEnvironmentVariable("HTTP_PROXY") ?? "http://127.0.0.1:9");
+        // The proxies the device's requests go through while the network is on: HTTP_PROXY and
+        // HTTPS_PROXY by default (a closed local port when unset), so that nothing leaves the machine.
+        public static IWebProxy LiveProxy = Proxy(System.Environment.GetEnvironmentVariable("HTTP_PROXY"), System.Environment.GetEnvironmentVariable("HTTPS_PROXY"));
+
+        public static IWebProxy Proxy(string sHttp, string sHttps)
+        {
+            return new DeviceProxy { Http = new Uri(sHttp ?? "http://127.0.0.1:9"), Https = new Uri(sHttps ?? "http://127.0.0.1:9") };
+        }
+
+        private class DeviceProxy : IWebProxy
+        {
+            public Uri Http;
+            public Uri Https;
+            public ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) { return destination.Scheme == "https" ? Https : Http; }
+            public bool IsBypassed(Uri host) { return false; }
+        }
+
+        static Host()
+        {
+            // the device trusts the back end stand-in's own certificate, as a phone trusts its CAs
+            ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, errors) =>
+                errors == System.Net.Security.SslPolicyErrors.None || (cert != null && cert.Subject == "CN=ixnolor stand-in");
+        }
 
         public static bool IsUiThread { get { return Thread.CurrentThread == s_uiThread; } }
 

@@ -58,6 +58,13 @@ Console.WriteLine("ixnolor stand-in server, data folder: " + Store.DataPath);
 
 var app = builder.Build();
 
+//  https:// requests: CONNECT on --tunnel PORT, answered by this server over TLS
+if (!string.IsNullOrEmpty(builder.Configuration["tunnel"]))
+{
+    string sUrls = builder.Configuration["urls"] ?? "http://127.0.0.1:5080";
+    Tunnel.Start(int.Parse(builder.Configuration["tunnel"]), new Uri(sUrls.Split(';')[0]).Port);
+}
+
 //  one line per request, so a Device run shows what the app asked for
 app.Use(async (context, next) =>
 {

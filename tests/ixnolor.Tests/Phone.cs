@@ -11,7 +11,7 @@ namespace ixnolor.Tests
     // user left on the phone. With no server given, requests fail as if offline.
     public static class Phone
     {
-        public static void Install(string sServer = null)
+        public static void Install(string sServer = null, string sHttpsServer = null)
         {
             // the last test's app stops its timers before the next device is installed
             AppDelegate old = Android.App.Application.Context as AppDelegate;
@@ -21,7 +21,7 @@ namespace ixnolor.Tests
                 old.StopLocationHandler();
                 Host.WaitIdle();
             }
-            Host.LiveProxy = new WebProxy(sServer ?? "http://127.0.0.1:9");
+            Host.LiveProxy = Host.Proxy(sServer, sHttpsServer);
             Host.Install(typeof(AppDelegate).Assembly);
         }
 

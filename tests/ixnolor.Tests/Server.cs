@@ -11,6 +11,7 @@ namespace ixnolor.Tests
     public sealed class Server : IDisposable
     {
         public readonly string Url;
+        public readonly string HttpsUrl;
         public readonly string DataDir;
         private readonly Process m_process;
 
@@ -26,17 +27,16 @@ namespace ixnolor.Tests
 
         public Server()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int iPort = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int iPort = FreePort();
+            int iHttpsPort = FreePort();
             Url = "http://127.0.0.1:" + iPort;
+            HttpsUrl = "http://127.0.0.1:" + iHttpsPort;
 
             DataDir = Path.Combine(Path.GetTempPath(), "ixnolor-server-" + Guid.NewGuid().ToString("N"));
             Copy(Path.Combine(RepoDir, "stubs", "Server", "data"), DataDir);
 
             string sDll = Path.Combine(RepoDir, "stubs", "Server", "bin", "Debug", "net10.0", "ixnolor.Server.dll");
-            ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + sDll + "\" --urls " + Url + " --data \"" + DataDir + "\"")
+            ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + sDll + "\" --urls " + Url + " --tunnel " + iHttpsPort + " --data \"" + DataDir + "\"")
             {
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
@@ -58,6 +58,15 @@ namespace ixnolor.Tests
                 }
             }
             throw new Exception("the server did not start");
+        }
+
+        private static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int iPort = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return iPort;
         }
 
         public string Get(string sUrl)

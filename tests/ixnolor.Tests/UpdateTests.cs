@@ -201,7 +201,7 @@ namespace ixnolor.Tests
         {
             using (Server s = new Server())
             {
-                Phone.Install(s.Url);
+                Phone.Install(s.Url, s.HttpsUrl);
                 Phone.Picked();
                 Phone.Prefs().PutInt("UpdateMinuteCounter", 30).Commit();
                 Phone.Launch();
@@ -215,6 +215,8 @@ namespace ixnolor.Tests
                 Assert.True(Host.WaitFor(() => wv.Scripts.Last().Contains("Welcome to Sample Shop!")));
                 Host.Link("request://logs.example/no/such/path#cb");
                 Assert.True(Host.WaitFor(() => wv.Scripts.Last().StartsWith("cb('{\"error\":")));
+                Host.Link("requests://cb#logs.example/vanity/1.0/ixnolor/notification/list/other#Authorization#Bearer abc");
+                Assert.True(Host.WaitFor(() => wv.Scripts.Last().Contains("Welcome to Sample Shop!")));
             }
         }
     }
