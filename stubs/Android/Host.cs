@@ -464,12 +464,13 @@ namespace Android
             return false;
         }
 
+        // The top-most field with the id (#0: a field the app made without one).
         public static bool Type(int iId, string sText)
         {
             bool b = false;
             Run(() =>
             {
-                View v = FindId(iId);
+                View v = Roots().SelectMany(TopDown).FirstOrDefault(x => x.Id == iId && (x is EditText || x is DatePicker));
                 if (v is EditText)
                 {
                     ((EditText)v).Text = sText;

@@ -123,6 +123,12 @@ namespace Android.Webkit
                 string sPath = url.Substring(7);
                 if (File.Exists(sPath)) Html = File.ReadAllText(sPath);
             }
+            else if (url.StartsWith("http://") || url.StartsWith("https://"))
+            {
+                // The page comes over the network (the device's proxy); when it cannot be had the URL shows.
+                try { using (System.Net.WebClient wc = new System.Net.WebClient()) Html = wc.DownloadString(url); }
+                catch (System.Net.WebException) { }
+            }
             Loaded(url);
         }
 

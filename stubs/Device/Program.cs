@@ -65,6 +65,9 @@ namespace Device
                 case "gps":
                     Host.SetGps(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture));
                     return null;
+                case "deny":
+                    Host.Deny("android.permission." + words[1].ToUpperInvariant());
+                    return null;
                 case "network":
                     Host.SetNetwork(words[1] == "on");
                     return null;
@@ -75,7 +78,7 @@ namespace Device
                 case "screen":
                     return null;
             }
-            return "(unknown: tap TEXT | tap #ID | type #ID TEXT | back | link URL | js NAME.METHOD ARG… | scroll N | scan TEXT | gps LAT LNG | network on|off | wait MS | screen | quit)";
+            return "(unknown: tap TEXT | tap #ID | type #ID TEXT | back | link URL | js NAME.METHOD ARG… | scroll N | scan TEXT | gps LAT LNG | deny PERMISSION | network on|off | wait MS | screen | quit)";
         }
 
         // Words split at spaces; "double quotes" keep spaces inside one word.
