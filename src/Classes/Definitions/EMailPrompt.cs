@@ -248,10 +248,10 @@ namespace ixnolor
                         });
                         PostDelayed(closeDialog, 500);
 
-                        Data.SendLogData(0, m_context);
-
                         if (m_ButtonAction != null)
                             m_ButtonAction(true);
+
+                        Data.SendLogData(0, m_context);
                     }else {
 
                         m_tvPrompt.SetTextColor(Color.LightPink);

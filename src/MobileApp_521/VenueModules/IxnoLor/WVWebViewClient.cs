@@ -714,7 +714,7 @@ namespace ixnolor
                         //save off the arguments
                         ((BaseActivity)m_a).m_javascriptScannerWebview = view;
                         ((BaseActivity)m_a).m_javascriptScannerCallback = sFunction;
-                        ActivityCompat.RequestPermissions(m_a, new string[] { Android.Manifest.Permission.AccessCoarseLocation }, 1003);
+                        ActivityCompat.RequestPermissions(m_a, new string[] { Android.Manifest.Permission.Camera }, 1003);
                     }
                     return true;
                 }
