@@ -490,6 +490,7 @@ namespace Android
             return false;
         }
 
+        // The top-most field with the id (#0: a field the app made without one).
         public static bool Type(int iId, string sText)
         {
             bool b = false;
