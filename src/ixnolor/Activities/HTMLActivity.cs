@@ -58,6 +58,7 @@ namespace ixnolor
 
             wv.SetWebChromeClient(new HtmlWebChromeClient(this));
             wv.Id = 9999;
+            wv.AddJavascriptInterface(new JSHTMLHooks(this, wv), "JSHTMLHooks");
             rl.AddView(wv);
 
             wv.SetWebViewClient(new WVWebViewClient(this, () =>
