@@ -479,20 +479,20 @@ namespace ixnolor
             options.Add("\"currentLocationID\":\"" + Data.GetInt("LocationID", m_a) + "\"");
 
             List<String> features = new List<string>();
-            features.Add("\"camera\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCamera).ToString().ToLower() + "\"");
-            features.Add("\"frontcamera\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCameraFront).ToString().ToLower() + "\"");
-            features.Add("\"flash\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCameraFlash).ToString().ToLower() + "\"");
-            features.Add("\"location\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureLocation).ToString().ToLower() + "\"");
-            features.Add("\"telephony\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureTelephony).ToString().ToLower() + "\"");
-            features.Add("\"network\":" + ((AppDelegate)m_a.ApplicationContext).HasNetwork().ToString().ToLower() + "\"");
+            features.Add("\"camera\":\"" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCamera).ToString().ToLower() + "\"");
+            features.Add("\"frontcamera\":\"" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCameraFront).ToString().ToLower() + "\"");
+            features.Add("\"flash\":\"" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCameraFlash).ToString().ToLower() + "\"");
+            features.Add("\"location\":\"" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureLocation).ToString().ToLower() + "\"");
+            features.Add("\"telephony\":\"" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureTelephony).ToString().ToLower() + "\"");
+            features.Add("\"network\":\"" + ((AppDelegate)m_a.ApplicationContext).HasNetwork().ToString().ToLower() + "\"");
             features.Add("\"platform\":\"android\"");
             features.Add("\"systemVersion\":\"" + Android.OS.Build.VERSION.Release + "\"");
             features.Add("\"displayScale\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.Density + "\"");
             features.Add("\"appversion\":\"" + ((AppDelegate)m_a.ApplicationContext).AppVersionID + "\"");
             features.Add("\"pushtoken\":\"" + Data.GetString("GCMToken", m_a, "") + "\"");
             features.Add("\"HTMLFiles\":\"" + System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", "files", "HTMLfiles") + "\"");
-            features.Add("\"screenWidth\":" + ((AppDelegate)m_a.ApplicationContext).Metrics.WidthPixels + "\"");
-            features.Add("\"screenHeight\":" + ((AppDelegate)m_a.ApplicationContext).Metrics.HeightPixels + "\"");
+            features.Add("\"screenWidth\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.WidthPixels + "\"");
+            features.Add("\"screenHeight\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.HeightPixels + "\"");
 
             string sOut = "{" + String.Join(",", options) + ",\"features\":{" + String.Join(",", features) + "}}";
             return (sOut);
@@ -503,20 +503,20 @@ namespace ixnolor
         public string Features()
         {
             List<String> features = new List<string>();
-            features.Add("\"camera\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCamera).ToString().ToLower() + "\"");
-            features.Add("\"frontcamera\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCameraFront).ToString().ToLower() + "\"");
-            features.Add("\"flash\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCameraFlash).ToString().ToLower() + "\"");
-            features.Add("\"location\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureLocation).ToString().ToLower() + "\"");
-            features.Add("\"telephony\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureTelephony).ToString().ToLower() + "\"");
-            features.Add("\"network\":" + ((AppDelegate)m_a.ApplicationContext).HasNetwork().ToString().ToLower() + "\"");
+            features.Add("\"camera\":\"" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCamera).ToString().ToLower() + "\"");
+            features.Add("\"frontcamera\":\"" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCameraFront).ToString().ToLower() + "\"");
+            features.Add("\"flash\":\"" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCameraFlash).ToString().ToLower() + "\"");
+            features.Add("\"location\":\"" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureLocation).ToString().ToLower() + "\"");
+            features.Add("\"telephony\":\"" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureTelephony).ToString().ToLower() + "\"");
+            features.Add("\"network\":\"" + ((AppDelegate)m_a.ApplicationContext).HasNetwork().ToString().ToLower() + "\"");
             features.Add("\"platform\":\"android\"");
             features.Add("\"systemVersion\":\"" + Android.OS.Build.VERSION.Release + "\"");
             features.Add("\"displayScale\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.Density + "\"");
             features.Add("\"appversion\":\"" + ((AppDelegate)m_a.ApplicationContext).AppVersionID + "\"");
             features.Add("\"pushtoken\":\"" + Data.GetString("GCMToken", m_a, "") + "\"");
             features.Add("\"HTMLFiles\":\"" + System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", "files", "HTMLfiles") + "\"");
-            features.Add("\"screenWidth\":" + ((AppDelegate)m_a.ApplicationContext).Metrics.WidthPixels + "\"");
-            features.Add("\"screenHeight\":" + ((AppDelegate)m_a.ApplicationContext).Metrics.HeightPixels + "\"");
+            features.Add("\"screenWidth\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.WidthPixels + "\"");
+            features.Add("\"screenHeight\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.HeightPixels + "\"");
 
             string sOut = "{" + String.Join(",", features) + "}";
             return (sOut);
