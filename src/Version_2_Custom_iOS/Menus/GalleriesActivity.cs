@@ -268,7 +268,7 @@ namespace ixnolor
 					{
 						imgWidth = double.Parse(img.Width);
 						imgHeight = double.Parse(img.Height);
-						strTitle = img.Title.Trim();
+						strTitle = img.Title?.Trim();
 						strImage = img.Full;
 						strYouTube = img.YouTubeID;
 						
