@@ -128,6 +128,15 @@ namespace Android.Database
             {
                 throw new NotSupportedException("sort order: " + sortOrder);
             }
+            // A phone comes with its own calendar (id 1) holding an event: a fresh device's events table is not empty.
+            if (uri.ToString() == Android.Provider.CalendarContract.Events.ContentUri.ToString() && ContentResolver.Rows(uri).Count == 0)
+            {
+                ContentValues phoneEvent = new ContentValues();
+                phoneEvent.Put(Android.Provider.CalendarContract.Events.InterfaceConsts.CalendarId, 1);
+                phoneEvent.Put(Android.Provider.CalendarContract.Events.InterfaceConsts.Title, "New Year's Day");
+                phoneEvent.Put(Android.Provider.CalendarContract.Events.InterfaceConsts.AllDay, 1);
+                ContentResolver.Instance.Insert(uri, phoneEvent);
+            }
             List<Dictionary<string, string>> rows = ContentResolver.Rows(uri);
             if (!string.IsNullOrWhiteSpace(selection))
             {
