@@ -470,7 +470,7 @@ namespace Android
             bool b = false;
             Run(() =>
             {
-                View v = FindId(iId);
+                View v = Roots().SelectMany(TopDown).FirstOrDefault(x => x.Id == iId && (x is EditText || x is DatePicker));
                 if (v is EditText)
                 {
                     ((EditText)v).Text = sText;
