@@ -185,8 +185,8 @@ namespace Android.Widget
         public bool AdjustViewBounds { get; set; }
 
         public void SetImageResource(int resId) { ImageResource = resId; Drawable = new ResourceDrawable(resId); }
-        public void SetImageDrawable(Drawable d) { Drawable = d; }
-        public void SetImageBitmap(Bitmap bm) { Drawable = bm == null ? null : new BitmapDrawable(bm); }
+        public void SetImageDrawable(Drawable d) { ImageResource = 0; Drawable = d; }
+        public void SetImageBitmap(Bitmap bm) { ImageResource = 0; Drawable = bm == null ? null : new BitmapDrawable(bm); }
         public void SetScaleType(ScaleType scaleType) { }
         public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
         public void SetColorFilter(Color color) { }
