@@ -35,7 +35,7 @@ namespace ixnolor.Tests
             DataDir = Path.Combine(Path.GetTempPath(), "ixnolor-server-" + Guid.NewGuid().ToString("N"));
             Copy(Path.Combine(RepoDir, "stubs", "Server", "data"), DataDir);
 
-            string sDll = Path.Combine(RepoDir, "stubs", "Server", "bin", "Debug", "net10.0", "Server.dll");
+            string sDll = Path.Combine(RepoDir, "stubs", "Server", "bin", "Debug", "net10.0", "ixnolor.Server.dll");
             ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + sDll + "\" --urls " + Url + " --data \"" + DataDir + "\"")
             {
                 RedirectStandardOutput = true,

@@ -117,6 +117,7 @@ namespace ixnolor
             m_EditText.SetTextSize(Android.Util.ComplexUnitType.Sp, 16);
             m_EditText.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
             m_EditText.InputType = Android.Text.InputTypes.TextVariationEmailAddress;
+            m_EditText.Id = 2003;
             layout.AddView(m_EditText);
 
             v = new View(m_context);
