@@ -102,8 +102,6 @@ namespace ixnolor.Tests
                 Assert.Equal("ann@example.com", Pref("email"));
                 Assert.Null(Host.FindId(2003));
                 Assert.Contains("ncallback(true,true,'ann\\u0040example\\u002ecom');", Host.CurrentWebView().Scripts);
-                Host.Link("setmail://ann@example.com");
-                Assert.Equal("", Pref("email"));
 
                 Host.Link("closer://false");
                 Assert.False(Data.GetBool("CloserLocation", Host.App, true));
@@ -112,6 +110,10 @@ namespace ixnolor.Tests
 
                 Host.Link("update://");
                 Assert.True(Host.WaitFor(() => Host.CurrentWebView().VisibleText.Contains("v2: 1.0.1") && Host.FindId(19998) == null));
+                Assert.Contains("Email: ann@example.com |", Host.CurrentWebView().VisibleText);
+                Host.Link("setmail://ann@example.com");
+                Assert.Equal("", Pref("email"));
+                Assert.Equal("ncallback(true,true,'');", Host.CurrentWebView().Scripts.Last());
 
                 Assert.True(Host.Tap("Send Diagnostic Information"));
                 Intent mail = Host.OpenedIntents.Last();
@@ -131,6 +133,7 @@ namespace ixnolor.Tests
             Start(null);
             Phone.Prefs().PutString("email", "old@example.com").Commit();
             OpenFromDrawer("Settings");
+            Assert.Contains("Email: old@example.com |", Host.CurrentWebView().VisibleText);
             Host.Link("setmail://");
 
             Assert.True(Host.Tap("Continue"));
@@ -140,7 +143,7 @@ namespace ixnolor.Tests
             Assert.Contains("[Vibrate]", Host.Screen());
             Assert.NotNull(Host.FindId(2003));
             Assert.Equal("old@example.com", Pref("email"));
-            Assert.DoesNotContain(Host.CurrentWebView().Scripts, x => x.StartsWith("javascript:ncallback") || x.StartsWith("ncallback"));
+            Assert.DoesNotContain(Host.CurrentWebView().Scripts, x => x.StartsWith("ncallback"));
 
             Assert.True(Host.Tap("Close"));
             Assert.Null(Host.FindId(2003));

@@ -468,7 +468,7 @@ namespace ixnolor
 
             sHTML += "<body style='margin:0; padding:8px'>";
             sHTML += "<div style='font-size:14pt; font-family:Arial; font-weight:bold;'>User Info</div>";
-            sHTML += "<div style='font-size:12pt; font-family:Arial; font-weight:normal;'>Email: <span id='email'></span><input style='margin-left:20px' id='btnEmail' type='button' value='' onclick='window.location=\"setmail://\";' /></div>";
+            sHTML += "<div style='font-size:12pt; font-family:Arial; font-weight:normal;'>Email: <span id='email'>{{email}}</span><input style='margin-left:20px' id='btnEmail' type='button' value='' onclick='window.location=\"setmail://\";' /></div>";
 
             sHTML += "<div style='height:20px;'></div>";
 
