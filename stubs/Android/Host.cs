@@ -42,8 +42,30 @@ namespace Android
         private static int s_iBusy;
         private static int s_iDelayed;
         private static DateTime s_lastWork = DateTime.Now;
-        // The proxy the device's requests go through while the network is on (HTTP_PROXY by default).
-        public static IWebProxy LiveProxy = WebRequest.DefaultWebProxy;
+        // The proxies the device's requests go through while the network is on: HTTP_PROXY and
+        // HTTPS_PROXY by default (a closed local port when unset), so that nothing leaves the machine.
+        public static IWebProxy LiveProxy = Proxy(System.Environment.GetEnvironmentVariable("HTTP_PROXY"), System.Environment.GetEnvironmentVariable("HTTPS_PROXY"));
+
+        public static IWebProxy Proxy(string sHttp, string sHttps)
+        {
+            return new DeviceProxy { Http = new Uri(sHttp ?? "http://127.0.0.1:9"), Https = new Uri(sHttps ?? "http://127.0.0.1:9") };
+        }
+
+        private class DeviceProxy : IWebProxy
+        {
+            public Uri Http;
+            public Uri Https;
+            public ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) { return destination.Scheme == "https" ? Https : Http; }
+            public bool IsBypassed(Uri host) { return false; }
+        }
+
+        static Host()
+        {
+            // the device trusts the back end stand-in's own certificate, as a phone trusts its CAs
+            ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, errors) =>
+                errors == System.Net.Security.SslPolicyErrors.None || (cert != null && cert.Subject == "CN=ixnolor stand-in");
+        }
 
         public static bool IsUiThread { get { return Thread.CurrentThread == s_uiThread; } }
 
@@ -190,7 +212,11 @@ namespace Android
             while (DateTime.Now < end)
             {
                 bool b = false;
-                Run(() => { b = condition(); });
+                Run(() =>
+                {
+                    try { b = condition(); }
+                    catch (Exception) { b = false; }
+                });
                 if (b)
                 {
                     return true;
@@ -464,12 +490,13 @@ namespace Android
             return false;
         }
 
+        // The top-most field with the id (#0: a field the app made without one).
         public static bool Type(int iId, string sText)
         {
             bool b = false;
             Run(() =>
             {
-                View v = FindId(iId);
+                View v = Roots().SelectMany(TopDown).FirstOrDefault(x => x.Id == iId && (x is EditText || x is DatePicker));
                 if (v is EditText)
                 {
                     ((EditText)v).Text = sText;

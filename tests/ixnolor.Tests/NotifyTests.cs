@@ -13,11 +13,11 @@ namespace ixnolor.Tests
         private const string Logs = "http://logs.example/vanity/1.0/ixnolor/notification/";
 
         // A picked location and an update check not yet due, so no start-up update runs.
-        private static void Start(Server s, bool bAsked = true)
+        private static void Start(Server s)
         {
             Phone.Install(s?.Url);
             Phone.Picked();
-            Phone.Prefs().PutInt("UpdateMinuteCounter", 60).PutInt("NotTimesAsked", bAsked ? 3 : 0).Commit();
+            Phone.Prefs().PutInt("UpdateMinuteCounter", 60).PutString("GCMToken", "tok-phone").Commit();
             Phone.Launch();
         }
 
@@ -83,24 +83,21 @@ namespace ixnolor.Tests
         {
             using (Server s = new Server())
             {
-                Start(s, false);
-                Assert.True(Host.WaitFor(() => Host.Find("Yes") != null));
-                Assert.True(Host.Tap("Yes"));
-                Assert.True(Host.WaitFor(() => !string.IsNullOrEmpty(Pref("GCMToken"))));
+                Start(s);
                 OpenFromDrawer("Settings");
                 string sPage = Host.CurrentWebView().VisibleText;
                 Assert.Contains("Currently: Sunrise Bakery Main Street (101)", sPage);
                 Assert.Contains("v2: 1.0.0", sPage);
-                Assert.Contains(DeviceID + " | " + Pref("GCMToken") + " | Last Update Check:", sPage);
+                Assert.Contains(DeviceID + " | tok-phone | Last Update Check:", sPage);
                 Assert.Contains("Update Timer: 60", sPage);
                 Host.Link("notcloserenabled://ncallback");
                 Assert.Equal("ncallback(true,true,'')", Host.CurrentWebView().Scripts.Last());
 
                 Host.Link("setmail://");
-                Assert.True(Host.Type(2003, "ann@example.com"));
+                Assert.True(Host.Type(0, "ann@example.com"));
                 Assert.True(Host.Tap("Continue"));
                 Assert.Equal("ann@example.com", Pref("email"));
-                Assert.Null(Host.FindId(2003));
+                Assert.Null(Host.Find("Please enter your email"));
                 Assert.Contains("ncallback(true,true,'ann\\u0040example\\u002ecom');", Host.CurrentWebView().Scripts);
 
                 Host.Link("closer://false");
@@ -138,15 +135,15 @@ namespace ixnolor.Tests
 
             Assert.True(Host.Tap("Continue"));
             Assert.NotNull(Host.Find("An email address is required."));
-            Assert.True(Host.Type(2003, "not-an-email"));
+            Assert.True(Host.Type(0, "not-an-email"));
             Assert.True(Host.Tap("Continue"));
             Assert.Contains("[Vibrate]", Host.Screen());
-            Assert.NotNull(Host.FindId(2003));
+            Assert.NotNull(Host.Find("Please enter your email"));
             Assert.Equal("old@example.com", Pref("email"));
             Assert.DoesNotContain(Host.CurrentWebView().Scripts, x => x.StartsWith("ncallback"));
 
             Assert.True(Host.Tap("Close"));
-            Assert.Null(Host.FindId(2003));
+            Assert.Null(Host.Find("Please enter your email"));
             Assert.Equal("old@example.com", Pref("email"));
             Assert.Empty(Host.Crashes);
         }

@@ -117,7 +117,6 @@ namespace ixnolor
             m_EditText.SetTextSize(Android.Util.ComplexUnitType.Sp, 16);
             m_EditText.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
             m_EditText.InputType = Android.Text.InputTypes.TextVariationEmailAddress;
-            m_EditText.Id = 2003;
             layout.AddView(m_EditText);
 
             v = new View(m_context);
@@ -249,10 +248,10 @@ namespace ixnolor
                         });
                         PostDelayed(closeDialog, 500);
 
-                        Data.SendLogData(0, m_context);
-
                         if (m_ButtonAction != null)
                             m_ButtonAction(true);
+
+                        Data.SendLogData(0, m_context);
                     }else {
 
                         m_tvPrompt.SetTextColor(Color.LightPink);
