@@ -270,6 +270,13 @@ namespace ixnolor
                         }
                     }
                 });
+                a.RunOnUiThread(() =>
+                {
+                    if (m_updateTimer != null)
+                    {
+                        m_updateTimer.Start();
+                    }
+                });
             }).Start();
         }
 

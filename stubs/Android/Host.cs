@@ -119,8 +119,16 @@ namespace Android
             WaitIdle();
         }
 
+        // Async callbacks started on the UI thread (WebClient's completed events) come back to it, as on Android.
+        private class UiContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { Host.Post(() => d(state)); }
+            public override void Send(SendOrPostCallback d, object state) { Host.Run(() => d(state)); }
+        }
+
         private static void Loop()
         {
+            SynchronizationContext.SetSynchronizationContext(new UiContext());
             foreach (Action a in s_queue.GetConsumingEnumerable())
             {
                 Interlocked.Increment(ref s_iBusy);

@@ -77,6 +77,7 @@ namespace ixnolor.Tests
         {
             Phone.Install();
             Phone.Launch();
+            Assert.True(Host.WaitFor(() => Host.Top is LocationsActivity));
 
             Assert.True(Host.Tap("Use Location"));
             Assert.Contains("You must first select a location!", Host.Screen());
@@ -88,6 +89,7 @@ namespace ixnolor.Tests
         {
             Phone.Install();
             Phone.Launch();
+            Assert.True(Host.WaitFor(() => Host.Top is LocationsActivity));
             Host.Tap("Sunrise Bakery Harbor");
             Assert.True(Host.Tap("More Info"));
 
@@ -115,6 +117,7 @@ namespace ixnolor.Tests
             Phone.Install();
             Host.SetGps(40.70, -74.01);
             Phone.Launch();
+            Assert.True(Host.WaitFor(() => Host.Top is LocationsActivity));
             Host.Tap("Map");
             Host.Tap("List");
 

@@ -21,6 +21,7 @@ namespace ixnolor.Tests
 
             Assert.True(File.Exists(PackageFile("content.xml")));
             // two locations and none picked: the dashboard hands over to Locations at once
+            Assert.True(Host.WaitFor(() => Host.Top is LocationsActivity));
             Assert.Equal(new[] { "MainActivity", "LocationsActivity" }, Host.Stack.Select(a => a.GetType().Name));
             Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
         }
