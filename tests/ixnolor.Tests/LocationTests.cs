@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Android;
 using Android.Webkit;
@@ -28,6 +29,8 @@ namespace ixnolor.Tests
                 Phone.Prefs().PutInt("UpdateMinuteCounter", 30).Commit();
                 Phone.Launch();
                 Assert.True(Host.WaitFor(() => Host.Top is LocationsActivity));
+                // two locations and none picked yet: the start's log says so
+                Assert.True(Host.WaitFor(() => File.ReadAllText(Path.Combine(s.DataDir, "state", "registrations.json")).Contains("\"chloc\": \"0\"")));
 
                 Assert.True(Host.Tap("Sunrise Bakery Harbor"));
                 Assert.True(Host.Tap("Use Location"));
