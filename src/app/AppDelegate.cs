@@ -44,14 +44,6 @@ namespace ixnolor
         private System.Timers.Timer m_closerLocationTimer = null;
         private View m_updateView = null;
 
-        public AppDelegate(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
-        public AppDelegate()
-        {
-        }
-
         public override void OnCreate()
         {
             base.OnCreate();

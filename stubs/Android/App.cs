@@ -55,7 +55,6 @@ namespace Android.App
         public static Context Context { get; internal set; }
 
         public Application() { }
-        public Application(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { }
 
         public virtual void OnCreate() { }
 

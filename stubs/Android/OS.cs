@@ -101,8 +101,6 @@ namespace Android.Runtime
         public RegisterAttribute(string name) { }
     }
 
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1 }
-
     public static class ResourceIdManager
     {
         public static void UpdateIdValues() { }
