@@ -37,6 +37,13 @@ namespace ixnolor.Tests
                 .PutInt("NotTimesAsked", 3).Commit();
         }
 
+        // Opens the dashboard's drawer and reads its entries.
+        public static string[] DrawerEntries()
+        {
+            Host.Tap("menu");
+            return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(Host.Screen().Split('\n'), l => l.StartsWith("#1 [Text] ")), l => l.Substring(10).Trim()));
+        }
+
         // Waits until the screen shows a view, list row or dialog with this text.
         public static bool Shows(string sText)
         {

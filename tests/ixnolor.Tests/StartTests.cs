@@ -62,8 +62,7 @@ namespace ixnolor.Tests
             Phone.Picked();
             Phone.Launch();
 
-            Assert.True(Host.Tap("menu"));
-            string[] entries = Host.Screen().Split('\n').Where(l => l.StartsWith("#1 [Text] ")).Select(l => l.Substring(10).Trim()).ToArray();
+            string[] entries = Phone.DrawerEntries();
             Assert.Equal(new[] { "Home", "Notifications", "Menu", "Products", "Services", "Specials", "Events", "Gallery", "Punch Cards", "Coupons", "About Us", "Website", "Locations", "Settings" }, entries);
 
             Assert.True(Host.Tap("Gallery"));
@@ -86,8 +85,7 @@ namespace ixnolor.Tests
 
             Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
             Phone.Launch();
-            Host.Tap("menu");
-            string[] entries = Host.Screen().Split('\n').Where(l => l.StartsWith("#1 [Text] ")).Select(l => l.Substring(10).Trim()).ToArray();
+            string[] entries = Phone.DrawerEntries();
             Assert.Equal(new[] { "Home", "Notifications", "Website", "Menu", "Products", "Services", "Specials", "Gallery", "Punch Cards", "Coupons", "About Us", "Locations", "Settings" }, entries);
         }
 

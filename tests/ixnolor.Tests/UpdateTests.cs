@@ -22,8 +22,7 @@ namespace ixnolor.Tests
 
         private static string[] DrawerEntries()
         {
-            Host.Tap("menu");
-            string[] entries = Host.Screen().Split('\n').Where(l => l.StartsWith("#1 [Text] ")).Select(l => l.Substring(10).Trim()).ToArray();
+            string[] entries = Phone.DrawerEntries();
             Host.Back();
             return entries;
         }
