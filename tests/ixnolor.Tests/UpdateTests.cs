@@ -133,6 +133,29 @@ namespace ixnolor.Tests
         }
 
         [Fact]
+        public void FreshPhoneKeepsTheServersNewLocationFileWhileItsFirstUpdateRuns()
+        {
+            using (Server s = new Server())
+            {
+                string sXml = File.ReadAllText(Path.Combine(s.DataDir, "locations.2.xml")).Replace("Sunrise Bakery Harbor", "Sunrise Bakery Quay");
+                File.Delete(Path.Combine(s.DataDir, "locations.2.xml"));
+                File.WriteAllText(Path.Combine(s.DataDir, "locations.3.xml"), sXml);
+                Phone.Install(s.Url);
+                Phone.Launch();
+
+                Assert.True(Host.WaitFor(() => Pref("LastUpdate") != null && Pref("IsUpdatingData") == "False"));
+                Assert.Equal(sXml, File.ReadAllText(Documents("packages/locations.3.xml")));
+                Assert.True(Phone.Shows("Sunrise Bakery Quay"));
+                Assert.DoesNotContain("Selected location removed", Host.Screen());
+                Assert.True(Host.Tap("Sunrise Bakery Quay"));
+                Assert.True(Host.Tap("Use Location"));
+                Assert.True(Host.Tap("Yes"));
+                Assert.True(Host.WaitFor(() => Host.Top is MainActivity && Host.Screen().Contains("[Text] Sunrise Bakery Quay")));
+                Assert.Empty(Host.Crashes);
+            }
+        }
+
+        [Fact]
         public void YesToNotificationsRegistersThePushToken()
         {
             using (Server s = new Server())

@@ -195,7 +195,7 @@ namespace ixnolor
                                 }
                             }
                         }
-                        if (bLocationExists == false)
+                        if (iLocationID != 0 && bLocationExists == false)
                         {
                             Data.SetBool("NoLocation", true, context);
                         }
@@ -851,7 +851,8 @@ namespace ixnolor
 				// Remove all the other locations files now since we've installed the new one
 				foreach (string sFile in sLocationFiles)
 				{
-					File.Delete(sFile);
+					if (sFile != sLocationPath)
+						File.Delete(sFile);
 				}
 			}
             catch (System.Exception ex)
