@@ -250,6 +250,7 @@ namespace ixnolor
             new System.Threading.Thread(() =>
             {
                 Data.SetString("LastUpdate", DateTime.Now.ToString(), this);
+                bool bReceived = false;
                 new DataFiles(this).InstallOrUpdateDataPackages(bIsChangingLocation, false, a, (string sStatus, int iInstalled, int iUnused) =>
                 {
                     if (sStatus.Equals("STATUS true") && iInstalled > 0)
@@ -259,9 +260,15 @@ namespace ixnolor
                         if (ba != null)
                         {
                             ba.DataUpdateReceived();
+                            bReceived = true;
                         }
                     }
                 });
+                //  the update forced from Settings ends with its page redrawn, whatever came of it
+                if (!bReceived && a is SettingsActivity)
+                {
+                    ((SettingsActivity)a).DataUpdateReceived();
+                }
                 a.RunOnUiThread(() =>
                 {
                     if (m_updateTimer != null)
@@ -376,7 +383,7 @@ namespace ixnolor
             {
                 m_closerLocationTimer.Interval = 300000;
                 Activity a = CurrentActivity;
-                if (a == null || DataFiles.LocationCount < 2 || Data.GetBool("CloserLocation", this, true) == false)
+                if (!(a is MainActivity) || DataFiles.LocationCount < 2 || Data.GetBool("CloserLocation", this, true) == false)
                 {
                     return;
                 }
@@ -398,7 +405,7 @@ namespace ixnolor
         private void OfferCloserLocation(Activity a)
         {
             RelativeLayout rl = a.Window.DecorView.FindViewById<FrameLayout>(Android.Resource.Id.Content).GetChildAt(0) as RelativeLayout;
-            if (CurrentLocation == null || rl == null || !(a is BaseActivity))
+            if (CurrentLocation == null || rl == null)
             {
                 return;
             }

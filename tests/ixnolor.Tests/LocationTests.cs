@@ -157,6 +157,17 @@ namespace ixnolor.Tests
         }
 
         [Fact]
+        public void TheCloserLocationIsNotOfferedOverThePicker()
+        {
+            Phone.Install();
+            Host.SetGps(40.70, -74.01);
+            Phone.Launch();
+            Assert.True(Host.Top is LocationsActivity);
+            System.Threading.Thread.Sleep(6000);
+            Assert.DoesNotContain("You are closer to", Host.Screen());
+        }
+
+        [Fact]
         public void NeverAskTurnsTheCloserLocationSettingOffAndAnOffSettingAsksNothing()
         {
             Phone.Install();

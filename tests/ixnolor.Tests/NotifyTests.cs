@@ -138,18 +138,18 @@ namespace ixnolor.Tests
             Assert.True(Host.Type(0, "not-an-email"));
             Assert.True(Host.Tap("Continue"));
             Assert.Contains("[Vibrate]", Host.Screen());
-            Assert.NotNull(Host.Find("Please enter your email"));
+            Assert.NotNull(Host.Find("That doesn't appear to be a valid email address. Please try again."));
             Assert.Equal("old@example.com", Pref("email"));
             Assert.DoesNotContain(Host.CurrentWebView().Scripts, x => x.StartsWith("ncallback"));
 
             Assert.True(Host.Tap("Close"));
-            Assert.Null(Host.Find("Please enter your email"));
+            Assert.Null(Host.Find("Please try again."));
             Assert.Equal("old@example.com", Pref("email"));
             Assert.Empty(Host.Crashes);
         }
 
         [Fact]
-        public void NotificationsOffOpenSystemSettingsAndOfflineListIsEmpty()
+        public void NotificationsOffOpenSystemSettingsAndOfflineListAndUpdateEnd()
         {
             Start(null);
             Android.App.NotificationManager.Enabled = false;
@@ -170,6 +170,9 @@ namespace ixnolor.Tests
                 Assert.Equal("ncallback(false,true,'')", Host.CurrentWebView().Scripts.Last());
                 Host.Link("notsettings://");
                 Assert.Equal(2, Host.OpenedIntents.Count(i => i.Action == "android.settings.APPLICATION_DETAILS_SETTINGS"));
+                // a Content update with no network ends with the page redrawn and its mask gone
+                Host.Link("update://");
+                Assert.True(Host.WaitFor(() => Host.FindId(19998) == null && Host.FindId(19999) == null));
                 Assert.Empty(Host.Crashes);
             }
             finally
