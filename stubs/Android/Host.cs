@@ -163,15 +163,17 @@ namespace Android
             s_queue.Add(a);
         }
 
+        // WaitIdle waits for the posts due within a second (a dialog closing), not for later ones (a prompt's reset).
         public static void PostDelayed(Action a, long lMs)
         {
-            Interlocked.Increment(ref s_iDelayed);
+            bool bSoon = lMs <= 1000;
+            if (bSoon) Interlocked.Increment(ref s_iDelayed);
             System.Threading.Timer t = null;
             t = new System.Threading.Timer(_ =>
             {
                 t.Dispose();
                 Post(a);
-                Interlocked.Decrement(ref s_iDelayed);
+                if (bSoon) Interlocked.Decrement(ref s_iDelayed);
             }, null, Math.Max(0, lMs), Timeout.Infinite);
         }
 
@@ -200,7 +202,7 @@ namespace Android
             }
         }
 
-        // Waits until the UI queue has been empty for a while (delayed posts due soon included).
+        // Waits until the UI queue has been empty for a while (delayed posts due within a second included).
         public static void WaitIdle(int iTimeoutMs = 20000, int iQuietMs = 300)
         {
             DateTime end = DateTime.Now.AddMilliseconds(iTimeoutMs);
@@ -523,6 +525,7 @@ namespace Android
         {
             Run(() =>
             {
+                if (Top == null) return;
                 Dialog d = Dialogs.LastOrDefault(x => x.IsShowing && x.Owner == Top);
                 if (d != null)
                 {

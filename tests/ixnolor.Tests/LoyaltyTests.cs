@@ -90,10 +90,9 @@ namespace ixnolor.Tests
             {
                 Host.Tap("menu"); Host.Tap("Punch Cards");
                 Assert.True(Host.Type(0, "bob@nowhere"));
-                // the message shows for 2.5 s, so look before the host waits it out
-                Host.Run(() => Host.Tap(Host.Find("Continue")));
+                // the message shows for 2.5 s; the screen is printed before it goes
+                Assert.True(Host.Tap("Continue"));
                 Assert.Contains("That doesn't appear to be a valid email address", Host.Screen());
-                Host.WaitIdle();
                 Assert.Equal("", Data.GetString("email", Host.App, ""));
 
                 Assert.True(Host.Type(0, "bob@example.com"));
@@ -111,12 +110,13 @@ namespace ixnolor.Tests
         {
             using (Server s = Start())
             {
-                // card 1002 (5 punches, one a day) already has 4 punches from earlier days
+                // card 1002 (10 punches, one a day) already has 9 punches from earlier days
                 string sState = Path.Combine(s.DataDir, "state", "punches.json");
                 Directory.CreateDirectory(Path.GetDirectoryName(sState));
-                File.WriteAllText(sState, "{\"bob@example.com\":{\"1002\":{\"Punches\":[\"2020-01-01T00:00:00Z\",\"2020-01-02T00:00:00Z\",\"2020-01-03T00:00:00Z\",\"2020-01-04T00:00:00Z\"],\"Redeemed\":0}}}");
+                string sDays = string.Join(",", Enumerable.Range(1, 9).Select(i => "\"2020-01-0" + i + "T00:00:00Z\""));
+                File.WriteAllText(sState, "{\"bob@example.com\":{\"1002\":{\"Punches\":[" + sDays + "],\"Redeemed\":0}}}");
                 Host.Tap("menu"); Host.Tap("Punch Cards");
-                Assert.True(Host.WaitFor(() => Card(0).Contains(Punches(0)) && Card(1).Contains(Punches(4))));
+                Assert.True(Host.WaitFor(() => Card(0).Contains(Punches(0)) && Card(1).Contains(Punches(9))));
                 Assert.Contains("1 of 2", Host.Screen());
 
                 Punch("1234");
@@ -130,7 +130,7 @@ namespace ixnolor.Tests
                 Assert.True(Host.TapId(5));
                 Assert.True(Host.Tap("Scan with Camera"));
                 Assert.True(Host.Scan("4321"));
-                Assert.True(Host.WaitFor(() => Card(1).Contains("Your card is full") && Card(1).Contains(Punches(5))));
+                Assert.True(Host.WaitFor(() => Card(1).Contains("Your card is full") && Card(1).Contains(Punches(10))));
                 Punch("4321");
                 Assert.True(Host.WaitFor(() => Card(1).Contains(Punches(0)) && !Card(1).Contains("Your card is full")));
 
