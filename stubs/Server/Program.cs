@@ -1,7 +1,8 @@
 // Stand-in for the back end servers the ixnolor app calls: the package server
 // (devpackages.example/PackageMgr40.ashx), the log and notification server (logs.example/vanity/1.0/...)
 // and the loyalty services (services.example and services.loyalty-service.example /vanity/1.0/...:
-// punch cards, coupons). The real servers cannot be had; this one does their work from a data folder.
+// punch cards, coupons) and the merchant's website (www.example.com). The real servers cannot be had;
+// this one does their work from a data folder.
 //
 // Start:  dotnet run --project stubs/Server -- [--urls http://127.0.0.1:5080] [--data DIR]
 // The app keeps its own URLs and reaches this server as its HTTP proxy (HTTP_PROXY=http://127.0.0.1:5080),
@@ -21,6 +22,7 @@
 //   coupons.json               { "<dto>": [ { "Id": "...", "Title": "...", "Text": "...", "Expiration": "...", "Redeemable": true } ] }
 //   notifications.json         [ "message", ... ]: a template; every device gets these once, the first time it is
 //                              seen (registration through dirnot3 or a notification list).
+//   site/                      the merchant's website pages (index.html links to hours.html)
 //   state/                     written by the server, created when missing:
 //     registrations.json       { "Devices": { "<device>": Registration }, "Log": [ Registration, ... ] }
 //     notifications.json       { "NextId": n, "Devices": { "<device>": { "Seeded": bool, "Items": [ Notification, ... ] } } }
@@ -37,6 +39,8 @@
 //   POST /vanity/1.0/{app}/punch/getpunchcount|setpunchwpin|resetpunchwpin|invalidatepunch (form data)
 //   GET  /vanity/1.0/{app}/couponCarousel/{dto}?bgcolor&email&did                 HTML
 //   POST /admin/notify?device=D&text=T                                             adds a notification (tests, Device)
+//   GET  /[page]                                                                   the merchant's website: data/site/<page>,
+//                                                                                  index.html for /
 
 using System.IO.Compression;
 using System.Text;
@@ -412,6 +416,15 @@ app.MapGet("/vanity/1.0/{app}/couponCarousel/{location}", (string location, Http
     }
     sb.Append("</div>\n</body></html>\n");
     return Results.Text(sb.ToString(), "text/html; charset=utf-8");
+});
+
+// ---------------------------------------------------------------- the merchant's website
+
+//  the Website module and the About Us page point at http://www.example.com/: the pages of data/site/
+app.MapGet("/{page?}", (string page) =>
+{
+    string sFile = Path.Combine(Store.DataPath, "site", string.IsNullOrEmpty(page) ? "index.html" : Path.GetFileName(page));
+    return File.Exists(sFile) ? Results.File(sFile, "text/html; charset=utf-8") : Results.NotFound();
 });
 
 app.Run();
