@@ -11,10 +11,12 @@
 //
 // Data folder (default: the data/ folder beside Server.csproj; files are read on every request):
 //   locations.<ver>.xml        the locations file (/locations/location/dto_location ...); the highest <ver> is served
+//   locations.name             optional: the file name that the ol=true answer gives it, in place of its own
 //   packages/<dto>/<title>/    the packages of location <dto> (a dto_location value), one folder each, e.g.
 //                              packages/101/ixnolor-v2/ holding ixnolor-v2.mpkg.1.xml (<metadata><id/><version/></metadata>),
 //                              content.xml, contents/data/...; served zipped, entries relative to the folder.
 //                              The folder name is the package Title and must equal the mpkg <id>.
+//   packages/<dto>/<title>.zip optional: sent as it is in place of the zipped folder
 //   punchcards.json            { "<card id>": { "Pin": "1234", "Punches": 8, "Code": "9999", "MaxPerDay": 0 } }
 //                              Pin: the PIN (typed or scanned) that punches or redeems the card; Punches: punches
 //                              needed for the reward; Code: the invalidate code; MaxPerDay: punches allowed per day
@@ -93,7 +95,9 @@ app.MapGet("/PackageMgr40.ashx", (HttpRequest request) =>
         {
             return Results.NotFound();
         }
-        return Results.Text(Path.GetFileName(sLocationFile) + "," + File.ReadAllText(sLocationFile), "text/plain; charset=utf-8");
+        string sName = Path.Combine(Store.DataPath, "locations.name");
+        sName = File.Exists(sName) ? File.ReadAllText(sName).Trim() : Path.GetFileName(sLocationFile);
+        return Results.Text(sName + "," + File.ReadAllText(sLocationFile), "text/plain; charset=utf-8");
     }
 
     string sLoc = request.Query["loc"];
@@ -152,6 +156,10 @@ app.MapGet("/packages/{loc}/{file}", (string loc, string file) =>
         return Results.NotFound();
     }
     string sFolder = Path.Combine(Store.DataPath, "packages", loc, sTitle);
+    if (File.Exists(sFolder + ".zip"))
+    {
+        return Results.File(File.ReadAllBytes(sFolder + ".zip"), "application/zip");
+    }
     if (!Directory.Exists(sFolder))
     {
         return Results.NotFound();
