@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Android;
 using Android.Webkit;
@@ -27,11 +28,27 @@ namespace ixnolor.Tests
             return entries;
         }
 
+        // The server sends the package folder as a zip of its own, one entry renamed
+        private static void Zip(string sFolder, string sEntry, string sName)
+        {
+            using (ZipArchive za = ZipFile.Open(sFolder + ".zip", ZipArchiveMode.Create))
+            {
+                foreach (string f in Directory.GetFiles(sFolder, "*", SearchOption.AllDirectories))
+                {
+                    string sPath = Path.GetRelativePath(sFolder, f);
+                    za.CreateEntryFromFile(f, sPath == sEntry ? sName : sPath);
+                }
+            }
+        }
+
         [Fact]
         public void UpdateCheckInstallsANewerPackageAndTheDashboardRebuilds()
         {
             using (Server s = new Server())
             {
+                // the package keeps its metadata as an .mspec file, and the server has no location file
+                Zip(Path.Combine(s.DataDir, "packages", "101", "ixnolor-v2"), "ixnolor-v2.mpkg.1.xml", "ixnolor-v2.mspec");
+                File.Delete(Path.Combine(s.DataDir, "locations.2.xml"));
                 Phone.Install(s.Url);
                 Phone.Picked();
                 Phone.Launch();

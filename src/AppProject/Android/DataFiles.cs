@@ -750,7 +750,7 @@ namespace ixnolor
 			// Check to see if we have a new Location file to install
 			PackageInfo piLocation = lstRemotePackages.Find(o => o.ID.Equals("locations"));
 			PackageInfo piLocationLocal = lstLocalPackages.Find(o => o.ID.Equals("locations"));
-			if (piLocationLocal == null || !piLocation.Version.Equals(piLocationLocal.Version))
+			if (piLocation != null && (piLocationLocal == null || !piLocation.Version.Equals(piLocationLocal.Version)))
 			{
 				// Location file isn't contained in the package files so install it manually
 				if (DownloadLocationFile(piLocation.Locations, piLocation.URL))
@@ -1022,7 +1022,7 @@ namespace ixnolor
 
 					try
 					{
-						System.IO.File.Move(sMSpecFile, sMpkgFile);
+						System.IO.File.Move(sMSpecFile, sMpkgFile, true);
 						//  extract just the metadata tags in the case there is random extraneous data
 						//  at the beginning of the file (see issue where opening the file in visual studio
 						//  modified the BOM of the file).
