@@ -62,6 +62,32 @@ namespace ixnolor.Tests
         }
 
         [Fact]
+        public void AFailedUpdateKeepsTheDataAndClosesItsProgress()
+        {
+            using (Server s = new Server())
+            {
+                string sPackages = Path.Combine(s.DataDir, "packages", "101");
+                File.WriteAllText(Path.Combine(sPackages, "ixnolor-v2.zip"), "");
+                Phone.Install(s.Url);
+                Phone.Picked();
+                Phone.Launch();
+                Assert.True(Host.WaitFor(() => Pref("gData").Contains("ixnolor-v2") && Pref("IsUpdatingData") == "False"));
+                Host.WaitIdle();
+                Assert.DoesNotContain("new content, please wait", Host.Screen());
+
+                // the next start: a data package fails (an entry that leaves its folder) after the live package installed
+                File.Delete(Path.Combine(sPackages, "ixnolor-v2.zip"));
+                Zip(Path.Combine(sPackages, "ixnolor-punchcards"), "contents/punchcards/standard/reward.html", "../../reward.html");
+                Phone.Prefs().PutInt("UpdateMinuteCounter", 0).Commit();
+                Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
+                Phone.Launch();
+                Assert.True(Host.WaitFor(() => Pref("gData").Contains("ixnolor-punchcards") && Pref("IsUpdatingData") == "False"));
+                Assert.False(File.Exists(Documents("reward.html")));
+                Assert.Contains("1.0.0", File.ReadAllText(Documents("packages/ixnolor-v2/ixnolor-v2.mpkg.1.xml")));
+            }
+        }
+
+        [Fact]
         public void SameVersionOnTheServerDownloadsNothing()
         {
             using (Server s = new Server())

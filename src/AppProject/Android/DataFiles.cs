@@ -723,6 +723,7 @@ namespace ixnolor
                 Directory.Delete(sTempContentPath, true);
                 UpdateCallback("STATUS false", 0, 0);
                 Data.SetBool("IsUpdatingData", false, context);
+                ((AppDelegate)((Context)context).ApplicationContext).RemoveUpdateView((Context)context, viewGroup);
                 return;
             }
 
@@ -782,7 +783,7 @@ namespace ixnolor
 				}
 			}
 			
-			if (iInstalled > 0)
+			if (bSucceeded && iInstalled > 0)
 			{
 				if (Directory.Exists(sContentPath) && Directory.Exists(sTempContentPath))
 				{
@@ -1101,6 +1102,12 @@ namespace ixnolor
 				{
 					//	This folder piece doesn't work for the resx folders because it gets placed in the wrong folder
 					string tempDirStruct = System.IO.Path.Combine(sOutputPath, entry.Name);
+					if (!System.IO.Path.GetFullPath(tempDirStruct).StartsWith(System.IO.Path.GetFullPath(sOutputPath) + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+					{
+						//	an entry may not leave the install folder
+						bReturn = false;
+						break;
+					}
 					System.IO.Directory.CreateDirectory(tempDirStruct);
 				}
 				else
@@ -1122,6 +1129,12 @@ namespace ixnolor
 					{
 						string name = System.IO.Path.Combine(sOutputPath, tempEntryName);
 						string filename = System.IO.Path.GetFileName(name);
+						if (!System.IO.Path.GetFullPath(name).StartsWith(System.IO.Path.GetFullPath(sOutputPath) + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+						{
+							//	an entry may not leave the install folder
+							bReturn = false;
+							break;
+						}
 
 						string path = System.IO.Path.GetDirectoryName(name);
 						if (!System.IO.Directory.Exists(path))
