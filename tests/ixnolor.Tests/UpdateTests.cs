@@ -162,6 +162,7 @@ namespace ixnolor.Tests
                 string sXml = File.ReadAllText(sFile);
                 sXml = sXml.Replace("<location id=\"102\"", "<location id=\"103\"").Replace("<dto_location>102</dto_location>", "<dto_location>103</dto_location>");
                 File.WriteAllText(sFile, sXml);
+                File.WriteAllText(Path.Combine(s.DataDir, "locations.name"), "../locations.2.xml");
                 Phone.Install(s.Url);
                 Phone.Picked(102);
                 Phone.Prefs().PutInt("UpdateMinuteCounter", 30).Commit();

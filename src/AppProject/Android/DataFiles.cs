@@ -151,7 +151,7 @@ namespace ixnolor
                 string sData = client.DownloadString(sURL);
                 if (!string.IsNullOrEmpty(sData))
                 {
-                    string filename = sData.Substring(0, sData.IndexOf(","));
+                    string filename = Path.GetFileName(sData.Substring(0, sData.IndexOf(",")));
                     sData = sData.Substring(sData.IndexOf(",") + 1);
                     string sPackagePath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "packages");
 
