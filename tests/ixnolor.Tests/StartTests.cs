@@ -81,12 +81,16 @@ namespace ixnolor.Tests
             sContent = sContent.Replace("<option key=\"title\">Events</option>\n      <option key=\"order\">5</option>\n      <option key=\"enabled\">true</option>",
                 "<option key=\"title\">Events</option>\n      <option key=\"order\">5</option>\n      <option key=\"enabled\">false</option>");
             sContent = sContent.Replace("<option key=\"title\">Website</option>\n      <option key=\"order\">10</option>", "<option key=\"title\">Website</option>\n      <option key=\"order\">0</option>");
+            // an html item without the raw flag, and a module without a title
+            sContent = sContent.Replace("<item israw=\"true\">", "<item>").Replace("<option key=\"title\">Coupons</option>", "");
             File.WriteAllText(PackageFile("content.xml"), sContent);
 
             Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
             Phone.Launch();
+            Host.Link("getmodules://cb");
+            Assert.Contains("{\"title\":\"\",\"id\":\"va-coupons1\",\"type\":\"va-coupons\"}", Host.CurrentWebView().Scripts.Last());
             string[] entries = Phone.DrawerEntries();
-            Assert.Equal(new[] { "Home", "Notifications", "Website", "Menu", "Products", "Services", "Specials", "Gallery", "Punch Cards", "Coupons", "About Us", "Locations", "Settings" }, entries);
+            Assert.Equal(new[] { "Home", "Notifications", "Website", "Menu", "Products", "Services", "Specials", "Gallery", "Punch Cards", "About Us", "Locations", "Settings" }, entries);
         }
 
         [Fact]

@@ -129,7 +129,7 @@ namespace ixnolor
                     dl.CloseDrawer(mrl);
                 }
                 Module m = ((DrawerAdapter)navList.Adapter).GetModuleFromRow(e.Position);
-                ((AppDelegate)Application).NavigateTo(this, m.ID, m.Type, m.Options.Find(o => o.Key.Equals("title")).Text, false, 0);
+                ((AppDelegate)Application).NavigateTo(this, m.ID, m.Type, m.Options.Find(o => o.Key.Equals("title"))?.Text, false, 0);
             };
 
             float width = ((AppDelegate)Application).DisplayWidth * 0.75f;
@@ -763,11 +763,11 @@ namespace ixnolor
                 }
                 if( modules[position].Type.Equals("va-notifications") == true && m_notificationCount != 0 )
                 {
-                    row.FindViewById<TextView>(1).Text = m_notificationCount.ToString() + " " + modules[position].Options.Find(o => o.Key.Equals("title")).Text;
+                    row.FindViewById<TextView>(1).Text = m_notificationCount.ToString() + " " + modules[position].Options.Find(o => o.Key.Equals("title"))?.Text;
                 }
                 else
                 {
-                    row.FindViewById<TextView>(1).Text = modules[position].Options.Find(o => o.Key.Equals("title")).Text;
+                    row.FindViewById<TextView>(1).Text = modules[position].Options.Find(o => o.Key.Equals("title"))?.Text;
                 }
                 row.FindViewById<TextView>(2).Text = "▶\uFE0E";
 

@@ -517,7 +517,7 @@ namespace ixnolor
                     Module m = ((AppDelegate)m_a.Application).AppData.GetModuleById(sModule);
                     if(m != null)
                     {
-                        ((AppDelegate)m_a.Application).NavigateTo(m_a, m.ID, m.Type, m.Options.Find(o => o.Key.Equals("title")).Text, false, 0);
+                        ((AppDelegate)m_a.Application).NavigateTo(m_a, m.ID, m.Type, m.Options.Find(o => o.Key.Equals("title"))?.Text, false, 0);
                     }
 
                     return true;
@@ -534,7 +534,7 @@ namespace ixnolor
                             Module m = ((AppDelegate)Android.App.Application.Context).AppData.GetModuleById(sParts[0]);
                             if (m != null)
                             {
-                                string title = m.Options.Find(o => o.Key.Equals("title")).Text;
+                                string title = m.Options.Find(o => o.Key.Equals("title"))?.Text;
                                 if (!String.IsNullOrEmpty(title))
                                 {
                                     ((AppDelegate)Android.App.Application.Context).NavigateTo(m_a, m.ID, m.Type, title, false, 0);

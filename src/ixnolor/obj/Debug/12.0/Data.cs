@@ -445,7 +445,7 @@ namespace ixnolor
                 if (module.Type.Equals("va-events") && !DoesMenuDataExist(MenuType.Events))
                     continue;
 
-                string sTitle = module.Options.Find(o => o.Key.ToLower().Equals("title")).Text;
+                string sTitle = module.Options.Find(o => o.Key.ToLower().Equals("title"))?.Text;
                 arrJson.Add("{\"title\":\"" + (string.IsNullOrEmpty(sTitle) ? "" : sTitle) + "\",\"id\":\"" + module.ID + "\",\"type\":\"" + module.Type + "\"}");
             }
             
@@ -578,7 +578,7 @@ namespace ixnolor
                         if (nModule != null)
                         {
                             m.Title = nModule.Attributes["title"].Value;
-                            string sRaw = nModule.SelectSingleNode("item").Attributes["israw"].Value;
+                            string sRaw = GetNodeAttrString(nModule.SelectSingleNode("item"), "israw");
                             if (nModule.Attributes["isLoyalTree"] != null)
                                 m.IsLoyalTree = nModule.Attributes["isLoyalTree"].Value.ToLower().Equals("yes") ? true : false;
 
