@@ -135,6 +135,17 @@ namespace ixnolor.Tests
             Assert.True(Host.WaitFor(() => ((AppDelegate)Android.App.Application.Context).CurrentLatitude != -1000));
             Host.Link("location://cb");
             Assert.Equal("cb(-74.01,40.7,0)", Host.CurrentWebView().Scripts.Last());
+
+            // position updates that were paused start again, to the same listener
+            LocationMgr lm = new LocationMgr(Android.App.Application.Context);
+            double dLat = 0;
+            lm.LocationChanged += (sender, l) => dLat = l.Latitude;
+            lm.StartUpdates();
+            lm.PauseUpdates();
+            Assert.True(lm.StartUpdates());
+            Host.SetGps(40.75, -73.99);
+            Assert.True(Host.WaitFor(() => dLat == 40.75));
+            lm.StopUpdates();
         }
 
         [Fact]

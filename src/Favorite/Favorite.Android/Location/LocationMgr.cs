@@ -23,6 +23,13 @@ namespace ixnolor
 			if (m_locationManager == null)
 				return false;
 			m_locationManager.RemoveUpdates(this);
+			return true;
+		}
+
+		public bool StopUpdates()
+		{
+			if (!PauseUpdates())
+				return false;
 			m_locationManager.Dispose();
 			m_locationManager = null;
 			if (LocationChanged != null)
@@ -33,11 +40,6 @@ namespace ixnolor
 				}
 			}
 			return true;
-		}
-
-		public bool StopUpdates()
-		{
-			return PauseUpdates();
 		}
 
 		public bool StartUpdates()
