@@ -1402,20 +1402,20 @@ namespace ixnolor
 
 			s += "\r\n========================================\r\n";
             sPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), bException ? "exceptions.txt" : "debuglog.txt");
-            if (File.Exists(sPath))
-            {
-                //	the file is appended constantly.  once it exceeds 512000 characters, trim off the first entry to try to keep the size down at something they can still transmit via email
-                sLogData = System.IO.File.ReadAllText(sPath);
-                if (sLogData.Length > 512000)
-                {
-                    iIndex = sLogData.IndexOf("==========", StringComparison.CurrentCultureIgnoreCase);      //  remove to the first entry delimiter
-                    sLogData = sLogData.Substring(iIndex + 50);
-                    System.IO.File.WriteAllText(sPath, sLogData);
-                }
-            }
             AppDelegate app = (AppDelegate)context.ApplicationContext;
             lock (app.m_diagLock)
             {
+                if (File.Exists(sPath))
+                {
+                    //	the file is appended constantly.  once it exceeds 512000 characters, trim off the first entry to try to keep the size down at something they can still transmit via email
+                    sLogData = System.IO.File.ReadAllText(sPath);
+                    if (sLogData.Length > 512000)
+                    {
+                        iIndex = sLogData.IndexOf("==========", StringComparison.CurrentCultureIgnoreCase);      //  remove to the first entry delimiter
+                        sLogData = sLogData.Substring(iIndex + 50);
+                        System.IO.File.WriteAllText(sPath, sLogData);
+                    }
+                }
                 System.IO.File.AppendAllText(sPath, s);
             }
 		}

@@ -386,9 +386,9 @@ namespace ixnolor
             string sValue = GetOptionByName(sName);
             int iRetVal = iDefault;
 
-            if (!string.IsNullOrEmpty(sValue))
+            if (!string.IsNullOrEmpty(sValue) && !int.TryParse(sValue, out iRetVal))
             {
-                int.TryParse(sValue, out iRetVal);
+                iRetVal = iDefault;
             }
 
             return iRetVal;
@@ -399,9 +399,9 @@ namespace ixnolor
             string sValue = GetOptionByName(sName);
             bool bRetVal = bDefault;
 
-            if (!string.IsNullOrEmpty(sValue))
+            if (!string.IsNullOrEmpty(sValue) && !bool.TryParse(sValue, out bRetVal))
             {
-                bool.TryParse(sValue, out bRetVal);
+                bRetVal = bDefault;
             }
 
             return bRetVal;
@@ -902,7 +902,8 @@ namespace ixnolor
                                 i = null;
                         }
 
-                        mi.MenuItemImages.Add(i);
+                        if (i != null)
+                            mi.MenuItemImages.Add(i);
                     }
                 }
 
@@ -1039,7 +1040,7 @@ namespace ixnolor
             {
                 string line = reader.ReadLine();
 
-                while (!string.IsNullOrEmpty(line))
+                while (line != null)
                 {
                     if ((iMenuType == Data.MenuType.Menu || iMenuType == Data.MenuType.Products || iMenuType == Data.MenuType.Services || iMenuType == Data.MenuType.Specials) && line.IndexOf("<menus>") != -1)
                     {
