@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Android;
 using Android.Webkit;
@@ -27,11 +28,27 @@ namespace ixnolor.Tests
             return entries;
         }
 
+        // The server sends the package folder as a zip of its own, one entry renamed
+        private static void Zip(string sFolder, string sEntry, string sName)
+        {
+            using (ZipArchive za = ZipFile.Open(sFolder + ".zip", ZipArchiveMode.Create))
+            {
+                foreach (string f in Directory.GetFiles(sFolder, "*", SearchOption.AllDirectories))
+                {
+                    string sPath = Path.GetRelativePath(sFolder, f);
+                    za.CreateEntryFromFile(f, sPath == sEntry ? sName : sPath);
+                }
+            }
+        }
+
         [Fact]
         public void UpdateCheckInstallsANewerPackageAndTheDashboardRebuilds()
         {
             using (Server s = new Server())
             {
+                // the package keeps its metadata as an .mspec file, and the server has no location file
+                Zip(Path.Combine(s.DataDir, "packages", "101", "ixnolor-v2"), "ixnolor-v2.mpkg.1.xml", "ixnolor-v2.mspec");
+                File.Delete(Path.Combine(s.DataDir, "locations.2.xml"));
                 Phone.Install(s.Url);
                 Phone.Picked();
                 Phone.Launch();
@@ -41,6 +58,32 @@ namespace ixnolor.Tests
                 Assert.Contains("Our Menu", DrawerEntries());
                 Assert.Contains("ixnolor-v2", Pref("gData"));
                 Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
+            }
+        }
+
+        [Fact]
+        public void AFailedUpdateKeepsTheDataAndClosesItsProgress()
+        {
+            using (Server s = new Server())
+            {
+                string sPackages = Path.Combine(s.DataDir, "packages", "101");
+                File.WriteAllText(Path.Combine(sPackages, "ixnolor-v2.zip"), "");
+                Phone.Install(s.Url);
+                Phone.Picked();
+                Phone.Launch();
+                Assert.True(Host.WaitFor(() => Pref("gData").Contains("ixnolor-v2") && Pref("IsUpdatingData") == "False"));
+                Host.WaitIdle();
+                Assert.DoesNotContain("new content, please wait", Host.Screen());
+
+                // the next start: a data package fails (an entry that leaves its folder) after the live package installed
+                File.Delete(Path.Combine(sPackages, "ixnolor-v2.zip"));
+                Zip(Path.Combine(sPackages, "ixnolor-punchcards"), "contents/punchcards/standard/reward.html", "../../reward.html");
+                Phone.Prefs().PutInt("UpdateMinuteCounter", 0).Commit();
+                Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
+                Phone.Launch();
+                Assert.True(Host.WaitFor(() => Pref("gData").Contains("ixnolor-punchcards") && Pref("IsUpdatingData") == "False"));
+                Assert.False(File.Exists(Documents("reward.html")));
+                Assert.Contains("1.0.0", File.ReadAllText(Documents("packages/ixnolor-v2/ixnolor-v2.mpkg.1.xml")));
             }
         }
 
@@ -119,6 +162,7 @@ namespace ixnolor.Tests
                 string sXml = File.ReadAllText(sFile);
                 sXml = sXml.Replace("<location id=\"102\"", "<location id=\"103\"").Replace("<dto_location>102</dto_location>", "<dto_location>103</dto_location>");
                 File.WriteAllText(sFile, sXml);
+                File.WriteAllText(Path.Combine(s.DataDir, "locations.name"), "../locations.2.xml");
                 Phone.Install(s.Url);
                 Phone.Picked(102);
                 Phone.Prefs().PutInt("UpdateMinuteCounter", 30).Commit();

@@ -151,7 +151,7 @@ namespace ixnolor
                 string sData = client.DownloadString(sURL);
                 if (!string.IsNullOrEmpty(sData))
                 {
-                    string filename = sData.Substring(0, sData.IndexOf(","));
+                    string filename = Path.GetFileName(sData.Substring(0, sData.IndexOf(",")));
                     sData = sData.Substring(sData.IndexOf(",") + 1);
                     string sPackagePath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "packages");
 
@@ -723,6 +723,7 @@ namespace ixnolor
                 Directory.Delete(sTempContentPath, true);
                 UpdateCallback("STATUS false", 0, 0);
                 Data.SetBool("IsUpdatingData", false, context);
+                ((AppDelegate)((Context)context).ApplicationContext).RemoveUpdateView((Context)context, viewGroup);
                 return;
             }
 
@@ -750,7 +751,7 @@ namespace ixnolor
 			// Check to see if we have a new Location file to install
 			PackageInfo piLocation = lstRemotePackages.Find(o => o.ID.Equals("locations"));
 			PackageInfo piLocationLocal = lstLocalPackages.Find(o => o.ID.Equals("locations"));
-			if (piLocationLocal == null || !piLocation.Version.Equals(piLocationLocal.Version))
+			if (piLocation != null && (piLocationLocal == null || !piLocation.Version.Equals(piLocationLocal.Version)))
 			{
 				// Location file isn't contained in the package files so install it manually
 				if (DownloadLocationFile(piLocation.Locations, piLocation.URL))
@@ -782,7 +783,7 @@ namespace ixnolor
 				}
 			}
 			
-			if (iInstalled > 0)
+			if (bSucceeded && iInstalled > 0)
 			{
 				if (Directory.Exists(sContentPath) && Directory.Exists(sTempContentPath))
 				{
@@ -1022,7 +1023,7 @@ namespace ixnolor
 
 					try
 					{
-						System.IO.File.Move(sMSpecFile, sMpkgFile);
+						System.IO.File.Move(sMSpecFile, sMpkgFile, true);
 						//  extract just the metadata tags in the case there is random extraneous data
 						//  at the beginning of the file (see issue where opening the file in visual studio
 						//  modified the BOM of the file).
@@ -1101,6 +1102,12 @@ namespace ixnolor
 				{
 					//	This folder piece doesn't work for the resx folders because it gets placed in the wrong folder
 					string tempDirStruct = System.IO.Path.Combine(sOutputPath, entry.Name);
+					if (!System.IO.Path.GetFullPath(tempDirStruct).StartsWith(System.IO.Path.GetFullPath(sOutputPath) + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+					{
+						//	an entry may not leave the install folder
+						bReturn = false;
+						break;
+					}
 					System.IO.Directory.CreateDirectory(tempDirStruct);
 				}
 				else
@@ -1122,6 +1129,12 @@ namespace ixnolor
 					{
 						string name = System.IO.Path.Combine(sOutputPath, tempEntryName);
 						string filename = System.IO.Path.GetFileName(name);
+						if (!System.IO.Path.GetFullPath(name).StartsWith(System.IO.Path.GetFullPath(sOutputPath) + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+						{
+							//	an entry may not leave the install folder
+							bReturn = false;
+							break;
+						}
 
 						string path = System.IO.Path.GetDirectoryName(name);
 						if (!System.IO.Directory.Exists(path))
@@ -1389,20 +1402,20 @@ namespace ixnolor
 
 			s += "\r\n========================================\r\n";
             sPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), bException ? "exceptions.txt" : "debuglog.txt");
-            if (File.Exists(sPath))
-            {
-                //	the file is appended constantly.  once it exceeds 512000 characters, trim off the first entry to try to keep the size down at something they can still transmit via email
-                sLogData = System.IO.File.ReadAllText(sPath);
-                if (sLogData.Length > 512000)
-                {
-                    iIndex = sLogData.IndexOf("==========", StringComparison.CurrentCultureIgnoreCase);      //  remove to the first entry delimiter
-                    sLogData = sLogData.Substring(iIndex + 50);
-                    System.IO.File.WriteAllText(sPath, sLogData);
-                }
-            }
             AppDelegate app = (AppDelegate)context.ApplicationContext;
             lock (app.m_diagLock)
             {
+                if (File.Exists(sPath))
+                {
+                    //	the file is appended constantly.  once it exceeds 512000 characters, trim off the first entry to try to keep the size down at something they can still transmit via email
+                    sLogData = System.IO.File.ReadAllText(sPath);
+                    if (sLogData.Length > 512000)
+                    {
+                        iIndex = sLogData.IndexOf("==========", StringComparison.CurrentCultureIgnoreCase);      //  remove to the first entry delimiter
+                        sLogData = sLogData.Substring(iIndex + 50);
+                        System.IO.File.WriteAllText(sPath, sLogData);
+                    }
+                }
                 System.IO.File.AppendAllText(sPath, s);
             }
 		}

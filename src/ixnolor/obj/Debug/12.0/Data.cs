@@ -386,9 +386,9 @@ namespace ixnolor
             string sValue = GetOptionByName(sName);
             int iRetVal = iDefault;
 
-            if (!string.IsNullOrEmpty(sValue))
+            if (!string.IsNullOrEmpty(sValue) && !int.TryParse(sValue, out iRetVal))
             {
-                int.TryParse(sValue, out iRetVal);
+                iRetVal = iDefault;
             }
 
             return iRetVal;
@@ -399,9 +399,9 @@ namespace ixnolor
             string sValue = GetOptionByName(sName);
             bool bRetVal = bDefault;
 
-            if (!string.IsNullOrEmpty(sValue))
+            if (!string.IsNullOrEmpty(sValue) && !bool.TryParse(sValue, out bRetVal))
             {
-                bool.TryParse(sValue, out bRetVal);
+                bRetVal = bDefault;
             }
 
             return bRetVal;
@@ -445,7 +445,7 @@ namespace ixnolor
                 if (module.Type.Equals("va-events") && !DoesMenuDataExist(MenuType.Events))
                     continue;
 
-                string sTitle = module.Options.Find(o => o.Key.ToLower().Equals("title")).Text;
+                string sTitle = module.Options.Find(o => o.Key.ToLower().Equals("title"))?.Text;
                 arrJson.Add("{\"title\":\"" + (string.IsNullOrEmpty(sTitle) ? "" : sTitle) + "\",\"id\":\"" + module.ID + "\",\"type\":\"" + module.Type + "\"}");
             }
             
@@ -578,7 +578,7 @@ namespace ixnolor
                         if (nModule != null)
                         {
                             m.Title = nModule.Attributes["title"].Value;
-                            string sRaw = nModule.SelectSingleNode("item").Attributes["israw"].Value;
+                            string sRaw = GetNodeAttrString(nModule.SelectSingleNode("item"), "israw");
                             if (nModule.Attributes["isLoyalTree"] != null)
                                 m.IsLoyalTree = nModule.Attributes["isLoyalTree"].Value.ToLower().Equals("yes") ? true : false;
 
@@ -902,7 +902,8 @@ namespace ixnolor
                                 i = null;
                         }
 
-                        mi.MenuItemImages.Add(i);
+                        if (i != null)
+                            mi.MenuItemImages.Add(i);
                     }
                 }
 
@@ -1039,7 +1040,7 @@ namespace ixnolor
             {
                 string line = reader.ReadLine();
 
-                while (!string.IsNullOrEmpty(line))
+                while (line != null)
                 {
                     if ((iMenuType == Data.MenuType.Menu || iMenuType == Data.MenuType.Products || iMenuType == Data.MenuType.Services || iMenuType == Data.MenuType.Specials) && line.IndexOf("<menus>") != -1)
                     {
