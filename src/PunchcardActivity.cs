@@ -343,6 +343,8 @@ namespace ixnolor
                 if (!string.IsNullOrEmpty(sCode))
                 {
                     int iCard = m_llm.FindFirstVisibleItemPosition();
+                    if (iCard < 0)
+                        return;
                     PunchcardData.InvalidateCard(m_sModuleID, m_cards[iCard].ID, sCode, (bOK) => {
                         UpdatePunchcards(m_rl, (bUpdated) =>
                         {
@@ -811,8 +813,12 @@ namespace ixnolor
 
             int iCard = m_llm.FindFirstVisibleItemPosition();
             new Thread(new ThreadStart(() => {
-                Punchcard card = m_cards[iCard];
-                if (card.Status.PunchableStatus == 2)
+                Punchcard card = iCard >= 0 ? m_cards[iCard] : null;
+                if (card == null)
+                {
+                    CardPunched(4);
+                }
+                else if (card.Status.PunchableStatus == 2)
                 {
                     CardPunched(PunchcardData.DoPunch(sPIN, card.ID, 2, bScanned, this));
                 }

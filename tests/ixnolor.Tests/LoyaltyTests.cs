@@ -173,6 +173,27 @@ namespace ixnolor.Tests
         }
 
         [Fact]
+        public void PunchCardWithNoCardLeftAfterARefreshIsNotFound()
+        {
+            using (Server s = Start())
+            {
+                // the server offers card 1001 only, then card 1002 only: the refresh leaves no card
+                string sCards = Path.Combine(s.DataDir, "punchcards.json");
+                string sAll = File.ReadAllText(sCards);
+                File.WriteAllText(sCards, sAll.Replace("\"1002\"", "\"1003\""));
+                Host.Tap("menu"); Host.Tap("Punch Cards");
+                Assert.True(Host.WaitFor(() => Host.Screen().Contains("1 of 1")));
+                File.WriteAllText(sCards, sAll.Replace("\"1001\"", "\"1003\""));
+                Assert.True(Host.TapId(6));
+                Assert.True(Host.WaitFor(() => Host.Screen().Contains("There are no available punchcards")));
+
+                Punch("1234");
+                Assert.True(Host.WaitFor(() => Host.Screen().Contains("This card cannot be found")));
+                Assert.Empty(Host.Crashes);
+            }
+        }
+
+        [Fact]
         public void CouponsShowThePickedLocationsCarouselAndNeedTheNetwork()
         {
             using (Server s = Start())
