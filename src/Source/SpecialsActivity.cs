@@ -153,6 +153,11 @@ namespace ixnolor
             rl.AddView(rv);
 
             tvPage.Text = "1 of " + m_rv.GetAdapter().ItemCount.ToString();
+            if (m_rv.GetAdapter().ItemCount < 2)
+            {
+                tvSwipe.Text = "";
+                tvPage.Text = "";
+            }
 
             m_menuMask = new View(this);
             rlp = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
@@ -323,11 +328,17 @@ namespace ixnolor
             btnAll.Gravity = GravityFlags.Left | GravityFlags.CenterVertical;
             btnAll.Click += (sender, e) =>
             {
+                if (m_InAnimation)
+                    return;
+
+                m_InAnimation = true;
+
                 var cnt = m_menu[0].MenuItemGroups.Count + 1;
 
                 var val = (int)((cnt * ((AppDelegate)ApplicationContext).DPToPixels(50)));
                 m_menuMenu.Animate().TranslationYBy(val).SetDuration(250).WithEndAction(new Java.Lang.Runnable(() =>
                     {
+                    m_InAnimation = false;
                     m_menuMenu.Visibility = Android.Views.ViewStates.Gone;
                 }));
                 m_menuMask.Visibility = Android.Views.ViewStates.Gone;
@@ -366,12 +377,18 @@ namespace ixnolor
                 btnAll.Gravity = GravityFlags.Left | GravityFlags.CenterVertical;
                 btnAll.Click += (sender, e) =>
                 {
+                    if (m_InAnimation)
+                        return;
+
+                    m_InAnimation = true;
+
                     var cnt = m_menu[0].MenuItemGroups.Count + 1;
 
                     var val = (int)((cnt * ((AppDelegate)ApplicationContext).DPToPixels(50)));
                     
                     m_menuMenu.Animate().TranslationYBy(val).SetDuration(250).WithEndAction(new Java.Lang.Runnable(() =>
                     {
+                        m_InAnimation = false;
                         m_menuMenu.Visibility = Android.Views.ViewStates.Gone;
                     }));
                     m_menuMask.Visibility = Android.Views.ViewStates.Gone;

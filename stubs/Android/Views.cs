@@ -161,6 +161,7 @@ namespace Android.Views
         public bool PostDelayed(Java.Lang.IRunnable action, long delayMillis) { Host.PostDelayed(action.Run, delayMillis); return true; }
 
         public ViewPropertyAnimator Animate() { return new ViewPropertyAnimator(this); }
+        internal readonly List<ViewPropertyAnimator> Animators = new List<ViewPropertyAnimator>();
 
         public virtual View FindViewById(int id) { return Id == id ? this : null; }
         public T FindViewById<T>(int id) where T : View { return (T)FindViewById(id); }
@@ -262,28 +263,45 @@ namespace Android.Views
     public class ViewPropertyAnimator : Java.Lang.Object
     {
         private View m_view;
-        private List<Action> m_steps = new List<Action>();
+        private List<KeyValuePair<string, Action>> m_steps = new List<KeyValuePair<string, Action>>();
         private Java.Lang.IRunnable m_end;
 
         internal ViewPropertyAnimator(View v)
         {
             m_view = v;
+            m_view.Animators.Add(this);
             Host.Post(Run);
         }
 
         private void Run()
         {
-            foreach (Action a in m_steps) a();
+            m_view.Animators.Remove(this);
+            foreach (KeyValuePair<string, Action> a in m_steps) a.Value();
             m_end?.Run();
         }
 
-        public ViewPropertyAnimator Alpha(float value) { m_steps.Add(() => m_view.Alpha = value); return this; }
-        public ViewPropertyAnimator TranslationX(float value) { m_steps.Add(() => m_view.TranslationX = value); return this; }
-        public ViewPropertyAnimator TranslationY(float value) { m_steps.Add(() => m_view.TranslationY = value); return this; }
-        public ViewPropertyAnimator TranslationXBy(float value) { m_steps.Add(() => m_view.TranslationX += value); return this; }
-        public ViewPropertyAnimator TranslationYBy(float value) { m_steps.Add(() => m_view.TranslationY += value); return this; }
-        public ViewPropertyAnimator ScaleX(float value) { m_steps.Add(() => m_view.ScaleX = value); return this; }
-        public ViewPropertyAnimator ScaleY(float value) { m_steps.Add(() => m_view.ScaleY = value); return this; }
+        // An animation runs until the UI thread's next turn. As on Android, animating a property cancels a
+        // running animation of it; one left with nothing to animate is cancelled and its end action never runs.
+        private ViewPropertyAnimator Step(string sProperty, Action a)
+        {
+            foreach (ViewPropertyAnimator other in m_view.Animators)
+            {
+                if (other != this && other.m_steps.RemoveAll(o => o.Key == sProperty) > 0 && other.m_steps.Count == 0)
+                {
+                    other.m_end = null;
+                }
+            }
+            m_steps.Add(new KeyValuePair<string, Action>(sProperty, a));
+            return this;
+        }
+
+        public ViewPropertyAnimator Alpha(float value) { return Step("alpha", () => m_view.Alpha = value); }
+        public ViewPropertyAnimator TranslationX(float value) { return Step("translationX", () => m_view.TranslationX = value); }
+        public ViewPropertyAnimator TranslationY(float value) { return Step("translationY", () => m_view.TranslationY = value); }
+        public ViewPropertyAnimator TranslationXBy(float value) { return Step("translationX", () => m_view.TranslationX += value); }
+        public ViewPropertyAnimator TranslationYBy(float value) { return Step("translationY", () => m_view.TranslationY += value); }
+        public ViewPropertyAnimator ScaleX(float value) { return Step("scaleX", () => m_view.ScaleX = value); }
+        public ViewPropertyAnimator ScaleY(float value) { return Step("scaleY", () => m_view.ScaleY = value); }
         public ViewPropertyAnimator SetDuration(long duration) { return this; }
         public ViewPropertyAnimator SetStartDelay(long delay) { return this; }
         public ViewPropertyAnimator WithEndAction(Java.Lang.IRunnable runnable) { m_end = runnable; return this; }

@@ -102,8 +102,10 @@ namespace ixnolor.Tests
             Host.Back();
             Assert.DoesNotContain("Afternoon Deals |", Host.Screen());
 
-            Host.TapId(5);
-            Host.Tap("Morning Deals");
+            // an entry tapped while the menu still slides in is not taken, and the menu keeps working
+            Host.Run(() => { Host.Tap(Host.FindId(5)); Host.Tap(Host.Find("Morning Deals")); });
+            Host.WaitIdle();
+            Assert.True(Host.Tap("Morning Deals"));
             s = Host.Screen();
             Assert.Contains("1 of 2", s);
             Assert.DoesNotContain("Soup and Bread", s);
