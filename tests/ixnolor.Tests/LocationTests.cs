@@ -32,6 +32,16 @@ namespace ixnolor.Tests
                 // two locations and none picked yet: the start's log says so
                 Assert.True(Host.WaitFor(() => File.ReadAllText(Path.Combine(s.DataDir, "state", "registrations.json")).Contains("\"chloc\": \"0\"")));
 
+                // the network drops before the download: the screen is freed and no location is taken
+                Assert.True(Host.Tap("Sunrise Bakery Harbor"));
+                Assert.True(Host.Tap("Use Location"));
+                Assert.True(Phone.Shows("data update available"));
+                Host.SetNetwork(false);
+                Assert.True(Host.Tap("Yes"));
+                Assert.True(Host.WaitFor(() => !Host.Screen().Contains("Checking your network connection")));
+                Assert.Equal(0, PrefInt("LocationID"));
+                Host.SetNetwork(true);
+
                 Assert.True(Host.Tap("Sunrise Bakery Harbor"));
                 Assert.True(Host.Tap("Use Location"));
                 Assert.True(Phone.Shows("data update available, would you like to download it now?"));
@@ -44,6 +54,13 @@ namespace ixnolor.Tests
                 Assert.True(Data.GetBool("LocationPicked", Android.App.Application.Context));
                 Assert.Contains("[Text] Sunrise Bakery Harbor", Host.Screen());
                 Assert.Contains(Host.CurrentWebView().Scripts, x => x.StartsWith("initDashboard(") && x.Contains("Sunrise Bakery Harbor"));
+
+                // the location in use again: the screen proceeds to the dashboard
+                Host.Tap("menu");
+                Host.Tap("Locations");
+                Host.Tap("Sunrise Bakery Harbor");
+                Assert.True(Host.Tap("Use Location"));
+                Assert.True(Host.WaitFor(() => Host.Top is MainActivity && Host.Stack.Count == 1));
                 Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
             }
         }
@@ -85,6 +102,14 @@ namespace ixnolor.Tests
             Assert.True(Host.Tap("Use Location"));
             Assert.Contains("You must first select a location!", Host.Screen());
             Assert.IsType<LocationsActivity>(Host.Top);
+
+            // offline there is nothing to download: the location is saved and the dashboard shows
+            Host.Tap("OK");
+            Host.Tap("Sunrise Bakery Harbor");
+            Assert.True(Host.Tap("Use Location"));
+            Assert.True(Host.WaitFor(() => Host.Top is MainActivity));
+            Assert.Equal(102, PrefInt("LocationID"));
+            Assert.True(Data.GetBool("LocationPicked", Android.App.Application.Context));
         }
 
         [Fact]
@@ -135,6 +160,21 @@ namespace ixnolor.Tests
             Assert.True(Host.WaitFor(() => ((AppDelegate)Android.App.Application.Context).CurrentLatitude != -1000));
             Host.Link("location://cb");
             Assert.Equal("cb(-74.01,40.7,0)", Host.CurrentWebView().Scripts.Last());
+        }
+
+        [Fact]
+        public void WithoutTheLocationPermissionALocationWithoutCoordinatesIsLeftOffTheMap()
+        {
+            Phone.Install();
+            Phone.Picked();
+            Phone.Launch();
+            string sFile = Directory.GetFiles(Path.Combine(Host.DataDir, "Documents", "packages"), "locations.*.xml")[0];
+            File.WriteAllText(sFile, File.ReadAllText(sFile).Replace("<lat>40.7484</lat>", "<lat></lat>"));
+            Host.Deny(Android.Manifest.Permission.AccessCoarseLocation);
+            Host.Tap("menu");
+            Host.Tap("Locations");
+            Assert.Equal(2, Rows().Length);
+            Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
         }
 
         [Fact]

@@ -41,6 +41,7 @@ namespace ixnolor
 		MapView m_mv;
 		Android.Locations.Location m_location;
 		int m_iSelectedLocationID = 0;
+		int m_iPreviousLocationID = 0;
 		RelativeLayout m_detailLayout = null;
 		Bundle m_savedInstanceState;
 		EditText editText;
@@ -111,14 +112,23 @@ namespace ixnolor
 						// If we don't have a change in location, then simply proceed to the restaurant
 						if (int.Parse(m_MerchantInfo[i].LocationID) == Data.GetInt("LocationID", this))
 						{
-							break;
+							Data.SetBool("LocationPicked", true, this);
+							SetResult(Result.Ok);
+							Finish();
+							return;
 						}
 
 						int iFileSize = ((AppDelegate)this.ApplicationContext).df.GetPotentialDataSize(this, int.Parse(m_MerchantInfo[i].DTOID));
 
+						// No data to download for it: save the location and proceed
 						if (iFileSize == 0)
 						{
-							break;
+							Data.SetInt("LocationID", int.Parse(m_MerchantInfo[i].DTOID), this);
+							Data.SetInt("DTOID", int.Parse(m_MerchantInfo[i].DTOID), this);
+							Data.SetBool("LocationPicked", true, this);
+							SetResult(Result.Ok);
+							Finish();
+							return;
 						}
 
 						// Create a mask to dim the background around the alert
@@ -171,6 +181,7 @@ namespace ixnolor
 									m_rl.RemoveView(mask);
 
 									Data.SetInt("OldLocationID", int.Parse(m_MerchantInfo[i].DTOID), this);
+									m_iPreviousLocationID = Data.GetInt("LocationID", this);
 
 									Data.SetInt("LocationID", int.Parse(m_MerchantInfo[i].DTOID), this);
 									Data.SetInt("DTOID", int.Parse(m_MerchantInfo[i].DTOID), this);
@@ -202,7 +213,7 @@ namespace ixnolor
 									GradientDrawable gd = new GradientDrawable();
 									gd.SetColor((int)backColor);
 									gd.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(2.0f), borderColor);
-									float r = ((AppDelegate)Application).DPToPixels(((AppDelegate)ApplicationContext).DPToPixels(4.0f));
+									float r = ((AppDelegate)ApplicationContext).DPToPixels(4.0f);
 									float[] radArray = { r, r, r, r, r, r, r, r };
 									gd.SetCornerRadii(radArray);
 									cv.Background = gd;
@@ -386,8 +397,14 @@ namespace ixnolor
 
 			foreach (MerchantInfo mi in infos)
 			{
-				LatLng loc = new LatLng(double.Parse(mi.Latitude), double.Parse(mi.Longitude));
-				builder.Include(loc);
+				try
+				{
+					LatLng loc = new LatLng(double.Parse(mi.Latitude), double.Parse(mi.Longitude));
+					builder.Include(loc);
+				}
+				catch (Exception)
+				{   // Invalid location...just ignore it!
+				}
 			}
 
 			LatLngBounds bounds = builder.Build();
@@ -399,7 +416,7 @@ namespace ixnolor
 		{
 			double theta = longitudeFrom - longitudeTo;
 			double dist = Math.Sin(Deg2Rad(latitudeFrom)) * Math.Sin(Deg2Rad(latitudeTo)) + Math.Cos(Deg2Rad(latitudeFrom)) * Math.Cos(Deg2Rad(latitudeTo)) * Math.Cos(Deg2Rad(theta));
-			dist = Math.Acos(dist);
+			dist = Math.Acos(Math.Min(dist, 1.0));
 			dist = Rad2Deg(dist);
 			dist = dist * 60 * 1.1515;
 			return (dist);
@@ -463,8 +480,13 @@ namespace ixnolor
 						tv.Text = "Checking your network connection, please wait";
 					}
 
-					if (s.Equals("NONETWORK") || s.Equals("NOPACKAGES"))
+					// The download failed: the previous location stays and the screen is freed
+					if (s.Equals("NONETWORK") || s.Equals("NOPACKAGES") || s.Equals("STATUS false") || s.Equals("STATUS noloc"))
 					{
+						Data.SetInt("LocationID", m_iPreviousLocationID, this);
+						Data.SetInt("DTOID", m_iPreviousLocationID, this);
+						m_rl.RemoveView(mask);
+						m_rl.RemoveView(cv);
 						return;
 					}
 
@@ -823,7 +845,8 @@ namespace ixnolor
 
 					((LocationAdapter)m_lv.Adapter).SelectedItem = e.Position;
 					View vSel = m_lv.GetChildAt(e.Position - m_lv.FirstVisiblePosition);
-					vSel.SetBackgroundColor(((AppDelegate)Application).GetColorFromRGB("808080"));
+					if (vSel != null)
+						vSel.SetBackgroundColor(((AppDelegate)Application).GetColorFromRGB("808080"));
 					m_lv.InvalidateViews();
 
 					m_iSelectedLocationID = int.Parse(((LocationAdapter)m_lv.Adapter)[e.Position].LocationID);
@@ -1049,6 +1072,7 @@ namespace ixnolor
                 {
                     m_detailLayout.Animate().Alpha(0.0f).SetDuration(500).WithEndAction(new Java.Lang.Runnable(() => {
                         m_rl.RemoveView(m_detailLayout);
+                        m_detailLayout = null;
                     })).Start();
 
                     tb.Visibility = Android.Views.ViewStates.Visible;
@@ -1315,7 +1339,7 @@ namespace ixnolor
                                "</table></center>";
 
             string sContactTemplate = "<tr><td>{{ContactTitle}}: {{ContactName}}</td></tr>" +
-                                      "<tr><td>{{ContactEmail}}</td><tr>" +
+                                      "<tr><td>{{ContactEmail}}</td></tr>" +
                                       "<tr><td>{{ContactPhone}}</td></tr>" +
                                       "<tr><td><hr /></td></tr>";
 
