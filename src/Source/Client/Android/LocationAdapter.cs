@@ -52,14 +52,16 @@ namespace ixnolor
                 }
                 catch (System.Exception)
                 { 
-                    item.Distance = 0;
+                    item.Distance = -9999;
                     list.Add(item);
                 }
             }
 
-            list = list.OrderBy(o => o.Distance).ToList();
+            list = list.OrderBy(o => o.Distance == -9999 ? double.MaxValue : o.Distance).ToList();
 
             m_locations = list;
+            if (!string.IsNullOrEmpty(m_sFilter))
+                Filter = m_sFilter;
             NotifyDataSetChanged();
         }
         public string Filter
@@ -240,7 +242,7 @@ namespace ixnolor
         {
             var longDiff = longitudeFrom - longitudeTo;
             var distance = System.Math.Sin(Deg2Rad(latitudeFrom)) * System.Math.Sin(Deg2Rad(latitudeTo)) + System.Math.Cos(Deg2Rad(latitudeFrom)) * System.Math.Cos(Deg2Rad(latitudeTo)) * System.Math.Cos(Deg2Rad(longDiff));
-            distance = System.Math.Acos(distance);
+            distance = System.Math.Acos(System.Math.Min(distance, 1.0));
             distance = Rad2Deg(distance);
             distance = distance * 60 * 1.1515;
 
