@@ -189,6 +189,7 @@ namespace ixnolor
 				RelativeLayout relTitle = new RelativeLayout(this);
 				RelativeLayout.LayoutParams param = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, (int)(Application as AppDelegate).DPToPixels(36));
 				param.AddRule(LayoutRules.AlignParentTop);
+				relTitle.LayoutParameters = param;
 				relTitle.SetBackgroundColor((Application as AppDelegate).GetColorFromRGB(sCaptionTextColor));
 				relTitle.Id = 15;
 				rl.AddView(relTitle);
@@ -377,10 +378,8 @@ namespace ixnolor
 				}
 			};
 
-			if (m_menu[0].MenuItemGroups.Count > 1)
-			{
-				rl.AddView(btnRight);
-			}
+			rl.AddView(btnRight);
+			btnRight.Visibility = m_menu[0].MenuItemGroups.Count > 1 ? ViewStates.Visible : ViewStates.Gone;
 
 			if (m_menu[0].MenuItemGroups.Count > 1)
 			{
@@ -574,6 +573,7 @@ namespace ixnolor
 
 					// change title
 					m_rightButton.Text = "All Sections";
+					m_rightButton.Visibility = m_menu[m_iCurrentMenu].MenuItemGroups.Count > 1 ? ViewStates.Visible : ViewStates.Gone;
 
 				};
 				buttonLayout.AddView(btnNewOne);

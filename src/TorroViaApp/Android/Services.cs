@@ -162,6 +162,7 @@ namespace ixnolor
 			RelativeLayout titleBar = new RelativeLayout(this);
 			var tbp = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, (int)((AppDelegate)this.Application).DPToPixels(36));
 			tbp.AddRule(LayoutRules.AlignParentTop);
+			titleBar.LayoutParameters = tbp;
 			titleBar.SetBackgroundColor(((AppDelegate)this.Application).GetColorFromRGB(captionColor));
 			titleBar.Id = 15;
 			rl.AddView(titleBar);
@@ -315,10 +316,8 @@ namespace ixnolor
 				}
 			};
 
-			if (m_menu[0].MenuItemGroups.Count > 1)
-			{
-				rl.AddView(rightButton);
-			}
+			rl.AddView(rightButton);
+			rightButton.Visibility = m_menu[0].MenuItemGroups.Count > 1 ? ViewStates.Visible : ViewStates.Gone;
 
 			if (m_menu[0].MenuItemGroups.Count > 1)
 			{
@@ -485,6 +484,7 @@ namespace ixnolor
 					CreateGroupMenu(parent, lsNames);
 
 					m_rightButton.Text = "All Sections";
+					m_rightButton.Visibility = m_menu[m_iCurrentMenu].MenuItemGroups.Count > 1 ? ViewStates.Visible : ViewStates.Gone;
 				};
 
 				llMenu.AddView(menuButton);

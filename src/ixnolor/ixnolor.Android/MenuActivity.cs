@@ -162,6 +162,7 @@ namespace ixnolor
             RelativeLayout nav = new RelativeLayout(this);
             RelativeLayout.LayoutParams l = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)((AppDelegate)ApplicationContext).DPToPixels(36));
             l.AddRule(LayoutRules.AlignParentTop);
+            nav.LayoutParameters = l;
             nav.SetBackgroundColor(((AppDelegate)ApplicationContext).GetColorFromRGB(sCaptionColor));
             nav.Id = 15;
             rl.AddView(nav);
@@ -277,7 +278,7 @@ namespace ixnolor
                 else
                 {
                     HideShowMenu(true, false);
-                    m_menuMask.Visibility = ViewStates.Visible;
+                    m_menuMask.Visibility = ViewStates.Gone;
                 }
             };
             if (m_menu.Count > 1 || bSpecialsExist)
@@ -319,8 +320,8 @@ namespace ixnolor
                     }
                 }
             };
-            if (m_menu[0].MenuItemGroups.Count > 1)
-                rl.AddView(btnRight);
+            rl.AddView(btnRight);
+            btnRight.Visibility = m_menu[0].MenuItemGroups.Count > 1 ? ViewStates.Visible : ViewStates.Gone;
 
             if (m_menu[0].MenuItemGroups.Count > 1)
             {
@@ -473,6 +474,7 @@ namespace ixnolor
 
                     CreateGroupMenu(parent, groupNames);
                     m_rightButton.Text = "All Sections";
+                    m_rightButton.Visibility = m_menu[m_iCurrentMenu].MenuItemGroups.Count > 1 ? ViewStates.Visible : ViewStates.Gone;
                 };
 
                 ll.AddView(menu);
