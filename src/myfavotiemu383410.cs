@@ -158,7 +158,7 @@ namespace ixnolor
 			foreach (Option o in pc.Options)
 			{
 				// Replace Quotes
-				options.Add("\\\"" + o.Key + "\\\":\\\"" + o.Text.Replace("\"", "'") + "\\\"");
+				options.Add(JsonConvert.ToString(o.Key) + ":" + JsonConvert.ToString(o.Text.Replace("\"", "'")));
 			}
 
 			sMetadata = string.Join(",", options);
@@ -168,7 +168,7 @@ namespace ixnolor
 			foreach (Option o in pc.Metadata)
 			{
 				// Replace Quotes
-				options.Add("\\\"" + o.Key + "\\\":\\\"" + o.Text.Replace("\"", "'") + "\\\"");
+				options.Add(JsonConvert.ToString(o.Key) + ":" + JsonConvert.ToString(o.Text.Replace("\"", "'")));
 			}
 
 			sOptions = string.Join(",", options);
@@ -177,10 +177,10 @@ namespace ixnolor
 
 			if (pc.Status != null)
 			{
-				sPunches = "\\\"punches\\\":\\\"" + pc.Status.NumPunches.ToString() + "\\\"";
+				sPunches = "\"punches\":\"" + pc.Status.NumPunches.ToString() + "\"";
 			}
 
-			string sJS = "initCard(\"{" + sOptions + "}\",\"{" + sMetadata + (string.IsNullOrEmpty(sPunches) ? "" : "," + sPunches) + "}\");";
+			string sJS = "initCard(" + JsonConvert.ToString("{" + sOptions + "}") + "," + JsonConvert.ToString("{" + sMetadata + (string.IsNullOrEmpty(sPunches) ? "" : "," + sPunches) + "}") + ");";
 
 			wv.EvaluateJavascript(sJS, null);
 		}
