@@ -1,8 +1,9 @@
 // Stand-in for Android.Webkit. No renderer and no JavaScript engine: a WebView keeps the URL or
 // HTML it was given and every script the app sent it, then posts OnPageStarted/OnPageFinished to
 // its client. Following a link (what the page would do) goes through ShouldOverrideUrlLoading and,
-// if not taken, loads the URL. Objects added with AddJavascriptInterface are kept so the Device can
-// call them as page script would. The screen shows the page's text with the tags stripped.
+// if not taken, loads the URL (what the client's ShouldInterceptRequest answers for it, if anything).
+// Objects added with AddJavascriptInterface are kept so the Device can call them as page script would.
+// The screen shows the page's text with the tags stripped.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -118,7 +119,13 @@ namespace Android.Webkit
             Url = url;
             Html = null;
             BaseUrl = null;
-            if (url.StartsWith("file://"))
+            // the page's client may answer the request itself, as WebView asks it for every load
+            WebResourceResponse r = m_client?.ShouldInterceptRequest(this, new WebResourceRequest(url));
+            if (r != null)
+            {
+                using (StreamReader sr = new StreamReader(r.Data)) Html = sr.ReadToEnd();
+            }
+            else if (url.StartsWith("file://"))
             {
                 string sPath = url.Substring(7);
                 if (File.Exists(sPath)) Html = File.ReadAllText(sPath);

@@ -109,6 +109,12 @@ namespace ixnolor.Tests
             Assert.Equal("cb(\"{'color':'red','size':'9'}\")", wv.Scripts.Last());
             Host.Link("location://cb");
             Assert.Equal("cb(-1000,-1000,0)", wv.Scripts.Last());
+            Directory.CreateDirectory(PackageFile("contents", "files", "HTMLfiles"));
+            File.WriteAllText(PackageFile("contents", "files", "HTMLfiles", "shop.js"), "var shop;");
+            Host.Link("htmlimg://shop.js");
+            Assert.Equal("var shop;", wv.Html);
+            Host.Link("htmlimg://../../../content.xml");
+            Assert.Null(wv.Html);
 
             Host.Link("folio://modules/nosuchmodule");
             Assert.IsType<MainActivity>(Host.Top);

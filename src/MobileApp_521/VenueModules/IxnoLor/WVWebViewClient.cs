@@ -66,8 +66,9 @@ namespace ixnolor
             if (!String.IsNullOrEmpty(url) && url.StartsWith("htmlimg://"))
             {
                 string sFilename = url.Substring(10);
-                string fullPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", ((AppDelegate)m_a.ApplicationContext).ProjectKey + "-v2", "contents", "files", "HTMLfiles", sFilename);
-                if (File.Exists(fullPath))
+                string sFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", ((AppDelegate)m_a.ApplicationContext).ProjectKey + "-v2", "contents", "files", "HTMLfiles");
+                string fullPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(sFolder, sFilename));
+                if (fullPath.StartsWith(sFolder + System.IO.Path.DirectorySeparatorChar) && File.Exists(fullPath))
                 {
                     string sMimeType = "text/html"; //default to trying regular html
                     //try to decide what type of content to return
