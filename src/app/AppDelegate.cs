@@ -644,13 +644,13 @@ namespace ixnolor
                 string result = "";
                 if (!String.IsNullOrEmpty(e.Result))
                 {
-                    result = e.Result.Replace("'", "\\'");
+                    result = e.Result;
                 }
 
-                string sCode = "javascript:" + callbackFunction + "('" + result + "')";
+                string sCode = "javascript:" + callbackFunction + "(" + JsonConvert.ToString(result, '\'') + ")";
                 m_a.RunOnUiThread(delegate ()
                 {
-                    m_a.FindViewById<WebView>(9999).LoadUrl(sCode);
+                    m_a.FindViewById<WebView>(9999).EvaluateJavascript(sCode, null);
                 });
             };
             try
@@ -688,14 +688,14 @@ namespace ixnolor
                 string result = "";
                 if (!String.IsNullOrEmpty(e.Result))
                 {
-                    result = e.Result.Replace("'", "\\'");
+                    result = e.Result;
                 }
-                string sCode = "javascript:" + callbackFunction + "('" + result + "')";
+                string sCode = "javascript:" + callbackFunction + "(" + JsonConvert.ToString(result, '\'') + ")";
 
                 m_a.RunOnUiThread(delegate ()
                 {
                     WebView wv = m_a.FindViewById<WebView>(9999);
-                    wv.LoadUrl(sCode);
+                    wv.EvaluateJavascript(sCode, null);
                 });
             };
             try

@@ -231,6 +231,10 @@ namespace ixnolor.Tests
                 Host.Js("JSHTMLHooks.request", new[] { "logs.example/vanity/1.0/ixnolor/notification/list/x", "gotList" });
                 Host.Js("JSHTMLHooks.requests", new[] { "logs.example/nothing", "gotNone" });
                 Assert.True(Host.WaitFor(() => wv.Scripts.Any(x => x.StartsWith("gotList('[")) && wv.Scripts.Any(x => x.StartsWith("gotNone('{\"error\":"))));
+                // the website's page has line breaks: they reach the page escaped in its string
+                Host.Js("JSHTMLHooks.request", new[] { "www.example.com/", "gotPage" });
+                Host.Js("JSHTMLHooks.requests", new[] { "www.example.com/", "gotPage" });
+                Assert.True(Host.WaitFor(() => wv.Scripts.Count(x => x.StartsWith("gotPage('<!DOCTYPE html>\\n<html>")) == 2));
 
                 Host.Js("JSHTMLHooks.back", new string[0]);
                 Assert.Equal("MainActivity", Host.Top.GetType().Name);

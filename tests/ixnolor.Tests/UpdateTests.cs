@@ -235,6 +235,8 @@ namespace ixnolor.Tests
                 Assert.Equal("cb('[{\"PunchId\":\"1001\",\"PunchableStatus\":1,\"NumPunches\":0},{\"PunchId\":\"1002\",\"PunchableStatus\":1,\"NumPunches\":0}]');", wv.Scripts.Last());
                 Host.Link("request://logs.example/vanity/1.0/ixnolor/notification/list/someone#cb");
                 Assert.True(Host.WaitFor(() => wv.Scripts.Last().Contains("Welcome to Sample Shop!")));
+                Host.Link("request://www.example.com/#cb");
+                Assert.True(Host.WaitFor(() => wv.Scripts.Last().StartsWith("cb('<!DOCTYPE html>\\n<html>")));
                 Host.Link("request://logs.example/no/such/path#cb");
                 Assert.True(Host.WaitFor(() => wv.Scripts.Last().StartsWith("cb('{\"error\":")));
                 Host.Link("requests://cb#logs.example/vanity/1.0/ixnolor/notification/list/other#Authorization#Bearer abc");

@@ -767,7 +767,7 @@ namespace ixnolor
                                     Callback(view, sData[1] + "('{\"error\":\"" + e.Error.Message.Replace("\'", "\\\'") + "\"}')");
                                 else
                                 {
-                                    Callback(view, sData[1] + "('" + e.Result.Replace("\'", "\\\'") + "')");
+                                    Callback(view, sData[1] + "(" + JsonConvert.ToString(e.Result, '\'') + ")");
                                 }
                             });
 
@@ -797,7 +797,7 @@ namespace ixnolor
                                     Callback(view, sPart[0] + "('{\"error\":\"" + e.Error.Message.Replace("\'", "\\\'") + "\"}')");
                                 else
                                 {
-                                    Callback(view, sPart[0] + "('" + e.Result.Replace("\'", "\\\'") + "')");
+                                    Callback(view, sPart[0] + "(" + JsonConvert.ToString(e.Result, '\'') + ")");
                                 }
                             });
                         };
