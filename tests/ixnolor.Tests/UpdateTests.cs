@@ -231,7 +231,12 @@ namespace ixnolor.Tests
 
                 Host.Link("getcoupons://cb");
                 Assert.Contains("\"Title\":\"Free Coffee\",\"Text\":\"With any pastry purchase\"", wv.Scripts.Last());
+                // punch counts go over https: they come back when only https gets through
+                Host.LiveProxy = Host.Proxy(null, s.HttpsUrl);
+                Host.SetNetwork(true);
                 Host.Link("getpunchcount://cb#1001#1002");
+                Host.LiveProxy = Host.Proxy(s.Url, s.HttpsUrl);
+                Host.SetNetwork(true);
                 Assert.Equal("cb('[{\"PunchId\":\"1001\",\"PunchableStatus\":1,\"NumPunches\":0},{\"PunchId\":\"1002\",\"PunchableStatus\":1,\"NumPunches\":0}]');", wv.Scripts.Last());
                 Host.Link("request://logs.example/vanity/1.0/ixnolor/notification/list/someone#cb");
                 Assert.True(Host.WaitFor(() => wv.Scripts.Last().Contains("Welcome to Sample Shop!")));

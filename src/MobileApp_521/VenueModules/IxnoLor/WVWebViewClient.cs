@@ -255,7 +255,7 @@ namespace ixnolor
                 if (sLowerURL.StartsWith("getpunchcount://"))
                 {
                     string[] sParts = url.Substring(16).Split('#'); //jump past getpunchcount://
-                    string URI = "http://services.loyalty-service.example/vanity/1.0/" + ((AppDelegate)Android.App.Application.Context).AppVersionID + "/punch/getpunchcount";
+                    string URI = "https://services.loyalty-service.example/vanity/1.0/" + ((AppDelegate)Android.App.Application.Context).AppVersionID + "/punch/getpunchcount";
                     if (sParts.Length >= 2)
                     {
                         try
@@ -299,7 +299,7 @@ namespace ixnolor
                         }
                         catch (Exception ex)
                         {
-                            Callback(view, null);
+                            Callback(view, sParts[0] + "('error');");
                         }
                     }
                     return true;
