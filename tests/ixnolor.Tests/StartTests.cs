@@ -43,6 +43,13 @@ namespace ixnolor.Tests
             Assert.Contains(wv.Scripts, s => s.StartsWith("initDashboard(") && s.Contains("headline") && s.Contains("Sunrise Bakery") && s.Contains("555-0100"));
             Assert.Contains("initScript(0,0);", wv.Scripts);
             Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
+
+            // app data without a background file: the dashboard starts without its page
+            File.WriteAllText(PackageFile("content.xml"), File.ReadAllText(PackageFile("content.xml")).Replace("<option key=\"background-file\">contents/files/title.html</option>", ""));
+            Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
+            Phone.Launch();
+            Assert.IsType<MainActivity>(Host.Top);
+            Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
         }
 
         [Fact]

@@ -296,7 +296,7 @@ namespace ixnolor
             rlBackground.AddView(ib);
 
             string backgroundFile = ((AppDelegate)Application).AppData.GetOptionFileByName("background-file");
-            backgroundFile = backgroundFile.Replace("title.html", "title2.html");
+            backgroundFile = backgroundFile?.Replace("title.html", "title2.html");
             if (string.IsNullOrEmpty(backgroundFile) == false)
             {
                 if (System.IO.File.Exists(backgroundFile) == true)
@@ -446,7 +446,7 @@ namespace ixnolor
             {
                 return null;
             }
-            string s = "{\\\"Title\\\":\\\""+ mi.MerchantName + "\\\",\\\"Info\\\":{\\\"Contact\\\":{\\\"Phone\\\":\\\""+ mi.Phone + "\\\"}}}";
+            string s = "{\\\"Title\\\":" + JsonConvert.ToString(mi.MerchantName).Replace("\\", "\\\\").Replace("\"", "\\\"") + ",\\\"Info\\\":{\\\"Contact\\\":{\\\"Phone\\\":\\\""+ mi.Phone + "\\\"}}}";
             return s;
         }
 
