@@ -29,20 +29,25 @@ namespace ixnolor
 		public override bool OnJsPrompt(WebView view, string url, string message, string defaultValue, JsPromptResult result)
 		{
 			var et = new EditText(m_a);
+			et.Text = defaultValue;
 
-			new AlertDialog.Builder(m_a).SetTitle("Sample Shop").SetView(et).SetMessage(message)
+			var d = new AlertDialog.Builder(m_a).SetTitle("Sample Shop").SetView(et).SetMessage(message)
 				.SetPositiveButton(Android.Resource.String.Ok, (a, b) => { result.Confirm(et.Text); })
 				.SetNegativeButton(Android.Resource.String.Cancel, (a, b) => { result.Cancel(); })
-				.Create().Show();
+				.Create();
+			d.CancelEvent += (a, b) => { result.Cancel(); };
+			d.Show();
 			return true;
 		}
 
 		public override bool OnJsConfirm(WebView view, string url, string message, JsResult result)
 		{
-			new AlertDialog.Builder(m_a).SetTitle("Sample Shop").SetMessage(message)
+			var d = new AlertDialog.Builder(m_a).SetTitle("Sample Shop").SetMessage(message)
 				.SetPositiveButton(Android.Resource.String.Ok, (a, b) => { result.Confirm(); })
 				.SetNegativeButton(Android.Resource.String.Cancel, (a, b) => { result.Cancel(); })
-				.Create().Show();
+				.Create();
+			d.CancelEvent += (a, b) => { result.Cancel(); };
+			d.Show();
 			return true;
 		}
 

@@ -208,7 +208,11 @@ namespace ixnolor.Tests
                 Assert.True(Host.Tap("OK"));
                 Host.Js("window.confirm", new[] { "Join our newsletter?" });
                 Assert.True(Host.Tap("Cancel"));
-                Assert.Equal(new[] { "alert -> ok", "prompt -> Ann", "confirm -> false" }, wv.Answers);
+                Host.Js("window.confirm", new[] { "Join our newsletter?" });
+                Host.Back();
+                Host.Js("window.prompt", new[] { "What is your name?", "" });
+                Host.Back();
+                Assert.Equal(new[] { "alert -> ok", "prompt -> Ann", "confirm -> false", "confirm -> false", "prompt -> null" }, wv.Answers);
 
                 Host.Js("JSHTMLHooks.setvar", new[] { "email", "ann@example.com" });
                 Host.Js("JSHTMLHooks.setvars", new[] { "a~1~b~2" });
