@@ -584,7 +584,7 @@ namespace ixnolor
             features.Add("\"displayScale\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.Density + "\"");
             features.Add("\"appversion\":\"" + ((AppDelegate)m_a.ApplicationContext).AppVersionID + "\"");
             features.Add("\"pushtoken\":\"" + Data.GetString("GCMToken", m_a, "") + "\"");
-            features.Add("\"HTMLFiles\":\"" + System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", "files", "HTMLfiles") + "\"");
+            features.Add("\"HTMLFiles\":\"" + System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", ((AppDelegate)m_a.ApplicationContext).ProjectKey + "-v2", "contents", "files", "HTMLfiles") + "\"");
             features.Add("\"screenWidth\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.WidthPixels + "\"");
             features.Add("\"screenHeight\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.HeightPixels + "\"");
 
@@ -608,7 +608,7 @@ namespace ixnolor
             features.Add("\"displayScale\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.Density + "\"");
             features.Add("\"appversion\":\"" + ((AppDelegate)m_a.ApplicationContext).AppVersionID + "\"");
             features.Add("\"pushtoken\":\"" + Data.GetString("GCMToken", m_a, "") + "\"");
-            features.Add("\"HTMLFiles\":\"" + System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", "files", "HTMLfiles") + "\"");
+            features.Add("\"HTMLFiles\":\"" + System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", ((AppDelegate)m_a.ApplicationContext).ProjectKey + "-v2", "contents", "files", "HTMLfiles") + "\"");
             features.Add("\"screenWidth\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.WidthPixels + "\"");
             features.Add("\"screenHeight\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.HeightPixels + "\"");
 

@@ -72,7 +72,7 @@ namespace ixnolor
                 {
                     string sMimeType = "text/html"; //default to trying regular html
                     //try to decide what type of content to return
-                    int dotPos = sFilename.IndexOf('.');
+                    int dotPos = sFilename.LastIndexOf('.');
                     if(dotPos != -1)
                     {
                         string sExtension = sFilename.Substring(dotPos + 1).ToLower();
@@ -248,7 +248,7 @@ namespace ixnolor
                             punchcards_id.Add(pc.ID);
                         }
                     }
-                    string sJSON = JsonConvert.SerializeObject(punchcard_module.Punchcards);
+                    string sJSON = punchcard_module != null ? JsonConvert.SerializeObject(punchcard_module.Punchcards) : "[]";
                     Callback(view, sFunction + "('" + sJSON + "');");
                     return true;
                 }
@@ -603,7 +603,7 @@ namespace ixnolor
                     {
                         string sCallback = setend[0];
                         setend.RemoveAt(0);
-                        for (int i = 0; i < setend.Count; i += 2) //continually overwrite the previous one until we've written the last one
+                        for (int i = 0; i + 1 < setend.Count; i += 2) //continually overwrite the previous one until we've written the last one
                         {
                             Data.SetString(setend[i], setend[i + 1], m_a);
                         }
@@ -642,7 +642,7 @@ namespace ixnolor
                         ia.Add("\"dataversion\":\"" + ((AppDelegate)m_a.Application).AppData.DataVersion + "\"");
                         ia.Add("\"appversion\":\"" + ((AppDelegate)m_a.Application).AppData.ConfigData.AppVersionID + "\"");
                         ia.Add("\"pushtoken\":\"" + pushtoken + "\"");
-                        string sFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal));
+                        string sFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", ((AppDelegate)m_a.ApplicationContext).ProjectKey + "-v2");
                         ia.Add("\"HTMLFiles\":\"" + System.IO.Path.Combine(sFolder, "contents", "files", "HTMLfiles") + "\"");
                         ia.Add("\"screenWidth\":" + ((AppDelegate)m_a.Application).DisplayWidth.ToString());
                         ia.Add("\"screenHeight\":" + ((AppDelegate)m_a.Application).DisplayHeight.ToString());
