@@ -584,7 +584,7 @@ namespace ixnolor
             features.Add("\"displayScale\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.Density + "\"");
             features.Add("\"appversion\":\"" + ((AppDelegate)m_a.ApplicationContext).AppVersionID + "\"");
             features.Add("\"pushtoken\":\"" + Data.GetString("GCMToken", m_a, "") + "\"");
-            features.Add("\"HTMLFiles\":\"" + System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", "files", "HTMLfiles") + "\"");
+            features.Add("\"HTMLFiles\":\"" + System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", ((AppDelegate)m_a.ApplicationContext).ProjectKey + "-v2", "contents", "files", "HTMLfiles") + "\"");
             features.Add("\"screenWidth\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.WidthPixels + "\"");
             features.Add("\"screenHeight\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.HeightPixels + "\"");
 
@@ -608,7 +608,7 @@ namespace ixnolor
             features.Add("\"displayScale\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.Density + "\"");
             features.Add("\"appversion\":\"" + ((AppDelegate)m_a.ApplicationContext).AppVersionID + "\"");
             features.Add("\"pushtoken\":\"" + Data.GetString("GCMToken", m_a, "") + "\"");
-            features.Add("\"HTMLFiles\":\"" + System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", "files", "HTMLfiles") + "\"");
+            features.Add("\"HTMLFiles\":\"" + System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", ((AppDelegate)m_a.ApplicationContext).ProjectKey + "-v2", "contents", "files", "HTMLfiles") + "\"");
             features.Add("\"screenWidth\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.WidthPixels + "\"");
             features.Add("\"screenHeight\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.HeightPixels + "\"");
 
@@ -644,13 +644,13 @@ namespace ixnolor
                 string result = "";
                 if (!String.IsNullOrEmpty(e.Result))
                 {
-                    result = e.Result.Replace("'", "\\'");
+                    result = e.Result;
                 }
 
-                string sCode = "javascript:" + callbackFunction + "('" + result + "')";
+                string sCode = "javascript:" + callbackFunction + "(" + JsonConvert.ToString(result, '\'') + ")";
                 m_a.RunOnUiThread(delegate ()
                 {
-                    m_a.FindViewById<WebView>(9999).LoadUrl(sCode);
+                    m_a.FindViewById<WebView>(9999).EvaluateJavascript(sCode, null);
                 });
             };
             try
@@ -688,14 +688,14 @@ namespace ixnolor
                 string result = "";
                 if (!String.IsNullOrEmpty(e.Result))
                 {
-                    result = e.Result.Replace("'", "\\'");
+                    result = e.Result;
                 }
-                string sCode = "javascript:" + callbackFunction + "('" + result + "')";
+                string sCode = "javascript:" + callbackFunction + "(" + JsonConvert.ToString(result, '\'') + ")";
 
                 m_a.RunOnUiThread(delegate ()
                 {
                     WebView wv = m_a.FindViewById<WebView>(9999);
-                    wv.LoadUrl(sCode);
+                    wv.EvaluateJavascript(sCode, null);
                 });
             };
             try

@@ -43,6 +43,13 @@ namespace ixnolor.Tests
             Assert.Contains(wv.Scripts, s => s.StartsWith("initDashboard(") && s.Contains("headline") && s.Contains("Sunrise Bakery") && s.Contains("555-0100"));
             Assert.Contains("initScript(0,0);", wv.Scripts);
             Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
+
+            // app data without a background file: the dashboard starts without its page
+            File.WriteAllText(PackageFile("content.xml"), File.ReadAllText(PackageFile("content.xml")).Replace("<option key=\"background-file\">contents/files/title.html</option>", ""));
+            Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
+            Phone.Launch();
+            Assert.IsType<MainActivity>(Host.Top);
+            Assert.True(Host.Crashes.Count == 0, string.Join("\n", Host.Crashes));
         }
 
         [Fact]
@@ -113,6 +120,12 @@ namespace ixnolor.Tests
             Assert.Equal("cb(\"{'color':'red','size':'9'}\")", wv.Scripts.Last());
             Host.Link("location://cb");
             Assert.Equal("cb(-1000,-1000,0)", wv.Scripts.Last());
+            Directory.CreateDirectory(PackageFile("contents", "files", "HTMLfiles"));
+            File.WriteAllText(PackageFile("contents", "files", "HTMLfiles", "shop.js"), "var shop;");
+            Host.Link("htmlimg://shop.js");
+            Assert.Equal("var shop;", wv.Html);
+            Host.Link("htmlimg://../../../content.xml");
+            Assert.Null(wv.Html);
 
             Host.Link("folio://modules/nosuchmodule");
             Assert.IsType<MainActivity>(Host.Top);

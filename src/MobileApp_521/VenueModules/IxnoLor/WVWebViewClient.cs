@@ -66,12 +66,13 @@ namespace ixnolor
             if (!String.IsNullOrEmpty(url) && url.StartsWith("htmlimg://"))
             {
                 string sFilename = url.Substring(10);
-                string fullPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", ((AppDelegate)m_a.ApplicationContext).ProjectKey + "-v2", "contents", "files", "HTMLfiles", sFilename);
-                if (File.Exists(fullPath))
+                string sFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", ((AppDelegate)m_a.ApplicationContext).ProjectKey + "-v2", "contents", "files", "HTMLfiles");
+                string fullPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(sFolder, sFilename));
+                if (fullPath.StartsWith(sFolder + System.IO.Path.DirectorySeparatorChar) && File.Exists(fullPath))
                 {
                     string sMimeType = "text/html"; //default to trying regular html
                     //try to decide what type of content to return
-                    int dotPos = sFilename.IndexOf('.');
+                    int dotPos = sFilename.LastIndexOf('.');
                     if(dotPos != -1)
                     {
                         string sExtension = sFilename.Substring(dotPos + 1).ToLower();
@@ -247,14 +248,14 @@ namespace ixnolor
                             punchcards_id.Add(pc.ID);
                         }
                     }
-                    string sJSON = JsonConvert.SerializeObject(punchcard_module.Punchcards);
+                    string sJSON = punchcard_module != null ? JsonConvert.SerializeObject(punchcard_module.Punchcards) : "[]";
                     Callback(view, sFunction + "('" + sJSON + "');");
                     return true;
                 }
                 if (sLowerURL.StartsWith("getpunchcount://"))
                 {
                     string[] sParts = url.Substring(16).Split('#'); //jump past getpunchcount://
-                    string URI = "http://services.loyalty-service.example/vanity/1.0/" + ((AppDelegate)Android.App.Application.Context).AppVersionID + "/punch/getpunchcount";
+                    string URI = "https://services.loyalty-service.example/vanity/1.0/" + ((AppDelegate)Android.App.Application.Context).AppVersionID + "/punch/getpunchcount";
                     if (sParts.Length >= 2)
                     {
                         try
@@ -298,7 +299,7 @@ namespace ixnolor
                         }
                         catch (Exception ex)
                         {
-                            Callback(view, null);
+                            Callback(view, sParts[0] + "('error');");
                         }
                     }
                     return true;
@@ -602,7 +603,7 @@ namespace ixnolor
                     {
                         string sCallback = setend[0];
                         setend.RemoveAt(0);
-                        for (int i = 0; i < setend.Count; i += 2) //continually overwrite the previous one until we've written the last one
+                        for (int i = 0; i + 1 < setend.Count; i += 2) //continually overwrite the previous one until we've written the last one
                         {
                             Data.SetString(setend[i], setend[i + 1], m_a);
                         }
@@ -641,7 +642,7 @@ namespace ixnolor
                         ia.Add("\"dataversion\":\"" + ((AppDelegate)m_a.Application).AppData.DataVersion + "\"");
                         ia.Add("\"appversion\":\"" + ((AppDelegate)m_a.Application).AppData.ConfigData.AppVersionID + "\"");
                         ia.Add("\"pushtoken\":\"" + pushtoken + "\"");
-                        string sFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal));
+                        string sFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "packages", ((AppDelegate)m_a.ApplicationContext).ProjectKey + "-v2");
                         ia.Add("\"HTMLFiles\":\"" + System.IO.Path.Combine(sFolder, "contents", "files", "HTMLfiles") + "\"");
                         ia.Add("\"screenWidth\":" + ((AppDelegate)m_a.Application).DisplayWidth.ToString());
                         ia.Add("\"screenHeight\":" + ((AppDelegate)m_a.Application).DisplayHeight.ToString());
@@ -766,7 +767,7 @@ namespace ixnolor
                                     Callback(view, sData[1] + "('{\"error\":\"" + e.Error.Message.Replace("\'", "\\\'") + "\"}')");
                                 else
                                 {
-                                    Callback(view, sData[1] + "('" + e.Result.Replace("\'", "\\\'") + "')");
+                                    Callback(view, sData[1] + "(" + JsonConvert.ToString(e.Result, '\'') + ")");
                                 }
                             });
 
@@ -796,7 +797,7 @@ namespace ixnolor
                                     Callback(view, sPart[0] + "('{\"error\":\"" + e.Error.Message.Replace("\'", "\\\'") + "\"}')");
                                 else
                                 {
-                                    Callback(view, sPart[0] + "('" + e.Result.Replace("\'", "\\\'") + "')");
+                                    Callback(view, sPart[0] + "(" + JsonConvert.ToString(e.Result, '\'') + ")");
                                 }
                             });
                         };
