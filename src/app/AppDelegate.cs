@@ -647,7 +647,7 @@ namespace ixnolor
                     result = e.Result;
                 }
 
-                string sCode = "javascript:" + callbackFunction + "(" + JsonConvert.ToString(result, '\'') + ")";
+                string sCode = callbackFunction + "(" + JsonConvert.ToString(result, '\'') + ")";
                 m_a.RunOnUiThread(delegate ()
                 {
                     m_a.FindViewById<WebView>(9999).EvaluateJavascript(sCode, null);
@@ -690,7 +690,7 @@ namespace ixnolor
                 {
                     result = e.Result;
                 }
-                string sCode = "javascript:" + callbackFunction + "(" + JsonConvert.ToString(result, '\'') + ")";
+                string sCode = callbackFunction + "(" + JsonConvert.ToString(result, '\'') + ")";
 
                 m_a.RunOnUiThread(delegate ()
                 {
