@@ -47,6 +47,8 @@ namespace ixnolor
             m_tvTitle.SetBackgroundColor(Color.Transparent);
             m_tvTitle.SetTextSize(Android.Util.ComplexUnitType.Sp, 20);
 
+            _linearLayt_base.AddView(m_tvTitle);
+
             View _viewSpacer = new View(m_context);
             _viewSpacer.LayoutParameters = new LinearLayout.LayoutParams(-1, (int)(m_context.ApplicationContext as AppDelegate).DPToPixels(10));
 

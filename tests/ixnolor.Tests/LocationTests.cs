@@ -149,6 +149,7 @@ namespace ixnolor.Tests
                 Phone.Launch();
 
                 Assert.True(Phone.Shows("You are closer to Sunrise Bakery Harbor"));
+                Assert.Contains("[Text] Closer Location", Host.Screen());
                 Assert.True(Host.Tap("Use Location"));
                 Assert.True(Host.WaitFor(() => Host.Find("[Text] Sunrise Bakery Harbor") != null || Host.Screen().Contains("[Text] Sunrise Bakery Harbor")));
                 Assert.Equal(102, PrefInt("LocationID"));

@@ -182,6 +182,7 @@ namespace ixnolor.Tests
             Phone.Prefs().PutBoolean("LocationPicked", true).PutInt("NotTimesAsked", 1).Commit();
             Phone.Launch();
             Assert.True(Phone.Shows("Not Now"));
+            Assert.Contains("[Text] Notifications", Host.Screen());
             Assert.True(Host.Tap("Not Now"));
             Assert.Equal("2", Pref("NotTimesAsked"));
 
