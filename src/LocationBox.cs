@@ -269,7 +269,7 @@ namespace ixnolor
         {
             set
             {
-                SetCardBackgroundColor((int)value);
+                ((GradientDrawable)this.Background).SetColor(value);
             }
 
         }// end public method
@@ -292,7 +292,7 @@ namespace ixnolor
                     float[] radii = new float[8] { cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius };
 
                     gradientDrawable.SetCornerRadii(radii);
-                    gradientDrawable.SetColor(Android.Graphics.Color.LightGray);
+                    gradientDrawable.SetColor(value);
 
                     m_btnOK.Background = gradientDrawable;
                     m_btnCancel.Background = gradientDrawable;

@@ -236,7 +236,7 @@ namespace ixnolor
         {
             set
             {
-                SetCardBackgroundColor((int)value);
+                ((GradientDrawable)this.Background).SetColor(value);
             }
 
         }// end public method
@@ -259,7 +259,6 @@ namespace ixnolor
                 if (m_btnOK != null && m_btnCancel != null)
                 {
                     m_btnOK.Background = value;
-                    m_btnCancel.Background = value;
                 }
 
             }
@@ -272,7 +271,6 @@ namespace ixnolor
             {
                 if (m_btnOK != null && m_btnCancel != null)
                 {
-                    m_btnOK.Background = value;
                     m_btnCancel.Background = value;
                 }
 
@@ -296,7 +294,7 @@ namespace ixnolor
                     float[] radii = new float[8] { cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius };
 
                     gradientDrawable.SetCornerRadii(radii);
-                    gradientDrawable.SetColor(Android.Graphics.Color.LightGray);
+                    gradientDrawable.SetColor(value);
 
                     m_btnOK.Background = gradientDrawable;
                     m_btnCancel.Background = gradientDrawable;
