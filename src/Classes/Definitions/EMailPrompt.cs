@@ -116,7 +116,7 @@ namespace ixnolor
             m_EditText.Gravity = GravityFlags.Center;
             m_EditText.SetTextSize(Android.Util.ComplexUnitType.Sp, 16);
             m_EditText.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
-            m_EditText.InputType = Android.Text.InputTypes.TextVariationEmailAddress;
+            m_EditText.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationEmailAddress;
             layout.AddView(m_EditText);
 
             v = new View(m_context);
@@ -230,7 +230,7 @@ namespace ixnolor
                 }
 
                 if (m_ButtonAction != null ){
-                    Java.Util.Regex.Pattern regex = Java.Util.Regex.Pattern.Compile("^[a-zA-Z0-9!#$%&'*+-/=?^_`{|}~.]+@[a-zA-Z0-9.-]+\\.[a-zA-Z]{2,4}$");
+                    Java.Util.Regex.Pattern regex = Java.Util.Regex.Pattern.Compile("^[a-zA-Z0-9!#$%&'*+\\-/=?^_`{|}~.]+@[a-zA-Z0-9.-]+\\.[a-zA-Z]{2,}$");
 
                     Java.Util.Regex.Matcher checkMail = regex.Matcher(sEmail);
 
@@ -426,7 +426,7 @@ namespace ixnolor
             set {
                 m_BackgroundColor = value;
 
-                SetCardBackgroundColor((int)value);
+                ((GradientDrawable)this.Background).SetColor(value);
             }
         }
 
