@@ -458,6 +458,7 @@ namespace ixnolor
             RelativeLayout rlTitle=new RelativeLayout(this);
             RelativeLayout.LayoutParams rlParam=new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)(Application as AppDelegate).DPToPixels(36));
             rlParam.AddRule(LayoutRules.AlignParentTop);
+            rlTitle.LayoutParameters=rlParam;
             rlTitle.SetBackgroundColor((Application as AppDelegate).GetColorFromRGB(sCaptionColor));
             rlTitle.Id=11015;
 
@@ -545,7 +546,7 @@ namespace ixnolor
 
                 sHTML+="<div style='font-family:sans-serif; font-size:18pt; font-weight:bold'>{{title}}</div>";
                 sHTML+="<div style='font-family:sans-serif; font-size:14pt; font-weight:normal;margin-top:12px;'>{{datetime}}</div>";
-            sHTML+="<div style='font-family:sans-serif; font:size:14pt; font-weight:normal; margin-top:12px;'>{{description}}</div>";
+            sHTML+="<div style='font-family:sans-serif; font-size:14pt; font-weight:normal; margin-top:12px;'>{{description}}</div>";
 
             sHTML+="</body></html>";
 
@@ -573,7 +574,7 @@ namespace ixnolor
 
                     try
                     {
-                        ICursor c = ManagedQuery(CalendarContract.Events.ContentUri, new String[] { "calendar_id" }, null, null, null);
+                        ICursor c = ManagedQuery(CalendarContract.Calendars.ContentUri, new String[] { "_id" }, null, null, null);
                         c.MoveToPosition(0);
                         int calID=c.GetInt(0);
 

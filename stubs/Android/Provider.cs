@@ -63,6 +63,11 @@ namespace Android.Provider
             }
         }
 
+        public static class Calendars
+        {
+            public static Android.Net.Uri ContentUri { get; } = Android.Net.Uri.Parse("content://" + Authority + "/calendars");
+        }
+
         public static class Reminders
         {
             public static Android.Net.Uri ContentUri { get; } = Android.Net.Uri.Parse("content://" + Authority + "/reminders");
@@ -136,6 +141,13 @@ namespace Android.Database
                 phoneEvent.Put(Android.Provider.CalendarContract.Events.InterfaceConsts.Title, "New Year's Day");
                 phoneEvent.Put(Android.Provider.CalendarContract.Events.InterfaceConsts.AllDay, 1);
                 ContentResolver.Instance.Insert(uri, phoneEvent);
+            }
+            // ... and that calendar (id 1) is in its calendars table.
+            if (uri.ToString() == Android.Provider.CalendarContract.Calendars.ContentUri.ToString() && ContentResolver.Rows(uri).Count == 0)
+            {
+                ContentValues phoneCalendar = new ContentValues();
+                phoneCalendar.Put("calendar_displayName", "Phone");
+                ContentResolver.Instance.Insert(uri, phoneCalendar);
             }
             List<Dictionary<string, string>> rows = ContentResolver.Rows(uri);
             if (!string.IsNullOrWhiteSpace(selection))

@@ -221,7 +221,7 @@ namespace ixnolor
             if(!m_dtDate.HasValue)
             {
                 DateTime dtHeader = DateTime.Parse(m_calendars[m_iCurrentCalendar].Events[position].When);
-                DateTimeFormatInfo mfi = new DateTimeFormatInfo();
+                DateTimeFormatInfo mfi = CultureInfo.CurrentCulture.DateTimeFormat;
                 string strMonthName = mfi.GetMonthName(dtHeader.Month);
 
                 string strDayName = CultureInfo.CurrentCulture.DateTimeFormat.DayNames[(int)dtHeader.DayOfWeek];
@@ -231,7 +231,7 @@ namespace ixnolor
             else
             {
                 DateTime dtHeader = m_dtDate.Value;
-                DateTimeFormatInfo mfi = new DateTimeFormatInfo();
+                DateTimeFormatInfo mfi = CultureInfo.CurrentCulture.DateTimeFormat;
                 string strMonthName = mfi.GetMonthName(dtHeader.Month);
 
                 string strDayName = CultureInfo.CurrentCulture.DateTimeFormat.DayNames[(int)dtHeader.DayOfWeek];
