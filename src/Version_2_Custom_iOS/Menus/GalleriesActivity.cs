@@ -75,8 +75,10 @@ namespace ixnolor
 				int iSize = m_im.Galleries.Count;
 				int iTotalHeight = (int)(iSize * ((AppDelegate)this.Application).DPToPixels(50));
 				
+				m_bInAnimation = true;
 				m_menu.Animate().TranslationYBy(iTotalHeight).SetDuration(250).WithEndAction(new Java.Lang.Runnable(() =>
 				{
+					m_bInAnimation = false;
 					m_menu.Visibility = ViewStates.Gone;
 				}));
 			}
@@ -179,8 +181,10 @@ namespace ixnolor
 	            btn.SetAllCaps(false);
 	            btn.Gravity = GravityFlags.CenterVertical | GravityFlags.Left;			
 				btn.Click += (sender, e) => {
+					m_bInAnimation = true;
 					ViewPropertyAnimator anim = m_menu.Animate().TranslationYBy(iTotalHeight).SetDuration(250);
 					anim.WithEndAction(new Java.Lang.Runnable(() => {
+						m_bInAnimation = false;
 						m_menu.Visibility = ViewStates.Gone;
 					})); 
 					
@@ -341,6 +345,9 @@ namespace ixnolor
 				
 				if (rl.FindViewById(102) != null)
 				{
+					RelativeLayout.LayoutParams llpYT = (RelativeLayout.LayoutParams)rl.FindViewById(102).LayoutParameters;
+					llpYT.SetMargins(llpYT.LeftMargin, ((int)imgHeight - llpYT.Height) / 2, llpYT.RightMargin, ((int)imgHeight - llpYT.Height) / 2);
+
 					if (!String.IsNullOrEmpty(strYouTube))
 					{
 						rl.FindViewById(102).Visibility = ViewStates.Visible;
