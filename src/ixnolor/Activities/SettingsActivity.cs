@@ -116,7 +116,7 @@ namespace ixnolor
                     {
                         if (!NotificationManagerCompat.From(m_a).AreNotificationsEnabled())
                         {
-                            m_a.StartActivityForResult(new Intent("android.settings.APPLICATION_DETAILS_SETTINGS"), 0);
+                            m_a.StartActivityForResult(new Intent("android.settings.APPLICATION_DETAILS_SETTINGS", Android.Net.Uri.Parse("package:" + m_a.PackageName)), 0);
                         }
                     }
                     catch (Exception jsee)
@@ -191,7 +191,7 @@ namespace ixnolor
                     gdUpdateCard.SetColor(colorBackground);
                     gdUpdateCard.SetStroke((int)((AppDelegate)m_a.ApplicationContext).DPToPixels(2), colorBorder);
 
-                    float CornerRadius = ((AppDelegate)m_a.Application).DPToPixels(((AppDelegate)m_a.ApplicationContext).DPToPixels(4));
+                    float CornerRadius = ((AppDelegate)m_a.Application).DPToPixels(4);
                     gdUpdateCard.SetCornerRadii(new float[] { CornerRadius, CornerRadius, CornerRadius, CornerRadius, CornerRadius, CornerRadius, CornerRadius, CornerRadius });
                     cvUpdate.Background = gdUpdateCard;
 

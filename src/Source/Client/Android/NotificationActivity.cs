@@ -77,7 +77,7 @@ namespace ixnolor
 
                     if (!isEnabled)
                     {
-                        StartActivityForResult(new Intent("android.settings.APPLICATION_DETAILS_SETTINGS"), 0);
+                        StartActivityForResult(new Intent("android.settings.APPLICATION_DETAILS_SETTINGS", Android.Net.Uri.Parse("package:" + PackageName)), 0);
                     }
                 }
                 catch (Exception ex)
@@ -247,9 +247,9 @@ namespace ixnolor
             TimeSpan ts = TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now);
 
 
-            dateSent = dateSent.AddHours(ts.Hours); // Add hours for local timezone;
+            dateSent = dateSent.Add(ts); // Add the local timezone's offset;
             if (dateAcknowledged != null)
-                dateAcknowledged = new DateTime(((DateTime)dateAcknowledged).AddHours(ts.Hours).Ticks); // Add hours for local timezone;
+                dateAcknowledged = new DateTime(((DateTime)dateAcknowledged).Add(ts).Ticks); // Add the local timezone's offset;
 
 
             string msg = "<html><body><div>Date Sent: {{datesent}}</div><div>Acknowledged: {{ackdate}}</div><div>Message:{{messagetext}}</div></body></html>";
@@ -319,9 +319,20 @@ namespace ixnolor
 
                     if (!string.IsNullOrEmpty(sResult))
                     {
-                        List<ANotification> notifications = JsonConvert.DeserializeObject<List<ANotification>>(sResult);
+                        List<ANotification> notifications = null;
+                        try
+                        {
+                            notifications = JsonConvert.DeserializeObject<List<ANotification>>(sResult);
+                        }
+                        catch (Exception)
+                        {
+                        }
 
                         NotificationCallback(notifications);
+                    }
+                    else
+                    {
+                        NotificationCallback(null);
                     }
                 }
                 else
@@ -503,7 +514,7 @@ namespace ixnolor
 
             TimeSpan ts = TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now);
 
-            dateSent = dateSent.AddHours(ts.Hours); // Add hours for local timezone;
+            dateSent = dateSent.Add(ts); // Add the local timezone's offset;
 
 
             msg = msg.Replace("{{messagetext}}", notification.MessageText).Replace("{{datesent}}", dateSent.ToString());
