@@ -144,7 +144,7 @@ namespace ixnolor
 					ProgressBar pb = new ProgressBar(m_context);
 					pb.LayoutParameters = new LinearLayout.LayoutParams((int)((AppDelegate)m_context.ApplicationContext).DPToPixels(24), (int)((AppDelegate)m_context.ApplicationContext).DPToPixels(24));
 					pb.SetBackgroundColor(Color.Transparent);
-					pb.IndeterminateDrawable.SetColorFilter(((AppDelegate)m_context.ApplicationContext).GetColorFromRGB("CCCCCC"), PorterDuff.Mode.Dst);
+					pb.IndeterminateDrawable.SetColorFilter(((AppDelegate)m_context.ApplicationContext).GetColorFromRGB("CCCCCC"), PorterDuff.Mode.SrcIn);
 					m_bl.AddView(pb);
 				}
 			}
