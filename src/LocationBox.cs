@@ -54,6 +54,8 @@ namespace ixnolor
             m_tvTitle.SetBackgroundColor(Color.Transparent);
             m_tvTitle.SetTextSize(Android.Util.ComplexUnitType.Sp, 20);
 
+            _linearLayt_base.AddView(m_tvTitle);
+
             View _viewSpacer = new View(m_context);
             _viewSpacer.LayoutParameters = new LinearLayout.LayoutParams(-1, (int)(m_context.ApplicationContext as AppDelegate).DPToPixels(10));
 
@@ -267,7 +269,7 @@ namespace ixnolor
         {
             set
             {
-                SetCardBackgroundColor((int)value);
+                ((GradientDrawable)this.Background).SetColor(value);
             }
 
         }// end public method
@@ -290,7 +292,7 @@ namespace ixnolor
                     float[] radii = new float[8] { cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius };
 
                     gradientDrawable.SetCornerRadii(radii);
-                    gradientDrawable.SetColor(Android.Graphics.Color.LightGray);
+                    gradientDrawable.SetColor(value);
 
                     m_btnOK.Background = gradientDrawable;
                     m_btnCancel.Background = gradientDrawable;

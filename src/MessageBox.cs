@@ -47,6 +47,8 @@ namespace ixnolor
             m_tvTitle.SetBackgroundColor(Color.Transparent);
             m_tvTitle.SetTextSize(Android.Util.ComplexUnitType.Sp, 20);
 
+            _linearLayt_base.AddView(m_tvTitle);
+
             View _viewSpacer = new View(m_context);
             _viewSpacer.LayoutParameters = new LinearLayout.LayoutParams(-1, (int)(m_context.ApplicationContext as AppDelegate).DPToPixels(10));
 
@@ -234,7 +236,7 @@ namespace ixnolor
         {
             set
             {
-                SetCardBackgroundColor((int)value);
+                ((GradientDrawable)this.Background).SetColor(value);
             }
 
         }// end public method
@@ -257,7 +259,6 @@ namespace ixnolor
                 if (m_btnOK != null && m_btnCancel != null)
                 {
                     m_btnOK.Background = value;
-                    m_btnCancel.Background = value;
                 }
 
             }
@@ -270,7 +271,6 @@ namespace ixnolor
             {
                 if (m_btnOK != null && m_btnCancel != null)
                 {
-                    m_btnOK.Background = value;
                     m_btnCancel.Background = value;
                 }
 
@@ -294,7 +294,7 @@ namespace ixnolor
                     float[] radii = new float[8] { cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius, cornerRadius };
 
                     gradientDrawable.SetCornerRadii(radii);
-                    gradientDrawable.SetColor(Android.Graphics.Color.LightGray);
+                    gradientDrawable.SetColor(value);
 
                     m_btnOK.Background = gradientDrawable;
                     m_btnCancel.Background = gradientDrawable;
