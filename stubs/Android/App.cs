@@ -69,6 +69,7 @@ namespace Android.App
         internal int RequestCode = -1;
         internal Result ResultCode = Result.Canceled;
         internal Intent ResultData;
+        private readonly int m_iInstall = Host.Installs;
 
         public Activity() { }
 
@@ -153,7 +154,8 @@ namespace Android.App
             }
             else
             {
-                Host.Post(action);
+                // an activity of an earlier install is gone with its process: its threads' posts do not run
+                Host.Post(() => { if (m_iInstall == Host.Installs) action(); });
             }
         }
 

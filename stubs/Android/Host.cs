@@ -80,9 +80,13 @@ namespace Android
             }
         }
 
+        // How many times the app was installed (each install is a new process)
+        internal static int Installs;
+
         // Installs the app in a data folder (fresh unless given) and starts its UI thread.
         public static void Install(Assembly app, string dataDir = null)
         {
+            Installs++;
             AppAssembly = app;
             DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "ixnolor-device-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));

@@ -230,20 +230,20 @@ namespace ixnolor.Tests
             Assert.True(Host.Tap("Not Now"));
             Assert.Equal("2", Pref("NotTimesAsked"));
 
-            Phone.Prefs().PutString("LastNotPrompt", DateTime.Now.AddDays(-3).ToString()).Commit();
             Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
+            Phone.Prefs().PutString("LastNotPrompt", DateTime.Now.AddDays(-3).ToString()).Commit();
             Phone.Launch();
             Assert.DoesNotContain("Would you like to receive notifications", Host.Screen());
 
-            Phone.Prefs().PutString("LastNotPrompt", DateTime.Now.AddDays(-15).ToString()).Commit();
             Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
+            Phone.Prefs().PutString("LastNotPrompt", DateTime.Now.AddDays(-15).ToString()).Commit();
             Phone.Launch();
             Assert.True(Phone.Shows("Not Now"));
             Assert.True(Host.Tap("Not Now"));
             Assert.Equal("3", Pref("NotTimesAsked"));
 
-            Phone.Prefs().PutString("LastNotPrompt", DateTime.Now.AddDays(-30).ToString()).Commit();
             Host.Install(typeof(AppDelegate).Assembly, Host.DataDir);
+            Phone.Prefs().PutString("LastNotPrompt", DateTime.Now.AddDays(-30).ToString()).Commit();
             Phone.Launch();
             Assert.DoesNotContain("Would you like to receive notifications", Host.Screen());
         }
