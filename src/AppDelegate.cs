@@ -862,7 +862,7 @@ namespace ixnolor
             rlp.SetMargins(0, 100, 0, 0);
             sb.LayoutParameters = rlp;
             sb.Radius = ((AppDelegate)Application).DPToPixels(12);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 sb.Elevation = ((AppDelegate)Application).DPToPixels(18);
             sb.Title = m_sModuleTitle;
             sb.Message = "Loading content data, please wait...";

@@ -49,7 +49,7 @@ namespace ixnolor
             wv.Settings.DomStorageEnabled = true;
             wv.Settings.LoadsImagesAutomatically = true;
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 wv.Settings.MixedContentMode = MixedContentHandling.AlwaysAllow;
             }

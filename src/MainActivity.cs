@@ -73,7 +73,7 @@ namespace ixnolor
             bool bCreateChannel = false;
             Android.App.NotificationChannel ch = null;
             string channelId = "notifications";
-            if ((int)Android.OS.Build.VersionCodes.O <= (int)Android.OS.Build.VERSION.SdkInt)
+            if (Android.OS.Build.VersionCodes.O <= Android.OS.Build.VERSION.SdkInt)
             {
                 ch = nm.GetNotificationChannel(channelId);
                 if(ch == null)
@@ -242,7 +242,7 @@ namespace ixnolor
                     }
                 }
 
-                if ((int)Build.VERSION.SdkInt >= 19)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 {
                     wv.EvaluateJavascript("javascript:" + sCode, null);
                     wv.EvaluateJavascript("javascript:initScript(0,0);", null);

@@ -12,7 +12,7 @@ namespace ixnolor
 {
 	public class PermissionUtility
 	{
-		public static bool ShouldAskPermission() => (int)Build.VERSION.SdkInt >= 23;
+		public static bool ShouldAskPermission() => Build.VERSION.SdkInt >= BuildVersionCodes.M;
 
 		public static bool ShouldAskPermission(Context context, string permission)
 		{

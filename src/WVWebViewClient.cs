@@ -43,9 +43,9 @@ namespace ixnolor
         {
             m_a.RunOnUiThread(() => 
             {
-                if((int)Build.VERSION.SdkInt >= 19)
+                if(Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 {
-                    view.EvaluateJavascript(sOutput, (Android.Webkit.IValueCallback)null);
+                    view.EvaluateJavascript(sOutput, null);
                 }
                 else
                 {
@@ -274,7 +274,7 @@ namespace ixnolor
                             wrGETURL.ContentType = "application/x-www-form-urlencoded";
                             wrGETURL.Method = "POST";
 
-                            byte[] bytes = Encoding.ASCII.GetBytes(stringData.ToString());
+                            byte[] bytes = Encoding.ASCII.GetBytes(stringData);
 
                             wrGETURL.ContentLength = bytes.Length;
 
@@ -864,7 +864,7 @@ namespace ixnolor
                         sJSON.Add("\"gcmtoken\":\"" + Data.GetString("GCMToken", m_a, "") + "\"");
                         sJSON.Add("\"deviceid\":\"" + ((AppDelegate)m_a.ApplicationContext).DeviceID + "\"");
                         sJSON.Add("\"appverid\":\"" + ((AppDelegate)m_a.ApplicationContext).AppVersionID + "\"");
-                        sJSON.Add("\"optInSeen\":\"" + Data.GetString("optInSeen", m_a.ApplicationContext, "").ToString().ToLower() + "\"");
+                        sJSON.Add("\"optInSeen\":\"" + Data.GetString("optInSeen", m_a.ApplicationContext, "").ToLower() + "\"");
                         sJSON.Add("\"email\":\"" + Data.GetString("email", m_a.ApplicationContext, "") + "\"");
                         sJSON.Add("\"uname\":\"" + Data.GetString("uname", m_a.ApplicationContext, "") + "\"");
                         sJSON.Add("\"currentCountry\":\"US\"");
@@ -881,7 +881,7 @@ namespace ixnolor
                         sFeats.Add("\"telephony\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureTelephony).ToString().ToLower());
                         sFeats.Add("\"network\":" + ((AppDelegate)m_a.ApplicationContext).HasNetwork().ToString().ToLower());
                         sFeats.Add("\"platform\":\"android\"");
-                        sFeats.Add("\"systemVersion\":\"" + Build.VERSION.Release.ToString() + "\"");
+                        sFeats.Add("\"systemVersion\":\"" + Build.VERSION.Release + "\"");
                         sFeats.Add("\"displayScale\":\"" + ((AppDelegate)m_a.ApplicationContext).Metrics.Density.ToString() + "\"");
 
                         sFeats.Add("\"appversion\":\"" + ((AppDelegate)m_a.ApplicationContext).AppVersionID + "\"");
