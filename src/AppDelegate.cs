@@ -694,8 +694,7 @@ namespace ixnolor
 
                 m_a.RunOnUiThread(delegate ()
                 {
-                    WebView wv = m_a.FindViewById<WebView>(9999);
-                    wv.EvaluateJavascript(sCode, null);
+                    m_a.FindViewById<WebView>(9999).EvaluateJavascript(sCode, null);
                 });
             };
             try

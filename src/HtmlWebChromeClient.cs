@@ -53,8 +53,6 @@ namespace ixnolor
 
 		public override bool OnConsoleMessage(ConsoleMessage consoleMessage)
 		{
-			string message = consoleMessage.Message();
-			int line = consoleMessage.LineNumber();
 			return base.OnConsoleMessage(consoleMessage);
 		}
 	}

@@ -134,11 +134,6 @@ namespace ixnolor
 
             float width = ((AppDelegate)Application).DisplayWidth * 0.75f;
 
-            DisplayMetrics metrics = Resources.DisplayMetrics;
-            float density = metrics.DensityDpi / 160f;
-            float widthInPixels = width * density;
-            float dpWidth = TypedValue.ApplyDimension(ComplexUnitType.Px, widthInPixels, Resources.DisplayMetrics);
-
             DrawerLayout.LayoutParams dlp = new DrawerLayout.LayoutParams((int)width, ViewGroup.LayoutParams.MatchParent);
             dlp.Gravity = (int)GravityFlags.Start;
             mrl.LayoutParameters = dlp;

@@ -58,10 +58,6 @@ namespace ixnolor
         {
             Android.Webkit.WebResourceResponse retval = base.ShouldInterceptRequest(view, request);
             string url = request.Url.ToString();
-            if(!String.IsNullOrEmpty(url) && url.Contains("file://"))
-            {
-                string ext = Android.Webkit.MimeTypeMap.GetFileExtensionFromUrl(url);
-            }
             //check for a local file request
             if (!String.IsNullOrEmpty(url) && url.StartsWith("htmlimg://"))
             {
@@ -237,17 +233,7 @@ namespace ixnolor
                 {
                     string sFunction = url.Substring(16); //jump past getpunchcards://
                     //get punchcard module
-                    
-                    List<string> punchcards_id = new List<string>();
                     PunchcardModule punchcard_module = (PunchcardModule)((AppDelegate)Android.App.Application.Context).AppData.GetModuleById("va-punchcards1");
-                    
-                    if (punchcard_module != null)
-                    {
-                        foreach (var pc in punchcard_module.Punchcards)
-                        {
-                            punchcards_id.Add(pc.ID);
-                        }
-                    }
                     string sJSON = punchcard_module != null ? JsonConvert.SerializeObject(punchcard_module.Punchcards) : "[]";
                     Callback(view, sFunction + "('" + sJSON + "');");
                     return true;

@@ -111,34 +111,16 @@ namespace Android.Util
 {
     public class DisplayMetrics : Java.Lang.Object
     {
-        internal static DisplayMetrics Device { get { return new DisplayMetrics { WidthPixels = 1080, HeightPixels = 1920, Density = 3.0f, ScaledDensity = 3.0f, DensityDpi = 480, Xdpi = 480, Ydpi = 480 }; } }
+        internal static DisplayMetrics Device { get { return new DisplayMetrics { WidthPixels = 1080, HeightPixels = 1920, Density = 3.0f }; } }
 
         public int WidthPixels { get; set; }
         public int HeightPixels { get; set; }
         public float Density { get; set; }
-        public float ScaledDensity { get; set; }
-        public int DensityDpi { get; set; }
-        public float Xdpi { get; set; }
-        public float Ydpi { get; set; }
     }
 
     public enum DisplayMetricsDensity { Medium = 160, High = 240, Xhigh = 320, Xxhigh = 480 }
 
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2, Pt = 3 }
-
-    public static class TypedValue
-    {
-        public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics)
-        {
-            switch (unit)
-            {
-                case ComplexUnitType.Dip: return value * metrics.Density;
-                case ComplexUnitType.Sp: return value * metrics.ScaledDensity;
-                case ComplexUnitType.Pt: return value * metrics.Xdpi / 72f;
-            }
-            return value;
-        }
-    }
+    public enum ComplexUnitType { Dip = 1, Sp = 2 }
 
     public static class Log
     {

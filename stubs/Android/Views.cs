@@ -349,10 +349,6 @@ namespace Android.Views
             outMetrics.WidthPixels = d.WidthPixels;
             outMetrics.HeightPixels = d.HeightPixels;
             outMetrics.Density = d.Density;
-            outMetrics.ScaledDensity = d.ScaledDensity;
-            outMetrics.DensityDpi = d.DensityDpi;
-            outMetrics.Xdpi = d.Xdpi;
-            outMetrics.Ydpi = d.Ydpi;
         }
 
         public void GetSize(Point outSize)

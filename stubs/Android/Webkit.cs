@@ -229,8 +229,6 @@ namespace Android.Webkit
 
     public class ConsoleMessage : Java.Lang.Object
     {
-        public string Message() { return ""; }
-        public int LineNumber() { return 0; }
     }
 
     public interface IWebResourceRequest
