@@ -193,13 +193,6 @@ namespace ixnolor
                     Callback(view, sFunction + "('" + title.Replace("\'", "\\\'") + "')");
                     return true;
                 }
-                if (sLowerURL.StartsWith("getlocationtitle://"))
-                {
-                    string sFunction = url.Substring(19); //jump past Getlocationtitle://
-                    string sOutput = Data.GetCurrentLocationTitle(m_a);
-                    Callback(view, sFunction + "('" + sOutput + "')");
-                    return true;
-                }
                 if (sLowerURL.StartsWith("getmodule://"))
                 {
                     string[] sParts = url.Substring(12).Split('#'); //jump past getmodule://
@@ -892,21 +885,7 @@ namespace ixnolor
                     m_a.OnBackPressed();
                     return true;
                 }
-                 
 
-                if (sLowerURL.StartsWith("tel:"))
-                {
-                    try
-                    {
-                        Intent intent = new Intent(Intent.ActionDial, Android.Net.Uri.Parse(url));
-                        m_a.StartActivity(intent);
-                        return true; //return because we don't want the WebView for the background going there anyway...
-                    }
-                    catch (Exception ex)
-                    {
-                        return false;
-                    }
-                }
                 if (sLowerURL.StartsWith("haptic://"))
                 {
                     m_a.RunOnUiThread(() => { 
