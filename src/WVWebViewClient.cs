@@ -906,11 +906,6 @@ namespace ixnolor
 
         public static void DoScanner(Activity a, Action<string> callback)
         {
-            DoScannerP(a, callback);
-        }
-
-        public static void DoScannerP(Activity a, Action<string> callback)
-        {
             RelativeLayout rlParent = new RelativeLayout(a);
             rlParent.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             rlParent.SetBackgroundColor(Android.Graphics.Color.Transparent);
