@@ -198,19 +198,19 @@ namespace ixnolor
                     string[] sParts = url.Substring(12).Split('#'); //jump past getmodule://
                     if(sParts.Length == 2)
                     {
-                        Module sModule = ((AppDelegate)Android.App.Application.Context).AppData.GetModuleById(sParts[1]);
-                        if(sModule.Type.Equals("va-html")) //modify html module data
+                        Module module = ((AppDelegate)Android.App.Application.Context).AppData.GetModuleById(sParts[1]);
+                        if(module.Type.Equals("va-html")) //modify html module data
                         { 
-                            var clone = ((HTMLModule)sModule).Clone(); //clone modules so we modify them instead of modifying the HTML model in memory permanently
+                            var clone = ((HTMLModule)module).Clone(); //clone modules so we modify them instead of modifying the HTML model in memory permanently
                             string html = clone.HTML;
                             html = html.Replace("\"", "\\\"");
                             html = html.Replace("'", "&#39;");
                             html = html.Replace("\n", "");
                             html = html.Replace("\r", "");
                             clone.HTML = html;
-                            sModule = clone;
+                            module = clone;
                         }
-                        string sModuleJSON = JsonConvert.SerializeObject(sModule);
+                        string sModuleJSON = JsonConvert.SerializeObject(module);
                         Callback(view, sParts[0] + "('" + sModuleJSON + "');");
                     }
                     return true;
