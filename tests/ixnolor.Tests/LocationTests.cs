@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ixnolor.Tests
 {
-    // Issue 7: pick a location and get its data; device position; closer locations.
+    // Pick a location and get its data; device position; closer locations.
     public class LocationTests
     {
         private static int PrefInt(string sKey)

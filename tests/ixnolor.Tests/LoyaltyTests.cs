@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ixnolor.Tests
 {
-    // Issue 6: punch cards, coupons, the e-mail and location gates and the scanner, against the back end.
+    // Punch cards, coupons, the e-mail and location gates and the scanner, against the back end.
     public class LoyaltyTests
     {
         private static IEnumerable<View> Views(View v)

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ixnolor.Tests
 {
-    // Issue 3: the jobs that talk to the back end.
+    // The jobs that talk to the back end.
     public class UpdateTests
     {
         private static string Documents(string sName)
