@@ -39,7 +39,7 @@ namespace ixnolor
             rl.AddView(CreateTitleBar(() => { return true; }));
 
             WebView wv = new WebView(this);
-            RelativeLayout.LayoutParams lp = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent) { };
+            RelativeLayout.LayoutParams lp = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             lp.AddRule(LayoutRules.Below, 1);
             wv.LayoutParameters = lp;
             wv.SetBackgroundColor(Color.Transparent);
