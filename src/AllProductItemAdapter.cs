@@ -134,7 +134,7 @@ namespace ixnolor
 				wv.SetBackgroundColor(Color.Transparent);
 				wv.Settings.SetRenderPriority(WebSettings.RenderPriority.High);
 
-				if ((int)Build.VERSION.SdkInt >= 19)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 				{
 					wv.SetLayerType(LayerType.Hardware, null);
 				}

@@ -208,7 +208,7 @@ namespace ixnolor
                 wv.SetBackgroundColor(Color.Transparent);
 
                 wv.Settings.SetRenderPriority(WebSettings.RenderPriority.High);
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 {
 
                     wv.SetLayerType(LayerType.Hardware, null);

@@ -504,7 +504,7 @@ namespace ixnolor
                         intent.PutExtra("title", menuModules[0].Options.Find(o => o.Key.Equals("title")).Text);
                         intent.PutExtra("type", menuModules[0].Type);
                         intent.PutExtra("id", menuModules[0].ID);
-                        if ((int)Build.VERSION.SdkInt >= 21)
+                        if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                         {
                             StartActivity(intent,
                                 ActivityOptions.MakeSceneTransitionAnimation(this, null).ToBundle());
