@@ -134,7 +134,7 @@ namespace ixnolor
 		public override void OnBackPressed()
 		{
 			// if a detail view is opened,
-			RelativeLayout rl = (RelativeLayout)m_rl.FindViewById<RelativeLayout>(4);
+			RelativeLayout rl = m_rl.FindViewById<RelativeLayout>(4);
 			if (rl != null)
 			{
 				// close it

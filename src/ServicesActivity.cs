@@ -439,7 +439,7 @@ namespace ixnolor
 				menuButton.LayoutParameters = p;
 				menuButton.SetBackgroundColor(Color.Transparent);
 				menuButton.SetTextColor(((AppDelegate)this.Application).GetColorFromRGB("FFFFFF"));
-				menuButton.SetTextSize(ComplexUnitType.Sp, (float)16);
+				menuButton.SetTextSize(ComplexUnitType.Sp, 16);
 				menuButton.Text = menuName.Value;
 				menuButton.SetPadding(12, 0, 0, 0);
 				menuButton.SetAllCaps(false);
@@ -540,7 +540,7 @@ namespace ixnolor
 			allSectionsButton.LayoutParameters = p;
 			allSectionsButton.SetBackgroundColor(Color.Transparent);
 			allSectionsButton.SetTextColor(((AppDelegate)this.Application).GetColorFromRGB("FFFFFF"));
-			allSectionsButton.SetTextSize(ComplexUnitType.Sp, (float)16);
+			allSectionsButton.SetTextSize(ComplexUnitType.Sp, 16);
 			allSectionsButton.Text = "All Sections";
 			allSectionsButton.SetPadding(12, 0, 0, 0);
 			allSectionsButton.SetAllCaps(false);
@@ -571,7 +571,7 @@ namespace ixnolor
 				menuButton.LayoutParameters = p;
 				menuButton.SetBackgroundColor(Color.Transparent);
 				menuButton.SetTextColor(((AppDelegate)this.Application).GetColorFromRGB("FFFFFF"));
-				menuButton.SetTextSize(ComplexUnitType.Sp, (float)16);
+				menuButton.SetTextSize(ComplexUnitType.Sp, 16);
 				menuButton.Text = groupName.Value;
 				menuButton.SetPadding(12, 0, 0, 0);
 				menuButton.SetAllCaps(false);
