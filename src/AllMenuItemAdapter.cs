@@ -126,7 +126,7 @@ namespace ixnolor
             if (wv == null)
             {
                 wv = new UnclickableWebView(m_context);
-                wv.LayoutParameters = new AbsListView.LayoutParams(-1, (int)((AppDelegate)m_context.Application).DPToPixels(100));
+                wv.LayoutParameters = new AbsListView.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)((AppDelegate)m_context.Application).DPToPixels(100));
                 wv.Focusable = false;
                 wv.FocusableInTouchMode = false;
                 wv.Clickable = false;
@@ -213,10 +213,10 @@ namespace ixnolor
             if (view == null)
             {
                 view = new RelativeLayout(m_context);
-                view.LayoutParameters = new RelativeLayout.LayoutParams(-1, -2);
+                view.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 
                 var txtGroup = new TextView(m_context);
-                txtGroup.LayoutParameters = new AbsListView.LayoutParams(-1, (int)((AppDelegate)m_context.Application).DPToPixels(30));
+                txtGroup.LayoutParameters = new AbsListView.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)((AppDelegate)m_context.Application).DPToPixels(30));
                 txtGroup.SetBackgroundColor(((AppDelegate)m_context.Application).GetColorFromRGB("333333"));
                 txtGroup.SetTextColor(((AppDelegate)m_context.Application).GetColorFromRGB("FFFFFF"));
                 txtGroup.SetTextSize(Android.Util.ComplexUnitType.Sp, 22);
@@ -225,7 +225,7 @@ namespace ixnolor
                 ((RelativeLayout)view).AddView(txtGroup);
 
                 txtDescription = new TextView(m_context);
-                RelativeLayout.LayoutParams txtDescriptionLayoutParameter = new RelativeLayout.LayoutParams(-1, -2);
+                RelativeLayout.LayoutParams txtDescriptionLayoutParameter = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
                 txtDescriptionLayoutParameter.AddRule(LayoutRules.Below, 1);
                 txtDescription.LayoutParameters = txtDescriptionLayoutParameter;
                 txtDescription.SetBackgroundColor(((AppDelegate)m_context.Application).GetColorFromRGB("333333"));
