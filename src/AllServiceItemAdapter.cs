@@ -232,7 +232,7 @@ namespace ixnolor
 
             }
 
-            String json = "<!-- Services--1 - Services module item listing HTML template with picture (all menus) --><html><script> function initScript(w,h) { document.getElementById('name').style.width=(w - 50); }</script><style>img {height:100%;width:auto;}.line-clamp {  display: -webkit-box;  -webkit-line-clamp: 3;  -webkit-box-orient: vertical;  }</style><body><div id='name' style='position: absolute; left: 2%; top: 10px; width: 75%; height: 20px; font-size: 18px; font-family: Arial; font-weight: bold; text-align: left; white-space: nowrap; overflow: hidden; text-overflow: ellipsis;'>{{name}}</div><div style='position:absolute; left:80%; top:10px; width:18%; height:20px; font-size:18px; font-family:Arial; font-weight:bold; text-align:right;'>{{price}}</div><div class='line-clamp' style='position:absolute; left:2%; top:35px; width:75%; height:50px; line-height:1.15em; font-size:14px; font-family:Arial; font-weight:normal; overflow:hidden; text-overflow: ellipsis;'>{{description}}</div><div style='position:absolute; left:80%; top:35px; width:18%; height:50px; text-align:right;'>{{image}}</div></body></html>";
+            String template = "<!-- Services--1 - Services module item listing HTML template with picture (all menus) --><html><script> function initScript(w,h) { document.getElementById('name').style.width=(w - 50); }</script><style>img {height:100%;width:auto;}.line-clamp {  display: -webkit-box;  -webkit-line-clamp: 3;  -webkit-box-orient: vertical;  }</style><body><div id='name' style='position: absolute; left: 2%; top: 10px; width: 75%; height: 20px; font-size: 18px; font-family: Arial; font-weight: bold; text-align: left; white-space: nowrap; overflow: hidden; text-overflow: ellipsis;'>{{name}}</div><div style='position:absolute; left:80%; top:10px; width:18%; height:20px; font-size:18px; font-family:Arial; font-weight:bold; text-align:right;'>{{price}}</div><div class='line-clamp' style='position:absolute; left:2%; top:35px; width:75%; height:50px; line-height:1.15em; font-size:14px; font-family:Arial; font-weight:normal; overflow:hidden; text-overflow: ellipsis;'>{{description}}</div><div style='position:absolute; left:80%; top:35px; width:18%; height:50px; text-align:right;'>{{image}}</div></body></html>";
 
             Int32 iIndex = 0;
             if (m_iGroup < 0)
@@ -245,7 +245,7 @@ namespace ixnolor
                     {
                         if (iIndex == position)
                         {
-                            String html = json.Replace("{{name}}", WebUtility.HtmlEncode(mi.MenuItemName)).Replace("{{description}}", WebUtility.HtmlEncode(mi.MenuItemDescription)).Replace("{{price}}", !String.IsNullOrEmpty((mi.MenuItemPrice)) ? WebUtility.HtmlEncode(mi.MenuItemPrice) : "");
+                            String html = template.Replace("{{name}}", WebUtility.HtmlEncode(mi.MenuItemName)).Replace("{{description}}", WebUtility.HtmlEncode(mi.MenuItemDescription)).Replace("{{price}}", !String.IsNullOrEmpty((mi.MenuItemPrice)) ? WebUtility.HtmlEncode(mi.MenuItemPrice) : "");
                             if (mi.MenuItemImages != null && mi.MenuItemImages.Count > 0)
                             {
                                 html = html.Replace("{{image}}", "<img width='100%' height='100%' src='data:image/" + WebUtility.HtmlEncode(mi.MenuItemImages[0].Base64Type) + ";base64, " + WebUtility.HtmlEncode(mi.MenuItemImages[0].Base64) + "' />");
@@ -283,7 +283,7 @@ namespace ixnolor
                     if (iIndex == position)
                     {
 
-                        String html = json.Replace("{{name}}", WebUtility.HtmlEncode(mi.MenuItemName)).Replace("{{description}}", WebUtility.HtmlEncode(mi.MenuItemDescription)).Replace("{{price}}", !String.IsNullOrEmpty((mi.MenuItemPrice)) ? WebUtility.HtmlEncode(mi.MenuItemPrice) : "");
+                        String html = template.Replace("{{name}}", WebUtility.HtmlEncode(mi.MenuItemName)).Replace("{{description}}", WebUtility.HtmlEncode(mi.MenuItemDescription)).Replace("{{price}}", !String.IsNullOrEmpty((mi.MenuItemPrice)) ? WebUtility.HtmlEncode(mi.MenuItemPrice) : "");
                         if (mi.MenuItemImages != null && mi.MenuItemImages.Count > 0)
                         {
                             html = html.Replace("{{image}}", "<img width='100%' height='100%' src='data:image/" + WebUtility.HtmlEncode(mi.MenuItemImages[0].Base64Type) + ";base64, " + WebUtility.HtmlEncode(mi.MenuItemImages[0].Base64) + "' />");
@@ -313,7 +313,7 @@ namespace ixnolor
 
             View layout = convertView;
 
-            TextView name = null;
+            TextView description = null;
 
             if (layout == null)
             {
@@ -339,22 +339,22 @@ namespace ixnolor
 
 
 
-                name = new TextView(m_context);
+                description = new TextView(m_context);
 
-                RelativeLayout.LayoutParams nameParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.WrapContent);
+                RelativeLayout.LayoutParams descriptionParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.WrapContent);
 
-                nameParams.AddRule(LayoutRules.Below, 1);
+                descriptionParams.AddRule(LayoutRules.Below, 1);
 
-                name.LayoutParameters = nameParams;
-                name.SetBackgroundColor(((AppDelegate)m_context.Application).GetColorFromRGB("333333"));
-                name.SetTextColor(((AppDelegate)m_context.Application).GetColorFromRGB("FFFFFF"));
-                name.SetTextSize(ComplexUnitType.Sp, 16);
+                description.LayoutParameters = descriptionParams;
+                description.SetBackgroundColor(((AppDelegate)m_context.Application).GetColorFromRGB("333333"));
+                description.SetTextColor(((AppDelegate)m_context.Application).GetColorFromRGB("FFFFFF"));
+                description.SetTextSize(ComplexUnitType.Sp, 16);
 
-                name.SetPadding(8, 0, 0, 0);
+                description.SetPadding(8, 0, 0, 0);
 
-                name.Id = 2;
+                description.Id = 2;
 
-                ((RelativeLayout)layout).AddView(name);
+                ((RelativeLayout)layout).AddView(description);
 
             }
 
