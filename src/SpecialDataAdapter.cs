@@ -14,16 +14,16 @@ namespace ixnolor
 		Activity m_context;
 		List<Menu> m_menus;
 		string m_sGroupID;
-		LinearLayoutManager m_m;
+		LinearLayoutManager m_llm;
 
 		public delegate void TapEventHandler();
 
 		public event TapEventHandler ItemTapped;
 
-		public SpecialDataAdapter(Activity context, List<Menu> menu, LinearLayoutManager m)
+		public SpecialDataAdapter(Activity context, List<Menu> menu, LinearLayoutManager llm)
 		{
 			m_context = context;
-			m_m = m;
+			m_llm = llm;
 			m_menus = menu;
 		}
 
@@ -427,7 +427,7 @@ namespace ixnolor
 			viewMiddle.Clickable = true;
 			viewMiddle.Click += (sender, e) =>
 			{
-				int iPosition = m_m.FindFirstVisibleItemPosition();
+				int iPosition = m_llm.FindFirstVisibleItemPosition();
 				ItemTapped();
 			};
 
