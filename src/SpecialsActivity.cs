@@ -112,8 +112,8 @@ namespace ixnolor
             rv.SetLayoutManager(lm);
             m_llm = (LinearLayoutManager)lm;
 
-            OnRecycleScrollListener loadMoreListener = new OnRecycleScrollListener((LinearLayoutManager)lm);
-            loadMoreListener.ItemChanged += () =>
+            OnRecycleScrollListener scrollListener = new OnRecycleScrollListener((LinearLayoutManager)lm);
+            scrollListener.ItemChanged += () =>
             {
                 if (lm.ItemCount > 1)
                 {
@@ -136,7 +136,7 @@ namespace ixnolor
 
                 tvPage.Text = "";
             };
-            rv.AddOnScrollListener(loadMoreListener);
+            rv.AddOnScrollListener(scrollListener);
 
             SpecialDataAdapter adapter = new SpecialDataAdapter(this, m_menu, (LinearLayoutManager)lm);
             adapter.ItemTapped += () =>
@@ -393,12 +393,12 @@ namespace ixnolor
                     }));
                     m_menuMask.Visibility = Android.Views.ViewStates.Gone;
 
-                    var groupName = menuName.Key;
+                    var groupId = menuName.Key;
                     foreach (var group in m_menu[0].MenuItemGroups)
                     {
-                        if (group.UID.Equals(groupName))
+                        if (group.UID.Equals(groupId))
                         {
-                            ((SpecialDataAdapter)m_rv.GetAdapter()).GroupID = groupName;
+                            ((SpecialDataAdapter)m_rv.GetAdapter()).GroupID = groupId;
 
                             int itemCount = m_rv.GetAdapter().ItemCount;
 
