@@ -149,7 +149,7 @@ namespace ixnolor
                 wv.LongClickable = false;
                 wv.SetBackgroundColor(Color.Transparent);
 
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 {
                     wv.SetLayerType(Android.Views.LayerType.Hardware, null);
                 }

@@ -476,7 +476,7 @@ namespace ixnolor
             Button bCats=CreateBottomBarButton(true);
             bCats.Text="Add to Calendar";
             bCats.Click+= (a,b) => {
-                if((int)Android.OS.Build.VERSION.SdkInt >= 23)
+                if(Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteCalendar) != Permission.Granted)
                     {

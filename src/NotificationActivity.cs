@@ -488,7 +488,7 @@ namespace ixnolor
 
                 view.Settings.SetRenderPriority(WebSettings.RenderPriority.High);
 
-                if ((int)Android.OS.Build.VERSION.SdkInt > 19)
+                if (Android.OS.Build.VERSION.SdkInt > BuildVersionCodes.Kitkat)
                     view.SetLayerType(LayerType.Hardware, null);
                 else
                     view.SetLayerType(LayerType.Software, null);

@@ -171,7 +171,7 @@ namespace ixnolor
                     RelativeLayout.LayoutParams fllpUpdateCard = new RelativeLayout.LayoutParams(((AppDelegate)m_a.ApplicationContext).DisplayWidth - ((AppDelegate)m_a.ApplicationContext).DisplayWidth / 6, 320) { };
                     fllpUpdateCard.AddRule(LayoutRules.CenterInParent);
                     cvUpdate.LayoutParameters = fllpUpdateCard;
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                    if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                     {
                         cvUpdate.Elevation = 50;
                     }
@@ -254,7 +254,7 @@ namespace ixnolor
                     rllpEP.TopMargin = 100;
                     ep.LayoutParameters = rllpEP;
                     ep.Radius = ((AppDelegate)m_a.Application).DPToPixels(12);
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                    if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                     {
                         ep.Elevation = ((AppDelegate)m_a.Application).DPToPixels(18);
                     }
