@@ -100,7 +100,7 @@ namespace ixnolor
                 m_rl.AddView(mask);
 
                 AlertBox ab=new AlertBox(this);
-                RelativeLayout.LayoutParams param=new RelativeLayout.LayoutParams((int)((Android.App.Application)this.Application as AppDelegate).DPToPixels(280), ViewGroup.LayoutParams.WrapContent);
+                RelativeLayout.LayoutParams param=new RelativeLayout.LayoutParams((int)(this.Application as AppDelegate).DPToPixels(280), ViewGroup.LayoutParams.WrapContent);
                 param.AddRule(LayoutRules.AlignParentTop);
                 param.AddRule(LayoutRules.CenterHorizontal);
                 param.TopMargin=160;
@@ -209,7 +209,7 @@ namespace ixnolor
                 RelativeLayout.LayoutParams lp=new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)(Application as AppDelegate).DPToPixels(220));
                 lp.AddRule(LayoutRules.AlignParentBottom);
                 pnl.LayoutParameters=lp;
-                pnl.SetBackgroundColor((((Android.App.Application)this.ApplicationContext) as AppDelegate).GetColorFromRGB("E8D097"));
+                pnl.SetBackgroundColor((this.ApplicationContext as AppDelegate).GetColorFromRGB("E8D097"));
                 m_rl.AddView(pnl);
 
                 mask.Click+= delegate {
@@ -238,9 +238,9 @@ namespace ixnolor
                 gd.SetCornerRadius(dPValue);
                 Button b=new Button(this);
                 b.LayoutParameters=new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                gd.SetColor((int)(((Android.Content.Context)ApplicationContext) as AppDelegate).GetColorFromRGB("CCCCCC"));
-                gd.SetStroke((int)(((Android.Content.Context)ApplicationContext) as AppDelegate).DPToPixels(2), (((Android.Content.Context)ApplicationContext) as AppDelegate).GetColorFromRGB("000000"));
-                b.SetTextColor((((Android.Content.Context)ApplicationContext) as AppDelegate).GetColorFromRGB("000000"));
+                gd.SetColor((int)(ApplicationContext as AppDelegate).GetColorFromRGB("CCCCCC"));
+                gd.SetStroke((int)(ApplicationContext as AppDelegate).DPToPixels(2), (ApplicationContext as AppDelegate).GetColorFromRGB("000000"));
+                b.SetTextColor((ApplicationContext as AppDelegate).GetColorFromRGB("000000"));
                 b.Background=gd;
                 b.Text="Select Date";
                 b.SetAllCaps(false);
@@ -256,7 +256,7 @@ namespace ixnolor
                         m_rl.AddView(amask);
 
                         AlertBox ab=new AlertBox(this);
-                        RelativeLayout.LayoutParams param=new RelativeLayout.LayoutParams((int)((Android.App.Application)this.ApplicationContext as AppDelegate).DPToPixels(280), ViewGroup.LayoutParams.WrapContent);
+                        RelativeLayout.LayoutParams param=new RelativeLayout.LayoutParams((int)(this.ApplicationContext as AppDelegate).DPToPixels(280), ViewGroup.LayoutParams.WrapContent);
                         param.AddRule(LayoutRules.AlignParentTop);
                         param.AddRule(LayoutRules.CenterHorizontal);
                         param.TopMargin=100;
@@ -300,9 +300,9 @@ namespace ixnolor
                 b.LayoutParameters=new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 gd = new GradientDrawable();
                 gd.SetCornerRadius(dPValue);
-                gd.SetColor((int)(((Android.Content.Context)ApplicationContext) as AppDelegate).GetColorFromRGB("CCCCCC"));
-                gd.SetStroke((int)(((Android.Content.Context)ApplicationContext) as AppDelegate).DPToPixels(2), (((Android.Content.Context)ApplicationContext) as AppDelegate).GetColorFromRGB("000000"));
-                b.SetTextColor((((Android.Content.Context)ApplicationContext) as AppDelegate).GetColorFromRGB("000000"));
+                gd.SetColor((int)(ApplicationContext as AppDelegate).GetColorFromRGB("CCCCCC"));
+                gd.SetStroke((int)(ApplicationContext as AppDelegate).DPToPixels(2), (ApplicationContext as AppDelegate).GetColorFromRGB("000000"));
+                b.SetTextColor((ApplicationContext as AppDelegate).GetColorFromRGB("000000"));
                 b.Background=gd;
                 b.Text="All Events";
                 b.SetAllCaps(false);
@@ -324,9 +324,9 @@ namespace ixnolor
                 b.LayoutParameters=new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 gd = new GradientDrawable();
                 gd.SetCornerRadius(dPValue);
-                gd.SetColor((int)(((Android.Content.Context)ApplicationContext) as AppDelegate).GetColorFromRGB("CCCCCC"));
-                gd.SetStroke((int)(((Android.Content.Context)ApplicationContext) as AppDelegate).DPToPixels(2), (((Android.Content.Context)ApplicationContext) as AppDelegate).GetColorFromRGB("000000"));
-                b.SetTextColor((((Android.Content.Context)ApplicationContext) as AppDelegate).GetColorFromRGB("000000"));
+                gd.SetColor((int)(ApplicationContext as AppDelegate).GetColorFromRGB("CCCCCC"));
+                gd.SetStroke((int)(ApplicationContext as AppDelegate).DPToPixels(2), (ApplicationContext as AppDelegate).GetColorFromRGB("000000"));
+                b.SetTextColor((ApplicationContext as AppDelegate).GetColorFromRGB("000000"));
                 b.Background=gd;
                 b.Text="Cancel";
                 b.SetAllCaps(false);
@@ -445,7 +445,7 @@ namespace ixnolor
                 }));
             }
 
-            CalendarEvent ce=(CalendarEvent)((EventItemAdapter)m_lv.WrappedAdapter)[iPosition];
+            CalendarEvent ce=((EventItemAdapter)m_lv.WrappedAdapter)[iPosition];
 
             string sCaptionColor=(Application as AppDelegate).AppData.Theme.Find(o => o.Key.Equals("caption-color")).Text;
 
@@ -609,7 +609,7 @@ namespace ixnolor
                                 iMinutes=360;
                                 break;
                             case 5:
-                                iMinutes=(int)(24*60);
+                                iMinutes=24*60;
                                 break;
                         }
 

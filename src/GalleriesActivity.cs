@@ -149,7 +149,7 @@ namespace ixnolor
 			
 			int iTotalHeight = (int)(iSize * ((AppDelegate)this.Application).DPToPixels(50));
 			
-			RelativeLayout.LayoutParams rlp = new RelativeLayout.LayoutParams((int)((AppDelegate)this.Application).DisplayWidth/2, iTotalHeight);
+			RelativeLayout.LayoutParams rlp = new RelativeLayout.LayoutParams(((AppDelegate)this.Application).DisplayWidth/2, iTotalHeight);
             rlp.AddRule(LayoutRules.Above, 3);
             rlp.AddRule(LayoutRules.AlignParentLeft);
             rl.LayoutParameters = rlp;

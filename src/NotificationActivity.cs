@@ -125,7 +125,7 @@ namespace ixnolor
 
             };
 
-            ((RelativeLayout)linearLayout).AddView(m_lv);
+            linearLayout.AddView(m_lv);
             SetContentView(linearLayout);
 
             this.GetNotifications((notifications) =>
@@ -313,7 +313,7 @@ namespace ixnolor
 
             client.DownloadStringCompleted += (sender, e) =>
             {
-                if (((System.ComponentModel.AsyncCompletedEventArgs)e).Error == null)
+                if (e.Error == null)
                 {
                     string sResult = e.Result;
 
@@ -361,7 +361,7 @@ namespace ixnolor
 
             client.DownloadStringCompleted += (sender, e) =>
             {
-                if (((System.ComponentModel.AsyncCompletedEventArgs)e).Error == null)
+                if (e.Error == null)
                 {
                     string sResult = e.Result;
 
@@ -399,7 +399,7 @@ namespace ixnolor
 
             client.DownloadStringCompleted += (sender, e) =>
             {
-                if (((System.ComponentModel.AsyncCompletedEventArgs)e).Error == null)
+                if (e.Error == null)
                 {
                     string sResult = e.Result;
 

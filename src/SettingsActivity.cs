@@ -209,7 +209,7 @@ namespace ixnolor
 
                     cvUpdate.AddView(tvButton);
 
-                    FrameLayout flWindow = ((SettingsActivity)m_a).Window.DecorView.FindViewById<FrameLayout>(Android.Resource.Id.Content);
+                    FrameLayout flWindow = m_a.Window.DecorView.FindViewById<FrameLayout>(Android.Resource.Id.Content);
                     RelativeLayout rlWindow = (RelativeLayout)flWindow.GetChildAt(0);
 
                     rlWindow.AddView(updateMask);
