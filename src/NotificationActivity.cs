@@ -33,14 +33,14 @@ namespace ixnolor
             string sTextTextColor = ((AppDelegate)Application).AppData.Theme.Find(o => o.Key.Equals("caption-color")).Text;
             string sSideMenuColor = ((AppDelegate)Application).AppData.Theme.Find(o => o.Key.Equals("background-color")).Text;
 
-            var linearLayout = new RelativeLayout(this);
-            linearLayout.SetFitsSystemWindows(true);
-            linearLayout.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-            linearLayout.SetBackgroundColor(((AppDelegate)this.Application).GetColorFromRGB(sSideMenuColor));
+            var rl = new RelativeLayout(this);
+            rl.SetFitsSystemWindows(true);
+            rl.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+            rl.SetBackgroundColor(((AppDelegate)this.Application).GetColorFromRGB(sSideMenuColor));
 
             var title = CreateTitleBar(() => { return true; });
 
-            linearLayout.AddView(title);
+            rl.AddView(title);
             var imageButton = new ImageButton(this);
 
             imageButton.SetImageResource(Resource.Drawable.close);
@@ -102,7 +102,7 @@ namespace ixnolor
             m_notBtn = tb;
 
 
-            linearLayout.AddView(tb);
+            rl.AddView(tb);
 
 
             m_lv = new ListView(this);
@@ -121,12 +121,12 @@ namespace ixnolor
             {
                 ANotification onotification = ((NotificationAdapter)m_lv.Adapter).GetNotificationFromRow(e.Position);
 
-                DisplayDetails(linearLayout, onotification);
+                DisplayDetails(rl, onotification);
 
             };
 
-            linearLayout.AddView(m_lv);
-            SetContentView(linearLayout);
+            rl.AddView(m_lv);
+            SetContentView(rl);
 
             this.GetNotifications((notifications) =>
             {
@@ -160,7 +160,7 @@ namespace ixnolor
                     ViewGroup.LayoutParams.MatchParent
                 );
             rl.AddView(view);
-            var view2 = new RelativeLayout(this);
+            var detailsView = new RelativeLayout(this);
            
             layParams.AddRule(LayoutRules.AlignParentTop);
             layParams.AddRule(LayoutRules.AlignLeft);
@@ -170,8 +170,8 @@ namespace ixnolor
             layParams.TopMargin = iMargins;
             layParams.BottomMargin = iMargins;
             
-            view2.LayoutParameters = layParams;
-            view2.SetBackgroundColor(Color.White);
+            detailsView.LayoutParameters = layParams;
+            detailsView.SetBackgroundColor(Color.White);
             ////////////////////////////////////////////////////////
             // create cancel button at the bottom left
             var CancelBtn = new Button(this);
@@ -194,13 +194,13 @@ namespace ixnolor
             CancelBtn.Click += delegate
             {
                 DismissNotification(notification.DeviceSendLogId);
-                rl.RemoveView(view2);
+                rl.RemoveView(detailsView);
                 rl.RemoveView(view);
 
-                view2.Dispose();
+                detailsView.Dispose();
                 view.Dispose();
             };
-            view2.AddView(CancelBtn);
+            detailsView.AddView(CancelBtn);
             ////////////////////////////////////////////////////////
             // create close button at the bottom right
             CancelBtn = new Button(this);
@@ -221,12 +221,12 @@ namespace ixnolor
             CancelBtn.SetPadding(0, 0, 0, 0);
             CancelBtn.Click += delegate
             {
-                rl.RemoveView(view2);
+                rl.RemoveView(detailsView);
                 rl.RemoveView(view);
-                view2.Dispose();
+                detailsView.Dispose();
                 view.Dispose();
             };
-            view2.AddView(CancelBtn);
+            detailsView.AddView(CancelBtn);
 
             WebView webview = new WebView(this);
             layParams = new RelativeLayout.LayoutParams(
@@ -257,13 +257,13 @@ namespace ixnolor
                     notification.MessageText).Replace("{{ackdate}}", dateAcknowledged == null ? "Now" : dateAcknowledged.ToString());
             webview.LoadDataWithBaseURL(null, msg, "text/html", "utf-8", null);
 
-            view2.AddView(webview);
+            detailsView.AddView(webview);
 
-            rl.AddView(view2);
+            rl.AddView(detailsView);
 
             try
             {
-                view2.SetZ(100);
+                detailsView.SetZ(100);
             }
             catch (Exception ex)
             { 
