@@ -280,11 +280,11 @@ namespace ixnolor
             v.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, (int)(((AppDelegate)m_context.ApplicationContext).DPToPixels(20)));
             layout.AddView(v);
 
-            LinearLayout linearLayout3 = new LinearLayout(m_context);
-            linearLayout3.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
-            linearLayout3.Orientation = Android.Widget.Orientation.Horizontal;
-            linearLayout3.SetGravity(GravityFlags.Center);
-            layout.AddView(linearLayout3);
+            LinearLayout linksLayout = new LinearLayout(m_context);
+            linksLayout.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
+            linksLayout.Orientation = Android.Widget.Orientation.Horizontal;
+            linksLayout.SetGravity(GravityFlags.Center);
+            layout.AddView(linksLayout);
 
             m_tvPrivacy = new TextView(m_context);
             m_tvPrivacy.SetBackgroundColor(Color.Transparent);
@@ -304,11 +304,11 @@ namespace ixnolor
                 m_context.StartActivity(viewIntent);
             };
 
-            linearLayout3.AddView(m_tvPrivacy);
+            linksLayout.AddView(m_tvPrivacy);
 
             v = new View(m_context);
             v.LayoutParameters = new LinearLayout.LayoutParams((int)(((AppDelegate)m_context.ApplicationContext).DPToPixels(24)), 10);
-            linearLayout3.AddView(v);
+            linksLayout.AddView(v);
 
       
             m_tvAdChoices = new TextView(m_context);
@@ -330,7 +330,7 @@ namespace ixnolor
             };
 
            
-            linearLayout3.AddView(m_tvAdChoices);
+            linksLayout.AddView(m_tvAdChoices);
         
         }
 
