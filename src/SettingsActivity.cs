@@ -139,9 +139,9 @@ namespace ixnolor
 
                 if (url.StartsWith("closer://", StringComparison.CurrentCulture))
                 {
-                    string bVal = url.Substring(9);
+                    string sVal = url.Substring(9);
 
-                    if (Boolean.Parse(bVal))
+                    if (Boolean.Parse(sVal))
                     {
                         Data.SetBool("CloserLocation", true, m_a.Application);
                     }
@@ -554,10 +554,10 @@ namespace ixnolor
             wv.SetWebViewClient(new MenuItemWebViewClient(this, () =>
             {
                 // On Page Loaded
-                Rect sml = new Rect();
-                wv.GetDrawingRect(sml);
+                Rect rect = new Rect();
+                wv.GetDrawingRect(rect);
 
-                string sBehavior = "initScript(" + sml.Width().ToString() + "," + sml.Height().ToString() + ");";
+                string sBehavior = "initScript(" + rect.Width().ToString() + "," + rect.Height().ToString() + ");";
                 wv.EvaluateJavascript(sBehavior, null);
             }));
             wv.SetWebChromeClient(new HtmlWebChromeClient(this));
