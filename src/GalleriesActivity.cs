@@ -262,7 +262,7 @@ namespace ixnolor
 				double imgWidth = 0, imgHeight = 0;
 				string strTitle = null, strImage = null, strYouTube = null;
 
-				bool b = false;
+				bool bFound = false;
 				
 				int iCounter = 0;
 				
@@ -279,12 +279,12 @@ namespace ixnolor
 						double max = ((AppDelegate)m_context.Application).DisplayWidth / imgWidth;
 						imgHeight = imgHeight * max;
 						
-						b = true;
+						bFound = true;
 					}
 					
 					iCounter++;
 					
-					if (b)
+					if (bFound)
 						break;
 				}
 
