@@ -149,7 +149,7 @@ namespace ixnolor
 			
 			int iTotalHeight = (int)(iSize * ((AppDelegate)this.Application).DPToPixels(50));
 			
-			RelativeLayout.LayoutParams rlp = new RelativeLayout.LayoutParams((int)((AppDelegate)this.Application).DisplayWidth/2, iTotalHeight);
+			RelativeLayout.LayoutParams rlp = new RelativeLayout.LayoutParams(((AppDelegate)this.Application).DisplayWidth/2, iTotalHeight);
             rlp.AddRule(LayoutRules.Above, 3);
             rlp.AddRule(LayoutRules.AlignParentLeft);
             rl.LayoutParameters = rlp;
@@ -262,7 +262,7 @@ namespace ixnolor
 				double imgWidth = 0, imgHeight = 0;
 				string strTitle = null, strImage = null, strYouTube = null;
 
-				bool b = false;
+				bool bFound = false;
 				
 				int iCounter = 0;
 				
@@ -279,12 +279,12 @@ namespace ixnolor
 						double max = ((AppDelegate)m_context.Application).DisplayWidth / imgWidth;
 						imgHeight = imgHeight * max;
 						
-						b = true;
+						bFound = true;
 					}
 					
 					iCounter++;
 					
-					if (b)
+					if (bFound)
 						break;
 				}
 

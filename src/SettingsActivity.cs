@@ -139,9 +139,9 @@ namespace ixnolor
 
                 if (url.StartsWith("closer://", StringComparison.CurrentCulture))
                 {
-                    string bVal = url.Substring(9);
+                    string sVal = url.Substring(9);
 
-                    if (Boolean.Parse(bVal))
+                    if (Boolean.Parse(sVal))
                     {
                         Data.SetBool("CloserLocation", true, m_a.Application);
                     }
@@ -171,7 +171,7 @@ namespace ixnolor
                     RelativeLayout.LayoutParams fllpUpdateCard = new RelativeLayout.LayoutParams(((AppDelegate)m_a.ApplicationContext).DisplayWidth - ((AppDelegate)m_a.ApplicationContext).DisplayWidth / 6, 320) { };
                     fllpUpdateCard.AddRule(LayoutRules.CenterInParent);
                     cvUpdate.LayoutParameters = fllpUpdateCard;
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                    if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                     {
                         cvUpdate.Elevation = 50;
                     }
@@ -209,7 +209,7 @@ namespace ixnolor
 
                     cvUpdate.AddView(tvButton);
 
-                    FrameLayout flWindow = ((SettingsActivity)m_a).Window.DecorView.FindViewById<FrameLayout>(Android.Resource.Id.Content);
+                    FrameLayout flWindow = m_a.Window.DecorView.FindViewById<FrameLayout>(Android.Resource.Id.Content);
                     RelativeLayout rlWindow = (RelativeLayout)flWindow.GetChildAt(0);
 
                     rlWindow.AddView(updateMask);
@@ -254,7 +254,7 @@ namespace ixnolor
                     rllpEP.TopMargin = 100;
                     ep.LayoutParameters = rllpEP;
                     ep.Radius = ((AppDelegate)m_a.Application).DPToPixels(12);
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                    if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                     {
                         ep.Elevation = ((AppDelegate)m_a.Application).DPToPixels(18);
                     }
@@ -554,10 +554,10 @@ namespace ixnolor
             wv.SetWebViewClient(new MenuItemWebViewClient(this, () =>
             {
                 // On Page Loaded
-                Rect sml = new Rect();
-                wv.GetDrawingRect(sml);
+                Rect rect = new Rect();
+                wv.GetDrawingRect(rect);
 
-                string sBehavior = "initScript(" + sml.Width().ToString() + "," + sml.Height().ToString() + ");";
+                string sBehavior = "initScript(" + rect.Width().ToString() + "," + rect.Height().ToString() + ");";
                 wv.EvaluateJavascript(sBehavior, null);
             }));
             wv.SetWebChromeClient(new HtmlWebChromeClient(this));
