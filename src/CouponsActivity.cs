@@ -283,7 +283,7 @@ namespace ixnolor
 
 			ep.Radius = ((AppDelegate)Application).DPToPixels(12);
 
-			if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+			if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 			{
 				// Android 5+ devices, we can set an elevation
 				ep.Elevation = ((AppDelegate)Application).DPToPixels(18);
@@ -354,7 +354,7 @@ namespace ixnolor
 
 				sb.Radius = ((AppDelegate)Application).DPToPixels(12);
 
-				if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+				if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 				{
 					// Android 5+ devices, we can set an elevation
 					sb.Elevation = ((AppDelegate)Application).DPToPixels(18);

@@ -197,7 +197,7 @@ namespace ixnolor
 									cvParams.TopMargin = -320;    // We want it off screen initially...
 									cv.LayoutParameters = cvParams;
 
-									if ((int)Build.VERSION.SdkInt >= 21)
+									if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 										cv.Elevation = 50;
 
 									// Create the border with rounded corners
@@ -280,7 +280,7 @@ namespace ixnolor
 				((AppDelegate)Application).StopLocationHandler();
 
 			// Are we on Android 6.0 (API 23) or above?
-			if ((int)Build.VERSION.SdkInt >= 23)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
 			{
 				// Do we have permission to use GPS location?
 				if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessCoarseLocation) == Permission.Granted)
@@ -889,7 +889,7 @@ namespace ixnolor
 			cardLP.AddRule(LayoutRules.CenterInParent);
 			cardView.LayoutParameters = cardLP;
 
-			if ((int)Build.VERSION.SdkInt >= 21)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 				cardView.CardElevation = 50;
 
 			m_rl.AddView(cardView);

@@ -285,7 +285,7 @@ namespace ixnolor
             GD0.SetColor(((AppDelegate)Application).GetColorFromRGB("E8D097"));
             cv.Background = GD0;
             cv.Radius = ((AppDelegate)Application).DPToPixels(12);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 cv.Elevation = ((AppDelegate)Application).DPToPixels(18);
             }
@@ -467,7 +467,7 @@ namespace ixnolor
             GD0.SetColor(((AppDelegate)Application).GetColorFromRGB("E8D097"));
             cv.Background = GD0;
             cv.Radius = ((AppDelegate)Application).DPToPixels(12);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 cv.Elevation = ((AppDelegate)Application).DPToPixels(18);
             }
@@ -843,7 +843,7 @@ namespace ixnolor
             lp.AddRule(LayoutRules.CenterHorizontal);
             sb.LayoutParameters = lp;
             sb.Radius = ((AppDelegate)Application).DPToPixels(12);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 sb.Elevation = ((AppDelegate)Application).DPToPixels(18);
             }
@@ -907,7 +907,7 @@ namespace ixnolor
             lp.TopMargin = 100;
             ab.LayoutParameters = lp;
             ab.Radius = ((AppDelegate)Application).DPToPixels(12);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 ab.Elevation = ((AppDelegate)Application).DPToPixels(18);
             }
@@ -946,7 +946,7 @@ namespace ixnolor
             lp.TopMargin = (int)((AppDelegate)Application).DPToPixels(-260);
             ep.LayoutParameters = lp;
             ep.Radius = ((AppDelegate)Application).DPToPixels(12);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 ep.Elevation = ((AppDelegate)Application).DPToPixels(18);
             }
