@@ -166,7 +166,7 @@ namespace ixnolor
 					m_wv.LayoutParameters = rlwv;
 
 					// Attach Client
-					((WebView)m_wv).SetWebViewClient(new WVWebViewClient(
+					m_wv.SetWebViewClient(new WVWebViewClient(
 						this,
 						() =>
 						{
@@ -234,7 +234,7 @@ namespace ixnolor
 					m_wv.LayoutParameters = rlwv;
 
 					// Attach Client
-					((WebView)m_wv).SetWebViewClient(new WVWebViewClient(
+					m_wv.SetWebViewClient(new WVWebViewClient(
 						this,
 						() =>
 						{

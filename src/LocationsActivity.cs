@@ -473,7 +473,7 @@ namespace ixnolor
 			{
 				RunOnUiThread(() => {
 
-					TextView tv = (TextView)((ViewGroup)cv).GetChildAt(0);
+					TextView tv = (TextView)cv.GetChildAt(0);
 
 					if (s.Equals("NETWORKCHECK"))
 					{

@@ -64,7 +64,7 @@ namespace ixnolor
 		{
 			// Get parent height and width
 			Rect rParent = new Rect();
-			(parent as View).GetDrawingRect(rParent);
+			parent.GetDrawingRect(rParent);
 
 			int sideMargins = (int) ((rParent.Width() * 0.05f));
 			int topMargins = (int) ((rParent.Height() * 0.05f));
@@ -83,7 +83,7 @@ namespace ixnolor
 			wvrl.AddRule(LayoutRules.CenterVertical);
 
 			if (rParent.Height() > 856) 
-				wvrl.TopMargin = (int) ((rParent.Height() - 856) / 2);
+				wvrl.TopMargin = (rParent.Height() - 856) / 2;
 
 			wv.LayoutParameters = wvrl;
 			wv.Id = 1;
@@ -94,15 +94,15 @@ namespace ixnolor
 			wv.Settings.AllowFileAccessFromFileURLs = true;
 			wv.Settings.AllowUniversalAccessFromFileURLs = true;
 
-			((WebView)wv).SetWebViewClient(new MenuItemWebViewClient(
+			wv.SetWebViewClient(new MenuItemWebViewClient(
 				m_context,
 				() => {
-					int position = (int)((WebView)wv).Tag;
+					int position = (int)wv.Tag;
 
 					SendDataToCard(wv, m_cards[position]);
 				}));
 
-			((ViewGroup)rlDocPage).AddView(wv);
+			rlDocPage.AddView(wv);
 
 			View vDocButton = new View(m_context)
 			{
@@ -120,7 +120,7 @@ namespace ixnolor
 				ItemTapped();
 			};
 
-			((ViewGroup)rlDocPage).AddView(vDocButton);
+			rlDocPage.AddView(vDocButton);
 
 			PunchcardViewHolder pcvh = new PunchcardViewHolder(rlDocPage);
 
@@ -144,7 +144,7 @@ namespace ixnolor
 			h.ID = position;
 
 			h.wv.LoadUrl("file://" + sFilePath);
-			((View)h.wv).Tag = position;
+			h.wv.Tag = position;
 		}
 
 		public void SendDataToCard(WebView wv, Punchcard pc)
