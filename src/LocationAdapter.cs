@@ -136,14 +136,14 @@ namespace ixnolor
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            var webView = (RelativeLayout)convertView;
+            var rl = (RelativeLayout)convertView;
             WebView webview = null;
             Android.Views.View view = null;
 
-            if (webView == null)
+            if (rl == null)
             {
-                webView = new RelativeLayout(m_context);
-                webView.LayoutParameters = new AbsListView.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+                rl = new RelativeLayout(m_context);
+                rl.LayoutParameters = new AbsListView.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
                 view = new Android.Views.View(m_context);
                 var webViewParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)((AppDelegate)m_context.ApplicationContext).DPToPixels(80));
@@ -153,7 +153,7 @@ namespace ixnolor
                 view.SetBackgroundColor(Color.Black);
                 view.Alpha = .3f;
 
-                webView.AddView(view);
+                rl.AddView(view);
 
                 webview = new UnclickableWebView(m_context);
                 webview.LayoutParameters = webViewParams;
@@ -164,15 +164,15 @@ namespace ixnolor
                 webview.SetBackgroundColor(Color.Transparent);
                 webview.Settings.SetRenderPriority(WebSettings.RenderPriority.High);
 
-                webView.AddView(webview);
+                rl.AddView(webview);
 
 
 
             }
             else
             {
-                view = webView.GetChildAt(0);
-                webview = (WebView)webView.GetChildAt(1);
+                view = rl.GetChildAt(0);
+                webview = (WebView)rl.GetChildAt(1);
             }
 
 
@@ -225,7 +225,7 @@ namespace ixnolor
             webview.LoadDataWithBaseURL(null, sHtmlToSet, "text/html", "utf-8", null);
 
 
-            return webView;
+            return rl;
         }
 
         private double Deg2Rad(double deg)
