@@ -202,9 +202,9 @@ namespace ixnolor
 
 									// Create the border with rounded corners
 									cv.Radius = ((AppDelegate)ApplicationContext).DPToPixels(8.0f);
-									int iDisplayTenPixels = (int)((AppDelegate)ApplicationContext).DPToPixels(20.0f);
-									int iDisplayFivePixels = (int)((AppDelegate)ApplicationContext).DPToPixels(10.0f);
-									cv.SetPadding(iDisplayTenPixels, iDisplayFivePixels, iDisplayTenPixels, iDisplayFivePixels);
+									int iHorizontalPadding = (int)((AppDelegate)ApplicationContext).DPToPixels(20.0f);
+									int iVerticalPadding = (int)((AppDelegate)ApplicationContext).DPToPixels(10.0f);
+									cv.SetPadding(iHorizontalPadding, iVerticalPadding, iHorizontalPadding, iVerticalPadding);
 
 									Android.Graphics.Color backColor = ((AppDelegate)ApplicationContext).GetColorFromRGB("E8D097");
 									Android.Graphics.Color fontColor = ((AppDelegate)ApplicationContext).GetColorFromRGB("000000");
@@ -224,7 +224,7 @@ namespace ixnolor
 									tvMsg.Gravity = GravityFlags.Center;
 									tvMsg.SetBackgroundColor(Android.Graphics.Color.Transparent);
 									tvMsg.SetTextSize(Android.Util.ComplexUnitType.Dip, 18.0f);
-									tvMsg.SetPadding(iDisplayTenPixels, iDisplayFivePixels, iDisplayTenPixels, iDisplayFivePixels);
+									tvMsg.SetPadding(iHorizontalPadding, iVerticalPadding, iHorizontalPadding, iVerticalPadding);
 									cv.AddView(tvMsg);
 
 									m_rl.AddView(cv);
@@ -588,11 +588,11 @@ namespace ixnolor
 			if (m_mv != null)
 				m_mv.OnResume();
 
-			ISharedPreferences prefsJoinReward = PreferenceManager.GetDefaultSharedPreferences(ApplicationContext);
-			int iOldLoc = prefsJoinReward.GetInt("OldLocationID", 0);
+			ISharedPreferences prefs = PreferenceManager.GetDefaultSharedPreferences(ApplicationContext);
+			int iOldLoc = prefs.GetInt("OldLocationID", 0);
 			if (iOldLoc != 0)
 			{
-				ISharedPreferencesEditor edit = prefsJoinReward.Edit();
+				ISharedPreferencesEditor edit = prefs.Edit();
 
 				edit.Remove("OldLocationID");
 
@@ -1381,7 +1381,7 @@ namespace ixnolor
                 sTemplate = sTemplate.Replace("{{Website}}", string.IsNullOrEmpty(mi.WebsiteURL) ? "Not Available" : sWebSiteURL);
             }
 
-            string sBuildERUSHTML = "";
+            string sContactsHTML = "";
             for (int i = 0; i < mi.Contacts.Count; i++)
             {
                 string sSingleContact = "";
@@ -1389,10 +1389,10 @@ namespace ixnolor
                 if (!string.IsNullOrEmpty(mi.Contacts[i].FirstName) && !string.IsNullOrEmpty(mi.Contacts[i].LastName))
                     sSingleContact = mi.Contacts[i].FirstName + " " + mi.Contacts[i].LastName;
 
-                sBuildERUSHTML += sContactTemplate.Replace("{{ContactTitle}}", string.IsNullOrEmpty(mi.Contacts[i].ContactType) ? "" : mi.Contacts[i].ContactType.Substring(0, 1).ToUpper() + mi.Contacts[i].ContactType.Substring(1)).Replace("{{ContactName}}", sSingleContact).Replace("{{ContactEmail}}", !string.IsNullOrEmpty(mi.Contacts[i].Email) ? ("<a href='mailto://" + mi.Contacts[i].Email + "'>" + mi.Contacts[i].Email + "</a>") : "").Replace("{{ContactPhone}}", !string.IsNullOrEmpty(mi.Contacts[i].Phone) ? ("<a href='tel://" + mi.Contacts[i].Phone + "'/>" + mi.Contacts[i].Phone + "</a>") : "");
+                sContactsHTML += sContactTemplate.Replace("{{ContactTitle}}", string.IsNullOrEmpty(mi.Contacts[i].ContactType) ? "" : mi.Contacts[i].ContactType.Substring(0, 1).ToUpper() + mi.Contacts[i].ContactType.Substring(1)).Replace("{{ContactName}}", sSingleContact).Replace("{{ContactEmail}}", !string.IsNullOrEmpty(mi.Contacts[i].Email) ? ("<a href='mailto://" + mi.Contacts[i].Email + "'>" + mi.Contacts[i].Email + "</a>") : "").Replace("{{ContactPhone}}", !string.IsNullOrEmpty(mi.Contacts[i].Phone) ? ("<a href='tel://" + mi.Contacts[i].Phone + "'/>" + mi.Contacts[i].Phone + "</a>") : "");
             }
 
-            sTemplate = sTemplate.Replace("{{ContactData}}", sBuildERUSHTML);
+            sTemplate = sTemplate.Replace("{{ContactData}}", sContactsHTML);
                        
             view.LoadDataWithBaseURL(null, sTemplate, "text/html", "utf-8", null);
         }
