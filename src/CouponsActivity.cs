@@ -32,7 +32,7 @@ namespace ixnolor
 			// Data Values
 
 			string sCaptionColor = ((AppDelegate)Application).AppData.Theme.Find(o => o.Key.Equals("caption-color")).Text;
-			string sToolbarColor = ((AppDelegate)Application).AppData.Theme.Find(o => o.Key.Equals("background-color")).Text;
+			string sBGColor = ((AppDelegate)Application).AppData.Theme.Find(o => o.Key.Equals("background-color")).Text;
 
 			int iTopBarHeight = (int)((AppDelegate)Application).DPToPixels(30f);
 
@@ -47,7 +47,7 @@ namespace ixnolor
 
 			rl.SetFitsSystemWindows(true);
 
-			rl.SetBackgroundColor(((AppDelegate)Application).GetColorFromRGB(sToolbarColor));
+			rl.SetBackgroundColor(((AppDelegate)Application).GetColorFromRGB(sBGColor));
 			rl.AddView(CreateTitleBar(() => { return true; } )); 
 
 			SetContentView(rl);
