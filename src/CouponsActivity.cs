@@ -32,7 +32,7 @@ namespace ixnolor
 			// Data Values
 
 			string sCaptionColor = ((AppDelegate)Application).AppData.Theme.Find(o => o.Key.Equals("caption-color")).Text;
-			string sToolbarColor = ((AppDelegate)Application).AppData.Theme.Find(o => o.Key.Equals("background-color")).Text;
+			string sBGColor = ((AppDelegate)Application).AppData.Theme.Find(o => o.Key.Equals("background-color")).Text;
 
 			int iTopBarHeight = (int)((AppDelegate)Application).DPToPixels(30f);
 
@@ -47,7 +47,7 @@ namespace ixnolor
 
 			rl.SetFitsSystemWindows(true);
 
-			rl.SetBackgroundColor(((AppDelegate)Application).GetColorFromRGB(sToolbarColor));
+			rl.SetBackgroundColor(((AppDelegate)Application).GetColorFromRGB(sBGColor));
 			rl.AddView(CreateTitleBar(() => { return true; } )); 
 
 			SetContentView(rl);
@@ -166,7 +166,7 @@ namespace ixnolor
 					m_wv.LayoutParameters = rlwv;
 
 					// Attach Client
-					((WebView)m_wv).SetWebViewClient(new WVWebViewClient(
+					m_wv.SetWebViewClient(new WVWebViewClient(
 						this,
 						() =>
 						{
@@ -234,7 +234,7 @@ namespace ixnolor
 					m_wv.LayoutParameters = rlwv;
 
 					// Attach Client
-					((WebView)m_wv).SetWebViewClient(new WVWebViewClient(
+					m_wv.SetWebViewClient(new WVWebViewClient(
 						this,
 						() =>
 						{
@@ -283,7 +283,7 @@ namespace ixnolor
 
 			ep.Radius = ((AppDelegate)Application).DPToPixels(12);
 
-			if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+			if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 			{
 				// Android 5+ devices, we can set an elevation
 				ep.Elevation = ((AppDelegate)Application).DPToPixels(18);
@@ -354,7 +354,7 @@ namespace ixnolor
 
 				sb.Radius = ((AppDelegate)Application).DPToPixels(12);
 
-				if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+				if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 				{
 					// Android 5+ devices, we can set an elevation
 					sb.Elevation = ((AppDelegate)Application).DPToPixels(18);
