@@ -76,8 +76,8 @@ namespace ixnolor
             else
                 sServer += "accuracy=nil&";
 
-            sServer += "devinfo=" + Android.OS.Build.Brand.ToString() + "~" + Android.OS.Build.Model.ToString() + "~" + Android.OS.Build.VERSION.Sdk.ToString() + "&";
-            sServer += "sysver=" + (int.Parse(Android.OS.Build.VERSION.Sdk) < 23 ? "Unknown" : Android.OS.Build.VERSION.BaseOs.ToString()) + "&";
+            sServer += "devinfo=" + Android.OS.Build.Brand + "~" + Android.OS.Build.Model + "~" + Android.OS.Build.VERSION.Sdk + "&";
+            sServer += "sysver=" + (int.Parse(Android.OS.Build.VERSION.Sdk) < 23 ? "Unknown" : Android.OS.Build.VERSION.BaseOs) + "&";
             sServer += "logid=" + (iModuleID == 0 ? "nil" : iModuleID.ToString());
 
             if (DataFiles.LocationCount < 2)
@@ -206,7 +206,7 @@ namespace ixnolor
             {
                 if (e.Error == null)
                 {
-                    string data = (string)e.Result;
+                    string data = e.Result;
 
                     if (!string.IsNullOrEmpty(data))
                     {

@@ -1291,7 +1291,7 @@ namespace ixnolor
             if (connectivityManager.ActiveNetworkInfo != null)
             {
                 state = connectivityManager.ActiveNetworkInfo.GetState();
-                s += "Active network: " + connectivityManager.ActiveNetworkInfo.Type.ToString() + ", state: " + state.Name().ToString() + "\r\n";
+                s += "Active network: " + connectivityManager.ActiveNetworkInfo.Type.ToString() + ", state: " + state.Name() + "\r\n";
             }
             else
             {
