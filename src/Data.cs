@@ -424,7 +424,7 @@ namespace ixnolor
 
         public string GetEnabledModuleTitlesAndIDsAsJSON()
         {
-            Module[] arrModule = Modules.FindAll((obj) => { return obj.Enabled == true; }).ToArray();
+            Module[] arrModule = Modules.FindAll((o) => { return o.Enabled == true; }).ToArray();
 
             List<string> arrJson = new List<string>();
 
@@ -508,12 +508,12 @@ namespace ixnolor
         {
             string sPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "packages", m_sMainPackageID + "-v2", m_sMainPackageID + "-v2.mpkg.1.xml");
 
-            XmlDocument xDoc1 = new XmlDocument();
+            XmlDocument xDoc = new XmlDocument();
             try
             {
-                xDoc1.Load(sPath);
+                xDoc.Load(sPath);
 
-                XmlNode nVersion = xDoc1.SelectSingleNode("/metadata/version");
+                XmlNode nVersion = xDoc.SelectSingleNode("/metadata/version");
                 DataVersion = nVersion.InnerText;
 
             }
@@ -527,33 +527,33 @@ namespace ixnolor
             try
             {
                 string sXmlDoc = File.ReadAllText(sPath);
-                xDoc1.LoadXml(sXmlDoc);
+                xDoc.LoadXml(sXmlDoc);
 
-                XmlNodeList xNodeList = xDoc1.SelectNodes("/content/shell/dashboard/options/option");
+                XmlNodeList xNodeList = xDoc.SelectNodes("/content/shell/dashboard/options/option");
                 foreach (XmlNode node in xNodeList)
                 {
                     DashboardOptions.Add(new Option { Key = node.Attributes["key"].Value, Text = node.InnerText });
                 }
 
-                xNodeList = xDoc1.SelectNodes("/content/shell/dashboard/metadata/meta");
+                xNodeList = xDoc.SelectNodes("/content/shell/dashboard/metadata/meta");
                 foreach (XmlNode node in xNodeList)
                 {
                     DashboardMetadata.Add(new Option { Key = node.Attributes["key"].Value, Text = node.InnerText });
                 }
 
-                xNodeList = xDoc1.SelectNodes("/content/shell/options/option");
+                xNodeList = xDoc.SelectNodes("/content/shell/options/option");
                 foreach (XmlNode node in xNodeList)
                 {
                     ShellOptions.Add(new Option { Key = node.Attributes["key"].Value, Text = node.InnerText });
                 }
 
-                xNodeList = xDoc1.SelectNodes("/content/theme/options/option");
+                xNodeList = xDoc.SelectNodes("/content/theme/options/option");
                 foreach (XmlNode node in xNodeList)
                 {
                     Theme.Add(new Option { Key = node.Attributes["key"].Value, Text = node.InnerText });
                 }
 
-                xNodeList = xDoc1.SelectNodes("/content/module");
+                xNodeList = xDoc.SelectNodes("/content/module");
                 foreach (XmlNode node in xNodeList)
                 {
                     string sType = node.Attributes["type"].Value;
@@ -789,10 +789,10 @@ namespace ixnolor
             merchantInfo.Environment.DressCode = environmentNode.SelectSingleNode("dress_code").InnerText;
             merchantInfo.Environment.CuisineType1 = environmentNode.SelectSingleNode("cuisine_type_primary").InnerText;
             merchantInfo.Environment.CuisineType2 = environmentNode.SelectSingleNode("cuisine_type_secondary").InnerText;
-            XmlNodeList sLocations = environmentNode.SelectNodes("seating_locations/seating_location");
-            if (sLocations != null)
+            XmlNodeList seatingLocations = environmentNode.SelectNodes("seating_locations/seating_location");
+            if (seatingLocations != null)
             {
-                foreach (XmlNode node in sLocations)
+                foreach (XmlNode node in seatingLocations)
                 {
                     merchantInfo.Environment.SeatingLocations.Add(node.InnerText);
                 }
@@ -1140,7 +1140,7 @@ namespace ixnolor
             if (files.Length == 0)
                 return null;
 
-            List<Calendars> calendarNodes = new List<Calendars>();
+            List<Calendars> calendars = new List<Calendars>();
             XmlDocument xDoc = new XmlDocument();
             xDoc.Load(files[0]);
             XmlNodeList nNodeCalendars = xDoc.SelectNodes("/events/calendars/calendar");
@@ -1157,18 +1157,18 @@ namespace ixnolor
 
                     c.Events = GetEvents(xDoc, c.ID);
 
-                    calendarNodes.Add(c);
+                    calendars.Add(c);
                 }
             }
 
-            return calendarNodes;
+            return calendars;
         }
 
         public List<CalendarEvent> GetEvents(XmlDocument xDoc, string sID)
         {
             List<CalendarEvent> calendarEvents = new List<CalendarEvent>();
 
-            DateTime dtThirdMonth = DateTime.Now.AddMonths(1);
+            DateTime dtMonthAhead = DateTime.Now.AddMonths(1);
 
             XmlNodeList nNodeEvents = xDoc.SelectNodes("/events/event[contains(calendarId,'" + sID + "')]");
             if (nNodeEvents != null)
@@ -1193,7 +1193,7 @@ namespace ixnolor
                     ce.When = newDate.Year.ToString("D4") + "-" + newDate.Month.ToString("D2") + "-" + newDate.Day.ToString("D2") + "T" + newDate.Hour.ToString("D2") + ":" + newDate.Minute.ToString("D2") + ":" + newDate.Second.ToString("D2");
                     ce.LongDate = newDate.ToString("dddd") + ", " + newDate.ToString("MMMM") + " " + newDate.Day.ToString() + ", " + newDate.Year.ToString() + " " + (newDate.Hour > 12 ? (newDate.Hour - 12).ToString() : (newDate.Hour == 0 ? "12" : newDate.Hour.ToString())) + ":" + newDate.Minute.ToString("00") + (newDate.Hour >= 12 ? " PM" : " AM");
 
-                    if (newDate.CompareTo(DateTime.Now) >= 0 && newDate < dtThirdMonth)
+                    if (newDate.CompareTo(DateTime.Now) >= 0 && newDate < dtMonthAhead)
                         calendarEvents.Add(ce);
                 }
             }
