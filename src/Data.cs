@@ -353,14 +353,12 @@ namespace ixnolor
 
         public List<Module> GetModulesByType(string sType)
         {
-            List<Module> lst = Modules.FindAll(delegate (Module o) { return o.Type.ToLower().Equals(sType.ToLower()); });
-            return lst;
+            return Modules.FindAll(delegate (Module o) { return o.Type.ToLower().Equals(sType.ToLower()); });
         }
 
         public Module GetModuleById(string sID)
         {
-            Module m = Modules.Find(delegate (Module o) { return o.ID.ToLower().Equals(sID.ToLower()); });
-            return m;
+            return Modules.Find(delegate (Module o) { return o.ID.ToLower().Equals(sID.ToLower()); });
         }
 
         public string GetOptionFileByName(string sName)

@@ -613,8 +613,7 @@ namespace ixnolor
 			UpdateCallback("NETWORKCHECK", 0, 0);   
 			string sServer = ((!string.IsNullOrEmpty(m_sAltPackageServer)) ? m_sAltPackageServer : m_sPackageServer);
 			string sHost = sServer.Substring(sServer.IndexOf("://", StringComparison.CurrentCultureIgnoreCase) + 3);
-			Context con = (Android.Content.Context)context;
-			if (!((AppDelegate)con.ApplicationContext).HasNetwork())
+			if (!((AppDelegate)((Context)context).ApplicationContext).HasNetwork())
 			{
 				UpdateCallback("NONETWORK", 0, 0);
                 Data.SetBool("IsUpdatingData", false, context);
