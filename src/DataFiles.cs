@@ -383,9 +383,9 @@ namespace ixnolor
 				}
                 SaveLogData(m_context, true, "Exception in GetRemotePackages:" + wex.Message + (wex.InnerException != null ? "\r\n" + wex.InnerException.Message : ""));
             }
-			catch (Exception e2)
+			catch (Exception ex)
 			{
-                SaveLogData(m_context, true, "Exception in GetRemotePackages: " + e2.Message + (e2.InnerException != null ? "\r\n" + e2.InnerException.Message : ""));
+                SaveLogData(m_context, true, "Exception in GetRemotePackages: " + ex.Message + (ex.InnerException != null ? "\r\n" + ex.InnerException.Message : ""));
             }
 
 			return piList;
@@ -439,14 +439,14 @@ namespace ixnolor
             //  don't attempt to delete a non-existing folder
             if (Directory.Exists(sPath))
             {
-                string[] folders = Directory.GetFiles(sPath);
-                foreach (var oFile in folders)
+                string[] files = Directory.GetFiles(sPath);
+                foreach (var oFile in files)
                 {
                     File.Delete(oFile);
                 }
 
-                string[] files = Directory.GetDirectories(sPath);
-                foreach (var oFileFolder in files)
+                string[] folders = Directory.GetDirectories(sPath);
+                foreach (var oFileFolder in folders)
                 {
                     RecursiveDeleteDirectory(oFileFolder);
                 }
@@ -563,9 +563,9 @@ namespace ixnolor
 					}
 				}
             }
-			catch (Exception e2)
+			catch (Exception ex)
 			{
-                SaveLogData(context, true, "Exception in GetRemotePackages: " + e2.Message + (e2.InnerException != null ? "\r\n" + e2.InnerException.Message : ""));
+                SaveLogData(context, true, "Exception in GetRemotePackages: " + ex.Message + (ex.InnerException != null ? "\r\n" + ex.InnerException.Message : ""));
             }
 
 			DownloadCallback(bReturn);
@@ -689,7 +689,7 @@ namespace ixnolor
                 RecursiveCopyFolder(sContentPath, sTempContentPath);
             }
 
-            PackageInfo piTemp = lstRemotePackages.Find(o => o.ID.EndsWith("-v2", StringComparison.CurrentCultureIgnoreCase));
+            PackageInfo piLive = lstRemotePackages.Find(o => o.ID.EndsWith("-v2", StringComparison.CurrentCultureIgnoreCase));
             bool bSucceeded = true;
             int iInstalled = 0;
             bool bInstalledLiveData = false;
@@ -697,20 +697,20 @@ namespace ixnolor
             //  we must have the live data package to install.  If the user is updating then we may not
             //  need to do anything with the data package, but don't count it in the count of packages
             //  installed either.
-            if (piTemp != null)
+            if (piLive != null)
             {
-                PackageInfo piTemp2 = lstLocalPackages.Find(o => o.ID.EndsWith("-v2", StringComparison.CurrentCultureIgnoreCase));
-                if (piTemp2  == null || !piTemp2.Version.Equals(piTemp.Version) || bIsChangingLocation || bForceUpdate)
+                PackageInfo piLiveLocal = lstLocalPackages.Find(o => o.ID.EndsWith("-v2", StringComparison.CurrentCultureIgnoreCase));
+                if (piLiveLocal  == null || !piLiveLocal.Version.Equals(piLive.Version) || bIsChangingLocation || bForceUpdate)
                 {
                     UpdateCallback("MAININSTALL", 0, 0);
-                    bSucceeded = InstallPackage(piTemp, sTempContentPath, (Android.Content.Context)context);
+                    bSucceeded = InstallPackage(piLive, sTempContentPath, (Android.Content.Context)context);
                     if (bSucceeded)
                     {
                         iInstalled += 1;    //  Count the live data pacakge in the installed count to trigger a panel update
                         bInstalledLiveData = true;
                     }
                 }
-                else if (piTemp2 != null)
+                else if (piLiveLocal != null)
                 {
                     //  there was no failure with installing the pacakge but we didn't need to update it also
                     iInstalled += 1;
@@ -986,9 +986,9 @@ namespace ixnolor
                 DateTime d1 = DateTime.Now;
                 string sPackage = DownloadPackage(pi, sThePath);
                 DateTime d2 = DateTime.Now;
-                string s1 = Data.GetString("gData", context, "");
-                s1 += pi.ID + ": " + ((long)(d2 - d1).TotalMilliseconds).ToString() + " mS\r\n";
-                Data.SetString("gData", s1, context);
+                string sTimings = Data.GetString("gData", context, "");
+                sTimings += pi.ID + ": " + ((long)(d2 - d1).TotalMilliseconds).ToString() + " mS\r\n";
+                Data.SetString("gData", sTimings, context);
 
                 if (sPackage != null)
 				{                    
@@ -1001,9 +1001,9 @@ namespace ixnolor
 							var files = Directory.GetFiles(sTempPath);
 							if (files != null && files.Length > 0)
 							{
-								foreach (string s2 in files)
+								foreach (string sFile in files)
 								{
-									File.Delete(s2);
+									File.Delete(sFile);
 								}
 							}
 						}
@@ -1038,7 +1038,7 @@ namespace ixnolor
 							}
 						}
 					}
-					catch (Exception ex3)
+					catch (Exception ex)
 					{
 
 					}
@@ -1235,8 +1235,8 @@ namespace ixnolor
             DateTime dt;
             string s;
             List<string> ni;
-            string w;
-            string s1;
+            string sNetworkInfo;
+            string sInterface;
             Android.Net.ConnectivityManager connectivityManager;
             Android.Net.NetworkInfo.State state;
             Java.Lang.Runtime rt;
@@ -1263,27 +1263,27 @@ namespace ixnolor
             ni = new List<string>();
 
             // Determine network adapter info
-            foreach (System.Net.NetworkInformation.NetworkInterface nic2 in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+            foreach (System.Net.NetworkInformation.NetworkInterface nic in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
             {
-                if (nic2.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback &&
-                    nic2.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Tunnel &&
-                    nic2.OperationalStatus != System.Net.NetworkInformation.OperationalStatus.Testing)
+                if (nic.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback &&
+                    nic.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Tunnel &&
+                    nic.OperationalStatus != System.Net.NetworkInformation.OperationalStatus.Testing)
                 {
-                    s1 = "  " + nic2.NetworkInterfaceType.ToString() + ": " + nic2.OperationalStatus.ToString() + "\r\n";
-                    foreach (System.Net.NetworkInformation.UnicastIPAddressInformation ip2 in nic2.GetIPProperties().UnicastAddresses)
+                    sInterface = "  " + nic.NetworkInterfaceType.ToString() + ": " + nic.OperationalStatus.ToString() + "\r\n";
+                    foreach (System.Net.NetworkInformation.UnicastIPAddressInformation ip in nic.GetIPProperties().UnicastAddresses)
                     {
-                        s1 += "    " + ip2.Address.ToString() + "\r\n";
-                        ni.Add(s1);
+                        sInterface += "    " + ip.Address.ToString() + "\r\n";
+                        ni.Add(sInterface);
                     }
                 }
             }
 
-            w = "\r\nNetwork Info:\r\n";
+            sNetworkInfo = "\r\nNetwork Info:\r\n";
             if (ni.Count() > 0)
             {
-                w += String.Join(" ", ni);
+                sNetworkInfo += String.Join(" ", ni);
             }
-            s += w;
+            s += sNetworkInfo;
 
             //	get network info
             connectivityManager = context.GetSystemService(Context.ConnectivityService) as Android.Net.ConnectivityManager;
