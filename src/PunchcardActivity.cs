@@ -279,50 +279,50 @@ namespace ixnolor
             lpCV.AddRule(LayoutRules.CenterHorizontal);
             lpCV.TopMargin = 100;
             cv.LayoutParameters = lpCV;
-            GradientDrawable GD0 = new GradientDrawable();
-            float radius0 = ((AppDelegate)Application).DPToPixels(4);
-            GD0.SetCornerRadius(radius0);
-            GD0.SetColor(((AppDelegate)Application).GetColorFromRGB("E8D097"));
-            cv.Background = GD0;
+            GradientDrawable gdCard = new GradientDrawable();
+            float radiusCard = ((AppDelegate)Application).DPToPixels(4);
+            gdCard.SetCornerRadius(radiusCard);
+            gdCard.SetColor(((AppDelegate)Application).GetColorFromRGB("E8D097"));
+            cv.Background = gdCard;
             cv.Radius = ((AppDelegate)Application).DPToPixels(12);
             if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 cv.Elevation = ((AppDelegate)Application).DPToPixels(18);
             }
 
-            LinearLayout l0 = new LinearLayout(this);
-            l0.LayoutParameters = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.MatchParent);
-            l0.Orientation = Orientation.Vertical;
-            l0.SetBackgroundColor(Color.Transparent);
-            l0.SetPadding(20, 20, 20, 20);
-            l0.SetGravity(GravityFlags.Center);
-            cv.AddView(l0);
+            LinearLayout llContent = new LinearLayout(this);
+            llContent.LayoutParameters = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.MatchParent);
+            llContent.Orientation = Orientation.Vertical;
+            llContent.SetBackgroundColor(Color.Transparent);
+            llContent.SetPadding(20, 20, 20, 20);
+            llContent.SetGravity(GravityFlags.Center);
+            cv.AddView(llContent);
 
-            GradientDrawable GD2 = new GradientDrawable();
-            GD2.SetColor(((AppDelegate)ApplicationContext).GetColorFromRGB("FFFFFF"));
-            GD2.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(1), ((AppDelegate)ApplicationContext).GetColorFromRGB("000099"));
+            GradientDrawable gdEdit = new GradientDrawable();
+            gdEdit.SetColor(((AppDelegate)ApplicationContext).GetColorFromRGB("FFFFFF"));
+            gdEdit.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(1), ((AppDelegate)ApplicationContext).GetColorFromRGB("000099"));
 
             EditText et = new EditText(this);
             et.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
-            et.SetBackgroundDrawable(GD2);
+            et.SetBackgroundDrawable(gdEdit);
             et.SetTextColor(((AppDelegate)ApplicationContext).GetColorFromRGB("000000"));
             et.RequestFocus();
-            l0.AddView(et);
+            llContent.AddView(et);
 
-            View v0 = new View(this);
-            v0.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, (int)((AppDelegate)Application).DPToPixels(20));
-            l0.AddView(v0);
+            View vSpace = new View(this);
+            vSpace.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, (int)((AppDelegate)Application).DPToPixels(20));
+            llContent.AddView(vSpace);
 
             TextView tvSave = new TextView(this);
             tvSave.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
             tvSave.SetPadding(18, 8, 18, 8);
-            GradientDrawable GD7 = new GradientDrawable();
-            float radiusAB7 = ((AppDelegate)Application).DPToPixels(4);
-            GD7.SetCornerRadius(radiusAB7);
-            GD7.SetColor(((AppDelegate)Application).GetColorFromRGB("CCCCCC"));
-            GD7.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(2), ((AppDelegate)ApplicationContext).GetColorFromRGB("000000"));
+            GradientDrawable gdSave = new GradientDrawable();
+            float radiusSave = ((AppDelegate)Application).DPToPixels(4);
+            gdSave.SetCornerRadius(radiusSave);
+            gdSave.SetColor(((AppDelegate)Application).GetColorFromRGB("CCCCCC"));
+            gdSave.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(2), ((AppDelegate)ApplicationContext).GetColorFromRGB("000000"));
             tvSave.SetTextColor(((AppDelegate)Application).GetColorFromRGB("000000"));
-            tvSave.SetBackgroundDrawable(GD7);
+            tvSave.SetBackgroundDrawable(gdSave);
             tvSave.Clickable = true;
             tvSave.Text = "OK";
             tvSave.Click += (object sender, EventArgs e) =>
@@ -360,7 +360,7 @@ namespace ixnolor
                     }, this);
                 }
             };
-            l0.AddView(tvSave);
+            llContent.AddView(tvSave);
 
             m_rl.AddView(cv);
         }
@@ -461,11 +461,11 @@ namespace ixnolor
             lpCV.AddRule(LayoutRules.CenterHorizontal);
             cv.LayoutParameters = lpCV;
             cv.SetBackgroundColor(((AppDelegate)Application).GetColorFromRGB("E8D097"));
-            GradientDrawable GD0 = new GradientDrawable();
+            GradientDrawable gdCard = new GradientDrawable();
             float radius = ((AppDelegate)Application).DPToPixels(4);
-            GD0.SetCornerRadius(radius);
-            GD0.SetColor(((AppDelegate)Application).GetColorFromRGB("E8D097"));
-            cv.Background = GD0;
+            gdCard.SetCornerRadius(radius);
+            gdCard.SetColor(((AppDelegate)Application).GetColorFromRGB("E8D097"));
+            cv.Background = gdCard;
             cv.Radius = ((AppDelegate)Application).DPToPixels(12);
             if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
@@ -496,9 +496,9 @@ namespace ixnolor
             tvPINCode.Text = "Enter a PIN code to continue.";
             p.AddView(tvPINCode);
 
-            GradientDrawable GD2 = new GradientDrawable();
-            GD2.SetColor(((AppDelegate)ApplicationContext).GetColorFromRGB("FFFFFF"));
-            GD2.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(2), ((AppDelegate)ApplicationContext).GetColorFromRGB("000000"));
+            GradientDrawable gdEdit = new GradientDrawable();
+            gdEdit.SetColor(((AppDelegate)ApplicationContext).GetColorFromRGB("FFFFFF"));
+            gdEdit.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(2), ((AppDelegate)ApplicationContext).GetColorFromRGB("000000"));
             EditText et = new EditText(this);
             lpCV = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.WrapContent);
             lpCV.AddRule(LayoutRules.Below, tvPINCode.Id);
@@ -507,32 +507,32 @@ namespace ixnolor
             et.Id = 1001;
 			et.TextAlignment = TextAlignment.Center;
 			et.Gravity = GravityFlags.Center;
-			et.Background = GD2;
+			et.Background = gdEdit;
             et.SetTextColor(((AppDelegate)ApplicationContext).GetColorFromRGB("000000"));
             et.SetTextSize(ComplexUnitType.Sp, 16.0f);
             et.InputType = InputTypes.ClassNumber;
             et.Click += (sender, e) => {};
 
-            LinearLayout l0 = new LinearLayout(this);
+            LinearLayout llButtons = new LinearLayout(this);
             lpCV = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.WrapContent);
             lpCV.AddRule(LayoutRules.Below, et.Id);
             lpCV.TopMargin = (int)((AppDelegate)Application).DPToPixels(20);
-            l0.LayoutParameters = lpCV;
-            l0.Id = 1002;
-            l0.Gravity = GravityFlags.Center;
-            l0.SetBackgroundColor(Color.Transparent);
-            l0.Orientation = Orientation.Horizontal;
-            p.AddView(l0);
+            llButtons.LayoutParameters = lpCV;
+            llButtons.Id = 1002;
+            llButtons.Gravity = GravityFlags.Center;
+            llButtons.SetBackgroundColor(Color.Transparent);
+            llButtons.Orientation = Orientation.Horizontal;
+            p.AddView(llButtons);
 
             TextView tvContinue = new TextView(this);
-            GradientDrawable GD7 = new GradientDrawable();
-            float radiusAB7 = ((AppDelegate)Application).DPToPixels(4);
-            GD7.SetCornerRadius(radiusAB7);
-            GD7.SetColor(((AppDelegate)Application).GetColorFromRGB("CCCCCC"));
-            GD7.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(2), ((AppDelegate)ApplicationContext).GetColorFromRGB("000000"));
+            GradientDrawable gdContinue = new GradientDrawable();
+            float radiusContinue = ((AppDelegate)Application).DPToPixels(4);
+            gdContinue.SetCornerRadius(radiusContinue);
+            gdContinue.SetColor(((AppDelegate)Application).GetColorFromRGB("CCCCCC"));
+            gdContinue.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(2), ((AppDelegate)ApplicationContext).GetColorFromRGB("000000"));
             tvContinue.SetTextColor(((AppDelegate)Application).GetColorFromRGB("000000"));
             tvContinue.Clickable = true;
-            tvContinue.SetBackgroundDrawable(GD7);
+            tvContinue.SetBackgroundDrawable(gdContinue);
             tvContinue.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
             tvContinue.SetPadding((int)((AppDelegate)Application).DPToPixels(12), (int)((AppDelegate)Application).DPToPixels(8), (int)((AppDelegate)Application).DPToPixels(12), (int)((AppDelegate)Application).DPToPixels(8));
             tvContinue.Text = "Continue";
@@ -628,22 +628,22 @@ namespace ixnolor
                     });
                 }
             };
-            l0.AddView(tvContinue);
+            llButtons.AddView(tvContinue);
 
             View v = new View(this);
             v.LayoutParameters = new LinearLayout.LayoutParams(40, 20);
             v.SetBackgroundColor(Color.Transparent);
-            l0.AddView(v);
+            llButtons.AddView(v);
 
             TextView tvClose = new TextView(this);
             tvClose.Clickable = true;
-            GradientDrawable GD3 = new GradientDrawable();
-            float radius3 = ((AppDelegate)Application).DPToPixels(4);
-            GD3.SetCornerRadius(radius3);
-            GD3.SetColor(((AppDelegate)Application).GetColorFromRGB("CCCCCC"));
-            GD3.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(2), ((AppDelegate)ApplicationContext).GetColorFromRGB("000000"));
+            GradientDrawable gdClose = new GradientDrawable();
+            float radiusClose = ((AppDelegate)Application).DPToPixels(4);
+            gdClose.SetCornerRadius(radiusClose);
+            gdClose.SetColor(((AppDelegate)Application).GetColorFromRGB("CCCCCC"));
+            gdClose.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(2), ((AppDelegate)ApplicationContext).GetColorFromRGB("000000"));
             tvClose.SetTextColor(((AppDelegate)Application).GetColorFromRGB("000000"));
-            tvClose.SetBackgroundDrawable(GD3);
+            tvClose.SetBackgroundDrawable(gdClose);
             tvClose.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
             tvClose.SetPadding((int)((AppDelegate)Application).DPToPixels(12), (int)((AppDelegate)Application).DPToPixels(8), (int)((AppDelegate)Application).DPToPixels(12), (int)((AppDelegate)Application).DPToPixels(8));
             tvClose.Text = "Cancel";
@@ -654,28 +654,28 @@ namespace ixnolor
                 m_rl.RemoveView(vMask);
                 m_rl.RemoveView(cv);
             };
-            l0.AddView(tvClose);
+            llButtons.AddView(tvClose);
 
-            l0 = new LinearLayout(this);
+            llButtons = new LinearLayout(this);
             lpCV = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.WrapContent);
             lpCV.AddRule(LayoutRules.Below, 1002);
             lpCV.TopMargin = (int)((AppDelegate)Application).DPToPixels(20);
-            l0.LayoutParameters = lpCV;
-            l0.Id = 1003;
-            l0.Gravity = GravityFlags.Center;
-            l0.SetBackgroundColor(Color.Transparent);
-            l0.Orientation = Orientation.Horizontal;
-            p.AddView(l0);
+            llButtons.LayoutParameters = lpCV;
+            llButtons.Id = 1003;
+            llButtons.Gravity = GravityFlags.Center;
+            llButtons.SetBackgroundColor(Color.Transparent);
+            llButtons.Orientation = Orientation.Horizontal;
+            p.AddView(llButtons);
 
             TextView tvScannerUsePIN = new TextView(this);
-            GradientDrawable GD9 = new GradientDrawable();
-            float radius9 = ((AppDelegate)Application).DPToPixels(4);
-            GD9.SetCornerRadius(radius9);
-            GD9.SetColor(((AppDelegate)Application).GetColorFromRGB("CCCCCC"));
-            GD9.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(2), ((AppDelegate)ApplicationContext).GetColorFromRGB("000000"));
+            GradientDrawable gdScan = new GradientDrawable();
+            float radiusScan = ((AppDelegate)Application).DPToPixels(4);
+            gdScan.SetCornerRadius(radiusScan);
+            gdScan.SetColor(((AppDelegate)Application).GetColorFromRGB("CCCCCC"));
+            gdScan.SetStroke((int)((AppDelegate)ApplicationContext).DPToPixels(2), ((AppDelegate)ApplicationContext).GetColorFromRGB("000000"));
             tvScannerUsePIN.SetTextColor(((AppDelegate)Application).GetColorFromRGB("000000"));
             tvScannerUsePIN.Clickable = true;
-            tvScannerUsePIN.SetBackgroundDrawable(GD9);
+            tvScannerUsePIN.SetBackgroundDrawable(gdScan);
             tvScannerUsePIN.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
             tvScannerUsePIN.SetPadding((int)((AppDelegate)Application).DPToPixels(12), (int)((AppDelegate)Application).DPToPixels(8), (int)((AppDelegate)Application).DPToPixels(12), (int)((AppDelegate)Application).DPToPixels(8));
             tvScannerUsePIN.Text = "Scan with Camera";
@@ -699,7 +699,7 @@ namespace ixnolor
                     DoScanCard();
                 }
             };
-            l0.AddView(tvScannerUsePIN);
+            llButtons.AddView(tvScannerUsePIN);
 
             p.AddView(et);
 
@@ -973,19 +973,19 @@ namespace ixnolor
                     return;
                 }
 
-                Android.Animation.ObjectAnimator animation0 = Android.Animation.ObjectAnimator.OfFloat(ep, "translationY", ((AppDelegate)Application).DPToPixels(-300));
-                animation0.SetDuration(250);
-                animation0.AnimationEnd += (a, b) =>
+                Android.Animation.ObjectAnimator animationClose = Android.Animation.ObjectAnimator.OfFloat(ep, "translationY", ((AppDelegate)Application).DPToPixels(-300));
+                animationClose.SetDuration(250);
+                animationClose.AnimationEnd += (a, b) =>
                 {
                     Finish();
                 };
-                animation0.Start();
+                animationClose.Start();
             };
             parent.AddView(ep);
 
-            Android.Animation.ObjectAnimator animation9 = Android.Animation.ObjectAnimator.OfFloat(ep, "translationY", ((AppDelegate)Application).DPToPixels(320));
-            animation9.SetDuration(250);
-            animation9.Start();
+            Android.Animation.ObjectAnimator animationOpen = Android.Animation.ObjectAnimator.OfFloat(ep, "translationY", ((AppDelegate)Application).DPToPixels(320));
+            animationOpen.SetDuration(250);
+            animationOpen.Start();
             return true;
         }
 	}
